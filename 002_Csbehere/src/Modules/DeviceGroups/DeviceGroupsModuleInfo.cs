@@ -1,0 +1,11 @@
+using Lantavex.UI.Desktop;
+
+namespace Csbehere.Modules.DeviceGroups
+{
+    class DeviceGroupsModuleInfo : ModuleInfoAttribute
+    {
+        public DeviceGroupsModuleInfo() : base("DeviceGroups", TreePositions.BazovaData.Prostredi, Properties.Labels.SkupinyZarizeni, AccessLevelNames.FullAndReadOnly)
+        {
+        }
+    }
+}

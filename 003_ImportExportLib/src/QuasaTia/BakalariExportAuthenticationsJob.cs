@@ -1,0 +1,9 @@
+namespace QuasaTia
+{
+    /// <summary>
+    /// Exports presences
+    /// </summary>
+    public abstract class BakalariExportAuthenticationsJob : MilaLio.Scheduling.ATypedBase<int?>
+    {
+    }
+}

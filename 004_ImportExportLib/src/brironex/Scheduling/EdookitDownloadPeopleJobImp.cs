@@ -1,0 +1,35 @@
+using System;
+using MilaLio.Scheduling.Jobs;
+using DraviRaEFModel;
+using ImportExportLib;
+using ImportExportLib.Edookit;
+using static ImportExportLib.Import;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace brironex.Scheduling
+{
+    class EdookitDownloadPeopleJobImp : EdookitDownloadPeopleJob
+    {
+        public override (bool, string) DoJob()
+        {
+            EdookitSetting edookitctx = new DraviraDbContext().EdookitSettings.SingleOrDefault();
+            if (edookitctx == null || !edookitctx.ConnectionFilled())
+                return (false, "Edookit nastavení nejsou vyplněné");
+
+            var trydy = EdookitImport.ImportTrid(edookitctx);
+            trydy.Wait();
+            var trydycache = trydy.Result.ToDictionary(t => t.PkTrida, t => t.Zkratka);
+
+            var zaci = EdookitImport.ImportZaku(edookitctx, trydycache);
+            var pracovnici = EdookitImport.ImportPracovniku(edookitctx);
+            Task.WaitAll(zaci, pracovnici);
+            var (iZaci, iZakiProblems) = zaci.Result;
+            var (iPracovnici, iPracovnikyProblems) = pracovnici.Result;
+
+            var log = Import.ImportPeople(iZaci.Where(z => z.AktivniEvidence).Cast<IPerson>().Concat(iPracovnici.Where(p => p.AktivniEvidence)), new ImportOptions { ImportChip = edookitctx.DoImportKeys }, personsidsetid: edookitctx.persidsetid, obligatoryButEmptyGroup: edookitctx.ObligatoryButEmptyPersonGroup?.persongroupid);
+
+            return (true, string.Join(Environment.NewLine, iZakiProblems.Concat(iPracovnikyProblems)) + Environment.NewLine + log.Summary);
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using MilaLio.Scheduling.Jobs;
+using DraviRaEFModel;
+using ImportExportLib.Edookit;
+using System.Linq;
+
+namespace brironex.Scheduling
+{
+    class EdookitExportAuthenticationsJobImp : EdookitExportAuthenticationsJob
+    {
+        public override (bool, string) DoJob()
+        {
+            EdookitSetting edookitctx = new DraviraDbContext().EdookitSettings.SingleOrDefault();
+            if (edookitctx == null || !edookitctx.ConnectionFilled())
+                return (false, "Edookit nastavení nejsou vyplněné");
+            var exportTask = EdookitExport.ExportPruchodu(edookitctx, null);
+            exportTask.Wait();
+            var authenticationexport = exportTask.Result;
+            return (true, $"Exportováno {authenticationexport?.authentications.Count ?? 0} průchodů");
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace MilaLio.Utils
+{
+	/// <summary>
+	/// Concrete STATUSBYTE of message
+	/// </summary>
+	public enum MessageState
+	{
+		/// <summary>
+		/// OK is 0. The other values name the length or digest check that failed.
+		/// </summary>
+		OK,
+		SerialWrongLength,
+		DigestWrongLength,
+		PayLoadWrongLength,
+		DigestIncorrect
+	}
+}

@@ -1,0 +1,8 @@
+namespace Installer.ViewModel
+{
+    interface IInstalationComponent
+    {
+        bool ShouldInstall { get; }
+        bool Install { get; }       
+    }
+}
