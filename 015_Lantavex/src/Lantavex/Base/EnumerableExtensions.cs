@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lantavex.Base
+{
+    public static class EnumerableExtensions
+    {
+        /// <summary>
+        /// The only element, or null when there is none or more than one.
+        /// </summary>
+        public static T? SingleOrNull<T>(this IEnumerable<T> source) where T : struct
+        {
+            var two = source.Take(2).ToList();
+            return two.Count == 1 ? two[0] : (T?)null;
+        }
+
+        public static T DefaultIfNotSingle<T>(this IEnumerable<T> source)
+        {
+            var two = source.Take(2).ToList();
+            return two.Count == 1 ? two[0] : default;
+        }
+
+        public static IEnumerable<int?> MakeNullable(this IEnumerable<int> source)
+        {
+            return source.Select(i => (int?)i);
+        }
+
+        public static DefaultingDictionary<K, V> ToDefaultingDictionary<S, K, V>(this IEnumerable<S> source, Func<S, K> keySelector, Func<S, V> valueSelector, V defaultValue)
+        {
+            var result = new DefaultingDictionary<K, V>(defaultValue);
+            foreach (var s in source)
+                result.Add(keySelector(s), valueSelector(s));
+            return result;
+        }
+
+        public static TimeSpan Sum<T>(this IEnumerable<T> source, Func<T, TimeSpan> selector)
+        {
+            return source.Aggregate(TimeSpan.Zero, (sum, s) => sum + selector(s));
+        }
+
+        public static bool NotNullDefault(this bool? value)
+        {
+            return value ?? false;
+        }
+
+        public static int NotNullFK(this int? value)
+        {
+            return value ?? throw new InvalidOperationException("Foreign key is null");
+        }
+
+        public static int NotNullFK(this int value)
+        {
+            return value;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Lantavex.Entity
+{
+    public interface IDBContextWithEntityNotifications
+    {
+        TransactionForNotifications BeginTransaction();
+    }
+}

@@ -1,0 +1,8 @@
+using Lantavex.Base;
+
+namespace Lantavex.Entity
+{
+    public interface IKeyEquatable<T> : IComparableByKey<T>
+    {
+    }
+}
