@@ -41,7 +41,7 @@ namespace csbehereupd
         {
             if (!Directory.Exists(WEB_ARCHIVE_PATH))
             {
-                throw new InvalidOperationException("Client binaries not found");
+                throw new InvalidOperationException("Web binaries not found");
             }
             return CopyDirectory(WEB_ARCHIVE_PATH, path, log);
         }
