@@ -41,9 +41,9 @@ namespace BakalariAddin
 
         public static Dictionary<MissingCourseHandlingStrategy, string> MissingCourseHandlingStrategies { get; } = new Dictionary<MissingCourseHandlingStrategy, string>()
         {
-            { ImportExportLib.Import.MissingCourseHandlingStrategy.AbortImport, "Přerušit import" },
-            { ImportExportLib.Import.MissingCourseHandlingStrategy.CreateClassesFromDescription, "Založit třídu" },
-            { ImportExportLib.Import.MissingCourseHandlingStrategy.SkipRecord, "Přeskočit záznam" }
+            { ImportExportLib.Import.MissingCourseHandlingStrategy.Stop, "Přerušit import" },
+            { ImportExportLib.Import.MissingCourseHandlingStrategy.Create, "Založit třídu" },
+            { ImportExportLib.Import.MissingCourseHandlingStrategy.Skip, "Přeskočit záznam" }
 
         };
 

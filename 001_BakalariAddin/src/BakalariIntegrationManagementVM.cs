@@ -65,7 +65,7 @@ namespace BakalariAddin
             var bs = base.CreateAndRegisterNew(dbctx);
             bs.name = "Bakaláři";
             bs.DaysToExport = 1;
-            bs.ChipImportFormat = ChipImportFormat.Mivezo_Em;
+            bs.ChipImportFormat = ChipImportFormat.FlipFull;
             bs.DoImportKeys = true;
             bs.FieldWithChip = "MIVEZO_KARTA";
             bs.ExportIdsInclusiveFirstChar = false;
@@ -247,7 +247,7 @@ namespace BakalariAddin
                 this.CurrentItem.persidsetid,
                 this.CurrentItem.AmbiguousTeam?.teamid,
                 this.CurrentItem.ObligatoryButEmptyPersonGroup?.persongroupid,
-                MissingCourseHandlingStrategy.CreateClassesFromDescription,
+                MissingCourseHandlingStrategy.Create,
                 true);
 
             //-let user know
@@ -283,9 +283,9 @@ namespace BakalariAddin
 
         public static KeyValueList<ChipImportFormat, string> ChipImportFormats { get; } = new KeyValueList<ChipImportFormat, string>()
         {
-            { ChipImportFormat.Mivezo_Em, "MIVEZO EM"},
-            { ChipImportFormat.Mivezo_General, "MIVEZO obecný"},
-            { ChipImportFormat.Hex_Mifare, "Hex Mifare"}
+            { ChipImportFormat.FlipFull, "MIVEZO EM"},
+            { ChipImportFormat.Full, "MIVEZO obecný"},
+            { ChipImportFormat.Mifare, "Hex Mifare"}
         };
     }
 }

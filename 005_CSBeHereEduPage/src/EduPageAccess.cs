@@ -9,18 +9,25 @@ using System.Xml.Linq;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using System.Configuration;
 
 namespace CSBeHereEduPage
 {
     public class EduPageAccess
     {
         /// <summary>
+        /// The API address, from appSetting EduPageUrl in which {0} stands for edupage_name.
+        /// </summary>
+        private static string ApiUrl(EduPageSetting edupagectx) =>
+            string.Format(ConfigurationManager.AppSettings["EduPageUrl"] ?? "https://{0}.edupage.org/eduapi", edupagectx.edupage_name);
+
+        /// <summary>
         /// Blocking on Result from a job thread; a non-XML or error reply makes Deserialize throw.
         /// </summary>
         public async static Task<basedata> ReadBaseData(EduPageSetting edupagectx)
         {
             using (HttpClient cl = new HttpClient())
-            using (var resp = await cl.GetAsync($"https://{edupagectx.edupage_name}.edupage.org/eduapi?apikey={edupagectx.apikey}&cmd=getbasedata"))
+            using (var resp = await cl.GetAsync($"{ApiUrl(edupagectx)}?apikey={edupagectx.apikey}&cmd=getbasedata"))
             using (var t = await resp.Content.ReadAsStreamAsync())
             {
                 var ser = new XmlSerializer(typeof(basedata));
@@ -37,8 +44,8 @@ namespace CSBeHereEduPage
             beeps beeps = new beeps { items = auths.Select(a => new beep { 
                 time = a.Time.ToString("yyyy-MM-dd HH:mm:ss"), 
                 device = $"LANTAVEX." + a.AuthentDeviceID.GetValueOrDefault().ToString(),
-                studentid = (a.PersonID.StartsWith(edupagectx.StudentPrefix) ? a.PersonID.Substring(1) : null),
-                teacherid = (a.PersonID.StartsWith(edupagectx.TeacherPrefix) ? a.PersonID.Substring(1) : null),
+                studentid = (a.PersonID.StartsWith(edupagectx.StudentPrefix) ? a.PersonID.Substring(edupagectx.StudentPrefix.Length) : null),
+                teacherid = (a.PersonID.StartsWith(edupagectx.TeacherPrefix) ? a.PersonID.Substring(edupagectx.TeacherPrefix.Length) : null),
                 type = a.IsEntry ? "entrance" : "exit"
             }).ToArray() };
             StringWriter sw = new StringWriter();
@@ -53,7 +60,7 @@ namespace CSBeHereEduPage
             });
             string x;
             using (HttpClient cl = new HttpClient())
-            using (var resp = await cl.PostAsync($"https://{edupagectx.edupage_name}.edupage.org/eduapi?apikey={edupagectx.apikey}&cmd=postbeeps", content))
+            using (var resp = await cl.PostAsync($"{ApiUrl(edupagectx)}?apikey={edupagectx.apikey}&cmd=postbeeps", content))
             {
                 x = await resp.Content.ReadAsStringAsync();
             }

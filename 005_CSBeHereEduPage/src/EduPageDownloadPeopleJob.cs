@@ -12,7 +12,7 @@ namespace CSBeHereEduPage
 {
     public class EduPageDownloadPeopleJob : ATypedBase
     {
-        public override (bool OK, string Result) DoJob()
+        public override (bool, string) DoJob()
         {
             // At most one settings row is expected; SingleOrDefault throws if there are more.
             var edupagectx = new CsbehereDbContext().EduPageSettings.SingleOrDefault();
@@ -36,7 +36,7 @@ namespace CSBeHereEduPage
                 {
                     ImportChip = edupagectx.DoImportKeys,
                 }, edupagectx.persidsetid, null,
-                edupagectx.ObligatoryButEmptyPersonGroup?.persongroupid, MissingCourseHandlingStrategy.TryClosestDate);
+                edupagectx.ObligatoryButEmptyPersonGroup?.persongroupid, MissingCourseHandlingStrategy.Create, false);
             // Card warnings precede the import summary, one per line; with none the summary stands
             // alone.
             return (true, (warnings.Any() ? string.Join(Environment.NewLine, warnings) + Environment.NewLine : "") + res.Summary);

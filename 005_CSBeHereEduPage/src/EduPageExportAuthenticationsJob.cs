@@ -10,7 +10,7 @@ namespace CSBeHereEduPage
 {
     public class EduPageExportAuthenticationsJob : ATypedBase
     {
-        public override (bool OK, string Result) DoJob()
+        public override (bool, string) DoJob()
         {
             var edupagectx = new CsbehereDbContext().EduPageSettings.SingleOrDefault();
             if (edupagectx == null)

@@ -1,6 +1,7 @@
 namespace CSBeHereEFModel
 {
     using System;
+    using System.Collections.Generic;
     using System.Data.Entity;
     using System.Data.Entity.Infrastructure;
     using System.Data.Entity.Core.Objects;
@@ -388,5 +389,260 @@ namespace CSBeHereEFModel
             controllers.Where(
                 c => person_allroles.Any(r => r.personid == personid && r.role.rolecontrollers.Any(rc => rc.canOpenDoor && rc.controllerid == c.controllerid))
             );
+
+        /// <summary>
+        /// Roles of a set together give access to devices: by areas (Level2: the device leads into an
+        /// area of the role, or out of all areas under its no-area rule) or by devices (Level3).
+        /// Each device comes with the roles that give it.
+        /// </summary>
+        public IEnumerable<IGrouping<authentdevice, role>> GetAccessibleDevices(int[] roleids)
+        {
+            var rolelist = roles.Where(r => roleids.Contains(r.roleid)).Include(r => r.roleareas).Include(r => r.roledevices).Include(r => r.rolenoarea).ToList();
+            var devices = authentdevices.ToList();
+            return rolelist.SelectMany(r => devices.Where(d => RoleGivesAccess(r, d)), (r, d) => new { r, d })
+                .GroupBy(rd => rd.d, rd => rd.r);
+        }
+
+        private static bool RoleGivesAccess(role r, authentdevice d)
+        {
+            switch (r.accesscontroltype)
+            {
+                case AccessControlLevel.Level2:
+                    return d.toareaid == null
+                        ? r.rolenoarea != null && r.rolenoarea.accesstype != NoAreaAccessType.NoAccess
+                        : r.roleareas.Any(ra => ra.areaid == d.toareaid && ra.accesstype != AreaAccessType.AreaNoAccess);
+                case AccessControlLevel.Level3:
+                    return r.roledevices.Any(rd => rd.authentdeviceid == d.authentdeviceid && rd.accesstype != DeviceAccessType.DeviceNoAccess);
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Controllers whose doors roles of the set may open remotely, each with those roles.
+        /// </summary>
+        public IEnumerable<controllerandroles> AllowedControllersForRoles(int[] roleids) =>
+            rolecontrollers.Where(rc => rc.canOpenDoor && roleids.Contains(rc.roleid))
+                .GroupBy(rc => rc.controllerid)
+                .Select(g => new controllerandroles { controller = g.Select(rc => rc.controller).FirstOrDefault(), roles = g.Select(rc => rc.role) })
+                .ToList();
+
+        public class controllerandroles
+        {
+            public controller controller { get; set; }
+            public IEnumerable<role> roles { get; set; }
+        }
+
+        /// <summary>
+        /// People the person may see; without a person (the system itself) everybody.
+        /// </summary>
+        public IQueryable<person> GetVisiblePersons(int? loggedpersonid) =>
+            loggedpersonid == null ? persons : persons.Where(p => visiblepersons.Any(vp => vp.masterpersonid == loggedpersonid && vp.relatedpersonid == p.personid));
+
+        /// <summary>
+        /// States of the people the person may see.
+        /// </summary>
+        public IQueryable<personstate> GetVisiblePeople(int? loggedpersonid) =>
+            loggedpersonid == null ? personstates : personstates.Where(ps => visiblepersons.Any(vp => vp.masterpersonid == loggedpersonid && vp.relatedpersonid == ps.personid));
+
+        /// <summary>
+        /// Visible people now in some area.
+        /// </summary>
+        public IEnumerable<personstate> GetPresentPeople(int? loggedpersonid) => GetVisiblePeople(loggedpersonid).Where(ps => ps.toareaid != null).ToList();
+
+        public IEnumerable<personstate> GetAbsentPeople(int? loggedpersonid) => GetVisiblePeople(loggedpersonid).Where(ps => ps.toareaid == null).ToList();
+
+        /// <summary>
+        /// The person may change the pass presences of personid; without a person (the system
+        /// itself) always.
+        /// </summary>
+        public bool CanPersonChangePassPresenceOfOtherPerson(int? loggedpersonid, int personid) =>
+            loggedpersonid == null || visiblepersons.Any(vp => vp.masterpersonid == loggedpersonid && vp.relatedpersonid == personid && vp.canchangepasspresence);
+
+        /// <summary>
+        /// As CanPersonChangePassPresenceOfOtherPerson, for all of personids at once.
+        /// </summary>
+        public static bool CanPersonChangePassPresenceOfOtherPersons_Static(int? loggedpersonid, IEnumerable<int> personids)
+        {
+            if (loggedpersonid == null)
+                return true;
+            var ids = personids.Distinct().ToList();
+            using (var ctx = new CsbehereDbContext())
+                return ctx.visiblepersons.Count(vp => vp.masterpersonid == loggedpersonid && vp.canchangepasspresence && ids.Contains(vp.relatedpersonid)) == ids.Count;
+        }
+
+        /// <summary>
+        /// The people whose pass presences the person may change, as relatedpersonid.
+        /// </summary>
+        public IQueryable<visibleperson> GetPersonsWithChangablePassPresence(int loggedpersonid) =>
+            visiblepersons.Where(vp => vp.masterpersonid == loggedpersonid && vp.canchangepasspresence);
+
+        /// <summary>
+        /// The people whose vacations (block presences) the person may change.
+        /// </summary>
+        public IEnumerable<int> GetPersonIdsWithChangableBlockPresence(int loggedpersonid) =>
+            visiblepersons.Where(vp => vp.masterpersonid == loggedpersonid && vp.canchangevacations).Select(vp => vp.relatedpersonid).ToList();
+
+        /// <summary>
+        /// Authorizes the work time changes and vacations with one new presence authorization of
+        /// authorizedby, in the database, after checking that none of them is authorized yet and that
+        /// authorizedby may change the passes or vacations of their people. Entities of them that
+        /// the context tracks must be reloaded to see it.
+        /// </summary>
+        public void TestAndAuthorizePresences(int[] wtcids, int[] vacids, int? authorizedby)
+        {
+            var wtcs = worktimechanges.AsNoTracking().Where(w => wtcids.Contains(w.worktimechangeid)).Select(w => new { w.worktimechangeid, w.personid, w.presauthid }).ToList();
+            var vacs = vacations.AsNoTracking().Where(v => vacids.Contains(v.vacationid)).Select(v => new { v.vacationid, v.personduty.personid, v.presauthid }).ToList();
+            if (wtcs.Count != wtcids.Distinct().Count() || vacs.Count != vacids.Distinct().Count())
+                throw new InvalidOperationException("Některé z autorizovaných záznamů již neexistují.");
+            if (wtcs.Any(w => w.presauthid != null) || vacs.Any(v => v.presauthid != null))
+                throw new InvalidOperationException("Některé z autorizovaných záznamů již byly autorizovány.");
+            if (authorizedby != null)
+            {
+                var passpeople = new HashSet<int>(GetPersonsWithChangablePassPresence(authorizedby.Value).Select(vp => vp.relatedpersonid));
+                var vacpeople = new HashSet<int>(GetPersonIdsWithChangableBlockPresence(authorizedby.Value));
+                if (wtcs.Any(w => w.personid == null || !passpeople.Contains(w.personid.Value)) || vacs.Any(v => !vacpeople.Contains(v.personid)))
+                    throw new InvalidOperationException("Nemáte právo autorizovat všechny vybrané záznamy.");
+            }
+            if (!wtcs.Any() && !vacs.Any())
+                return;
+
+            var owntransaction = Database.CurrentTransaction == null ? Database.BeginTransaction() : null;
+            try
+            {
+                var presauthid = new ObjectParameter("presauthid", typeof(int));
+                authorizepresence(authorizedby, presauthid);
+                foreach (var w in wtcs)
+                    Database.ExecuteSqlCommand("update worktimechanges set presauthid = @p0 where worktimechangeid = @p1", presauthid.Value, w.worktimechangeid);
+                foreach (var v in vacs)
+                    Database.ExecuteSqlCommand("update vacations set presauthid = @p0 where vacationid = @p1", presauthid.Value, v.vacationid);
+                owntransaction?.Commit();
+            }
+            finally
+            {
+                owntransaction?.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// Deletes the person's last work time change; returns its id, or null when he has none.
+        /// </summary>
+        public int? deletelastworktimechange(int personid)
+        {
+            var worktimechangeid = new ObjectParameter("worktimechangeid", typeof(int));
+            deletelastworktimechange(personid, worktimechangeid);
+            return IntFromParam(worktimechangeid);
+        }
+
+        /// <summary>
+        /// Removes the vacation; the next save tells the database that byperson removed it.
+        /// </summary>
+        public void RemoveVacation(vacation vac, int? byperson)
+        {
+            LoggedPersonId = byperson;
+            LoggedPersonValid = true;
+            vacations.Remove(vac);
+        }
+
+        /// <summary>
+        /// Saves without validating the entities, unless the vacations of some person whose vacations
+        /// changed would overlap; then nothing is saved and false is returned.
+        /// </summary>
+        public bool SaveChangesWithoutValidationAndWithVacationOverlapCheck()
+        {
+            var changedpersons = ChangeTracker.Entries<vacation>()
+                .Where(e => e.State == EntityState.Added || e.State == EntityState.Modified)
+                .Select(e => e.Entity.personduty?.person)
+                .Where(p => p != null).Distinct().ToList();
+            if (changedpersons.Any(p => p.VacationsOverlap(this)))
+                return false;
+
+            var validate = Configuration.ValidateOnSaveEnabled;
+            Configuration.ValidateOnSaveEnabled = false;
+            try
+            {
+                SaveChanges();
+            }
+            finally
+            {
+                Configuration.ValidateOnSaveEnabled = validate;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// For every pair whose sourceid a person has in the source numbering set, gives that person
+        /// destid in the destination set, unless he or another person already has an id there.
+        /// Saves at once.
+        /// </summary>
+        public void FillOneExternalIdByOtherExternalId(int sourcepersidsetid, int destpersidsetid, IEnumerable<t_extidpair> pairs)
+        {
+            var sources = persids.Where(pid => pid.persidsetid == sourcepersidsetid).ToList()
+                .GroupBy(pid => pid.persid1).ToDictionary(g => g.Key, g => g.First().personid);
+            var dests = persids.Where(pid => pid.persidsetid == destpersidsetid).ToList();
+            var havingdest = new HashSet<int>(dests.Select(pid => pid.personid));
+            var useddest = new HashSet<string>(dests.Select(pid => pid.persid1));
+            foreach (var pair in pairs)
+            {
+                if (sources.TryGetValue(pair.sourceid, out var personid) && !havingdest.Contains(personid) && !useddest.Contains(pair.destid))
+                {
+                    persids.Add(new persid { persidsetid = destpersidsetid, personid = personid, persid1 = pair.destid, ismain = true });
+                    havingdest.Add(personid);
+                    useddest.Add(pair.destid);
+                }
+            }
+            SaveChanges();
+        }
+
+        public class t_extidpair
+        {
+            public string sourceid { get; set; }
+            public string destid { get; set; }
+        }
+
+        /// <summary>
+        /// The code a MIVEZO reader gives for a Mifare chip: the last four bytes of its UID as stored
+        /// (the UID bytes reversed), for a UID of 4 or 7 bytes.
+        /// </summary>
+        public static IEnumerable<byte> GetMIVEZOCodeFromMifare(byte[] uid)
+        {
+            if (uid.Length != 4 && uid.Length != 7)
+                throw new ArgumentException("UID čipu Mifare musí mít 4 nebo 7 bajtů, má " + uid.Length + ".", nameof(uid));
+            return uid.Skip(uid.Length - 4);
+        }
+
+        /// <summary>
+        /// A transaction of this context, committed by the caller and otherwise rolled back on
+        /// dispose.
+        /// </summary>
+        public TransactionForNotifications BeginTransaction()
+        {
+            return _currentTransaction = new TransactionForNotifications(Database.BeginTransaction());
+        }
+
+        /// <summary>
+        /// Tells the database who makes the changes before saving them (the person named by
+        /// RemoveVacation, else unknown), so its triggers can record it. The connection is kept open
+        /// over the save so that the session keeps that information.
+        /// </summary>
+        public override int SaveChanges()
+        {
+            var opened = Database.Connection.State != System.Data.ConnectionState.Open;
+            if (opened)
+                Database.Connection.Open();
+            try
+            {
+                if (LoggedPersonValid)
+                    setupcontext_person(LoggedPersonId);
+                else
+                    setupcontext_unknown();
+                return base.SaveChanges();
+            }
+            finally
+            {
+                if (opened)
+                    Database.Connection.Close();
+            }
+        }
     }
 }

@@ -20,6 +20,46 @@ namespace CSBeHereEFModel
 		}
 	}
 
+	public static class PresenceModeExt
+	{
+		/// <summary>
+		/// The time counts as worked: work, substitutes (doctor...) and vacation.
+		/// </summary>
+		public static bool ToBeIncluded(this PresenceMode pm)
+		{
+			return pm == PresenceMode.PresenceMode || pm == PresenceMode.Normal || pm == PresenceMode.Level1active || pm == PresenceMode.Substitute || pm == PresenceMode.Vacation;
+		}
+
+		/// <summary>
+		/// The time counts as worked or is at least recorded (sickness...).
+		/// </summary>
+		public static bool ToBeProcessed(this PresenceMode pm)
+		{
+			return pm.ToBeIncluded() || pm == PresenceMode.Registered;
+		}
+
+		public static bool ReportDays(this PresenceMode pm)
+		{
+			return pm == PresenceMode.Vacation;
+		}
+
+		/// <summary>
+		/// The activity gets a column of its own in the month overviews.
+		/// </summary>
+		public static bool ReportIndividually(this PresenceMode pm)
+		{
+			return pm == PresenceMode.Substitute || pm == PresenceMode.Vacation || pm == PresenceMode.Registered;
+		}
+
+		/// <summary>
+		/// Its column is shown even in a month nobody used the activity.
+		/// </summary>
+		public static bool IsAlways(this PresenceMode pm)
+		{
+			return pm == PresenceMode.Vacation;
+		}
+	}
+
 	/// <summary>
 	/// Shared metadata for named entities. The display label is "Název", and name must not be null,
 	/// though an empty string is accepted.

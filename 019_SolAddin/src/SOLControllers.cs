@@ -78,7 +78,7 @@ namespace SolAddin
             item.ImportChip = true;
             item.ImportPresenceOnly = true;
             item.DaysToExport = 1;
-            item.ChipImportFormat = ChipImportFormat.MivezoEM;
+            item.ChipImportFormat = ChipImportFormat.FlipFull;
             return item;
         }
     }
@@ -316,8 +316,8 @@ namespace SolAddin
         static SolImportPeopleVM()
         {
             ChipImportFormats = new KeyValueList<ChipImportFormat, string>();
-            ChipImportFormats.Add(ChipImportFormat.MivezoEM, "MIVEZO EM");
-            ChipImportFormats.Add(ChipImportFormat.MivezoGeneric, "MIVEZO obecný");
+            ChipImportFormats.Add(ChipImportFormat.FlipFull, "MIVEZO EM");
+            ChipImportFormats.Add(ChipImportFormat.Full, "MIVEZO obecný");
         }
     }
     #endregion

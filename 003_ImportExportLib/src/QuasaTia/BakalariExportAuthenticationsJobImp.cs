@@ -1,5 +1,5 @@
 using MilaLio.Scheduling.Jobs;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using ImportExportLib;
 using ImportExportLib.Bakalari;
 using System;
@@ -11,7 +11,7 @@ namespace QuasaTia
     {
         public override (bool, string) DoJob(int? bakalarisettingid)
         {
-            using (var ctx = new DraviraDbContext())
+            using (var ctx = new CsbehereDbContext())
             {
                 BakalariSetting bakalarictx;
                 if (bakalarisettingid != null)

@@ -414,7 +414,7 @@ namespace ImportExportLib
                     var warning = warnings.First();
                     if (Options.ImportCourse == true)
                     {
-                        if (System.Windows.MessageBox.Show("Některé záznamy v importních datech nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?", "Pole třída je povinné", System.Windows.MessageBoxButton.OKCancel) != System.Windows.MessageBoxResult.OK)
+                        if (!AskSkipRecords("Některé záznamy v importních datech nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?"))
                         {
                             l.AddMessage("Import ukončen: " + warning.Item1.FirstName + " " + warning.Item1.LastName + " (" + warning.Item1.ID + ") - chybí třída!");
                             return l;
@@ -422,7 +422,7 @@ namespace ImportExportLib
                     }
                     else //else pokud nemazeme tridy, tak to znamena, ze u existujicich zaznamu v DB chybi informace o tride
                     {
-                        if (System.Windows.MessageBox.Show("Některé záznamy v databázi nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?", "Pole třída je povinné", System.Windows.MessageBoxButton.OKCancel) != System.Windows.MessageBoxResult.OK)
+                        if (!AskSkipRecords("Některé záznamy v databázi nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?"))
                         {
                             l.AddMessage("Import ukončen: " + warning.Item1.FirstName + " " + warning.Item1.LastName + " (" + warning.Item1.ID + ") - chybí třída!");
                             return l;
@@ -442,6 +442,10 @@ namespace ImportExportLib
                             for (var i = 0; i < kvkv.Item2.Keys.Length; i++)
                             {
                                 var currk = kvkv.Item2.Keys[i];
+                                if (currk.bytes == null)
+                                {
+                                    continue;
+                                }
                                 byte[] kb;
 
                                 switch (currk.keytechid)
@@ -897,7 +901,7 @@ namespace ImportExportLib
                     var warning = warnings.First();
                     if (Options.ImportCourse == true)
                     {
-                        if (System.Windows.MessageBox.Show("Některé záznamy v importních datech nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?", "Pole třída je povinné", System.Windows.MessageBoxButton.OKCancel) != System.Windows.MessageBoxResult.OK)
+                        if (!AskSkipRecords("Některé záznamy v importních datech nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?"))
                         {
                             l.AddMessage("Import ukončen: " + warning.Item1.FirstName + " " + warning.Item1.LastName + " (" + warning.Item1.ID + ") - chybí třída!");
                             return l;
@@ -905,7 +909,7 @@ namespace ImportExportLib
                     }
                     else //else pokud nemazeme tridu, tak to znamena, ze u existujicich zaznamu v DB chybi informace o tride
                     {
-                        if (System.Windows.MessageBox.Show("Některé záznamy v databázi nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?", "Pole třída je povinné", System.Windows.MessageBoxButton.OKCancel) != System.Windows.MessageBoxResult.OK)
+                        if (!AskSkipRecords("Některé záznamy v databázi nemají vyplněnou třídu, přestože je třída povinná pro vybranou kategorii '" + warning.Item2.name + "'. Přeskočit tyto záznamy?"))
                         {
                             l.AddMessage("Import ukončen: " + warning.Item1.FirstName + " " + warning.Item1.LastName + " (" + warning.Item1.ID + ") - chybí třída!");
                             return l;
@@ -1096,6 +1100,15 @@ namespace ImportExportLib
                 context.SaveChanges();
             }
             return l;
+        }
+
+        /// <summary>
+        /// The WPF question sits in a method of its own, so that a non-interactive import (server,
+        /// web) never compiles a method that names WPF types.
+        /// </summary>
+        private static bool AskSkipRecords(string text)
+        {
+            return System.Windows.MessageBox.Show(text, "Pole třída je povinné", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK;
         }
 
         private static bool ImportedPeopleEquals(IPerson p1, IPerson p2)

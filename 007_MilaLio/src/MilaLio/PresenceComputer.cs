@@ -9,6 +9,7 @@ using Csbehere.Utils;
 using MilaLio.Utils;
 using MilaLio.Data;
 using Z.EntityFramework.Plus;
+using Lantavex.Base;
 
 
 namespace MilaLio
@@ -35,7 +36,7 @@ namespace MilaLio
         public readonly ILookup<int,computepersonshifts_Result> personshifts;
         
 
-        public PresenceComputer(CsbehereDbContext dbctx,DateTime startdate,DateTime enddateplus1,int[] personids,bool evaluateauthorizations=true)
+        public PresenceComputer(CsbehereDbContext dbctx,DateTime startdate,DateTime enddateplus1,int[] personids = null,bool evaluateauthorizations=true)
         {
             this.startdate = startdate;
             this.enddateplus1 = enddateplus1;

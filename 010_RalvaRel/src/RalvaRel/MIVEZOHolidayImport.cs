@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.Entity;
 using System.Linq;
 using System.Xml;
@@ -12,14 +13,19 @@ namespace RalvaRel
 {
     public static class MIVEZOHolidayImport
     {
+        /// <summary>
+        /// The folder of the feed files, from appSetting MIVEZOHolidayUrl.
+        /// </summary>
+        private static string FeedUrl => ConfigurationManager.AppSettings["MIVEZOHolidayUrl"] ?? "http://www.visplzen.cz/stravne/svatky/";
+
         public static string ImportCZ()
         {
-            return InternalImport("http://www.visplzen.cz/stravne/svatky/Svatky_CZ.xml", "http://www.visplzen.cz/stravne/svatky/SvatkyOkresy_CZ.xml");
+            return InternalImport(FeedUrl + "Svatky_CZ.xml", FeedUrl + "SvatkyOkresy_CZ.xml");
         }
 
         public static string ImportSK()
         {
-            return InternalImport("http://www.visplzen.cz/stravne/svatky/Svatky_SK.xml", "http://www.visplzen.cz/stravne/svatky/SvatkyOkresy_SK.xml");
+            return InternalImport(FeedUrl + "Svatky_SK.xml", FeedUrl + "SvatkyOkresy_SK.xml");
         }
 
         private static string InternalImport(string svatkyurl, string svatkyokresyurl)
@@ -111,14 +117,14 @@ namespace RalvaRel
     }
     public class MIVEZOHolidayImportJob : ATypedBase
     {
-        public override (bool ok, string message) DoJob()
+        public override (bool, string) DoJob()
         {
             return (true, MIVEZOHolidayImport.ImportCZ());
         }
     }
     public class MIVEZOHolidayImportJobSK : ATypedBase
     {
-        public override (bool ok, string message) DoJob()
+        public override (bool, string) DoJob()
         {
             return (true, MIVEZOHolidayImport.ImportSK());
         }

@@ -38,7 +38,7 @@ namespace CSBeHereWEB.Controllers
             using (var dbc = new CsbehereDbContext())
             {
                 var devs = dbc.authentdevices
-                    .Where(d => d.devicetechid == (int) AuthDeviceType.SWDevice)
+                    .Where(d => d.devicetechid == DeviceTechId.SW)
                     .ToList();
 
                 ViewBag.devices = devs;

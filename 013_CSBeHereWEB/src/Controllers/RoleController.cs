@@ -82,7 +82,7 @@ namespace CSBeHereWEB.Controllers
             {
                 // A no-area rule adds "+ mimo" even when the area count is 0, for example "oblasti
                 // (0 + mimo)".
-                if (role.rolenoarea != null && role.rolenoarea.accesstype != NoAreaAccessType.None)
+                if (role.rolenoarea != null && role.rolenoarea.accesstype != NoAreaAccessType.NoAccess)
                     notEmptyInfoSegments.Add(string.Format("oblasti ({0} + mimo)", role.roleareas.Count));
                 else if (role.roleareas.Any())
                     notEmptyInfoSegments.Add(string.Format("oblasti ({0})", role.roleareas.Count));

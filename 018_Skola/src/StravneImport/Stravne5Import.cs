@@ -241,8 +241,8 @@ namespace Skola.StravneImport
         static Stravne5ImportVM()
         {
             var v = new KeyValueList<ChipImportFormat, string>();
-            v.Add(ChipImportFormat.MIVEZO_EM, "MIVEZO EM");
-            v.Add(ChipImportFormat.MIVEZO_General, "MIVEZO obecný");
+            v.Add(ChipImportFormat.FlipFull, "MIVEZO EM");
+            v.Add(ChipImportFormat.Full, "MIVEZO obecný");
             ChipImportFormats = v;
         }
 

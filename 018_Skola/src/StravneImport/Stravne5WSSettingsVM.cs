@@ -47,8 +47,8 @@ namespace Skola.StravneImport {
 
 		public IEnumerable<team> AvailableTeams => dbctx.teams.OrderBy(t => t.name).ToList();
 		public static KeyValueList<ChipImportFormat, string> ChipImportFormats { get; } = new KeyValueList<ChipImportFormat, string>() {
-			{ ChipImportFormat.MIVEZO_EM, "MIVEZO EM" },
-			{ ChipImportFormat.MIVEZO_Standard, "MIVEZO obecný" }
+			{ ChipImportFormat.FlipFull, "MIVEZO EM" },
+			{ ChipImportFormat.Full, "MIVEZO obecný" }
 		};
 		public static NickFieldInfo[] NickFields { get; } = new[] {
 			new NickFieldInfo(null, "Neimportovat"),
@@ -158,7 +158,7 @@ namespace Skola.StravneImport {
 				persondatasetid: CurrentItem.persidsetid_evcislo.Value,
 				subsetassignmentfunc: null,
 				subsetExlusiveAssignmentFunc:null,
-				MissingCourseHandlingStrategy.CreateNewCourse,
+				MissingCourseHandlingStrategy.Create,
 				allowImportZeroEvCislo:true
 			);
 

@@ -265,7 +265,7 @@ namespace Csbehere.Modules.Dashboard
 			}
 			else
 			{
-				var ad = _dbctx.authentdevices.Where(ad=>ad.devicetechid==authenttechs.swbrowser).Include(ad=>ad.toarea).Future();
+				var ad = _dbctx.authentdevices.Where(ad=>ad.devicetechid==DeviceTechId.SW).Include(ad=>ad.toarea).Future();
 				CurrentItem = null;
 				CurrentPersonDay = null;
 				todaypresences = new List<combinedpresences>();

@@ -77,7 +77,7 @@ namespace Csbehere.Modules.ModuleAccesses
                             role = r,
                             modulename = CurrentItem.Name,
                             roleid = r.roleid,
-                            subitemaccesstype = SubItemAccessType.All
+                            subitemaccesstype = SubItemAccessType.FullAccess
                         }, dbctx.rolemoduleaccesses.Local));
                     }
 

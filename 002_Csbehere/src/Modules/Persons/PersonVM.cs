@@ -164,10 +164,10 @@ namespace Csbehere.Modules.Persons
 						}
 						switch(relationtype.Key)
 						{
-							case RelationType.CanViewRole: par.CanSeeRoles.Add(roleroles.masterrole); break;
-							case RelationType.CanEditRole: par.CanEditRoles.Add(roleroles.masterrole); break;
-							case RelationType.CanPassThroughMasterRole: par.CanChangePresenceRoles.Add(roleroles.masterrole); break;
-							case RelationType.CanSetVacationsInMasterRole: par.CanChangeVacationsRoles.Add(roleroles.masterrole); break;
+							case RelationType.roleroleCommand: par.CanSeeRoles.Add(roleroles.masterrole); break;
+							case RelationType.roleroleWrite: par.CanEditRoles.Add(roleroles.masterrole); break;
+							case RelationType.roleroleAuthenticationsEditing: par.CanChangePresenceRoles.Add(roleroles.masterrole); break;
+							case RelationType.roleroleVacationEditing: par.CanChangeVacationsRoles.Add(roleroles.masterrole); break;
 						}
 					}
 				}
@@ -694,7 +694,7 @@ namespace Csbehere.Modules.Persons
 			dbctx.rolenoareas.Future().ToList();
 			dbctx.Database.Log=_ => { };
 
-			CanAddPersonKeyManual=new System.Lazy<bool>(()=> !dbctx.csbehereglobals.Single().allowwiegand26.NotNullDefault());
+			CanAddPersonKeyManual=new System.Lazy<bool>(()=> !dbctx.csbehereglobals.Single().allowwiegand26);
 		}
 
 		protected override person TryGetItemForEdit(person a)

@@ -54,7 +54,7 @@ namespace Csbehere.Modules.WorkTimeRoundings
                 // for the automatic break.
                 return dbctx.activities
                     .OrderBy(a => a.normalordering)
-                    .Where(a => a.presencemode != ACTIVITY_PRESENCE_MODE.Work)
+                    .Where(a => a.presencemode != PresenceMode.Level1active)
                     .ToList();
             }
         }

@@ -8,7 +8,6 @@ using Csbehere.Dialogs;
 using CSBeHereEFPlus;
 using CSBeHereEFModel.FilterArgs;
 using System.Windows;
-using I = CSBeHereEFModel.interval;
 using WorkTimeRounding = CSBeHereEFModel.worktimerounding;
 using Csbehere.Utils;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using ImportExportLib.Bakalari.EntityTypes;
 using ImportExportLib.Bakalari.Messages;
 using Newtonsoft.Json;
@@ -115,7 +115,7 @@ namespace ImportExportLib.Bakalari
 
         public async Task<string> UploadPresence(IEnumerable<IAuthentication> authentications, int? initedByPersonID = null)
         {
-            using (var ctx = new DraviraDbContext())
+            using (var ctx = new CsbehereDbContext())
             {
                 var stringContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(new WritePresenceRequest
                 {

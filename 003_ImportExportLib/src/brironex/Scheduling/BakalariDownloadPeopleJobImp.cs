@@ -2,7 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using MilaLio.Scheduling.Jobs;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using ImportExportLib;
 using static ImportExportLib.Import;
 using Newtonsoft.Json;
@@ -22,7 +22,7 @@ namespace brironex.Scheduling
         public override (bool, string) DoJob(int? bakalarisettingid, int missingCourseHandlingStrategy)
         {
 
-            using (var ctx = new DraviraDbContext())
+            using (var ctx = new CsbehereDbContext())
             {
                 // With no id, Single() throws unless exactly one setting row exists.
                 BakalariSetting bctx;

@@ -1,4 +1,4 @@
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -11,7 +11,7 @@ namespace ImportExportLib.Edookit
     public static class EdookitExport
     {
         public static async Task<authenticationexport> ExportPruchodu(EdookitSetting edookitctx, int? initedByPersonID) {
-            using (var ctx = new DraviraDbContext()) {
+            using (var ctx = new CsbehereDbContext()) {
                 var auths = PresenceExport.QueryAuthentications(ctx, edookitctx.persidset.persidsetid, DateTime.Now.AddDays(-edookitctx.DaysToExport), DateTime.Now);
                 if(!auths.Any())
                     return null;

@@ -1,4 +1,4 @@
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using static ImportExportLib.Import;
 using System;
 using System.Collections.Generic;

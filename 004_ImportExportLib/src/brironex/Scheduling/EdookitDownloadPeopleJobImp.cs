@@ -1,6 +1,6 @@
 using System;
 using MilaLio.Scheduling.Jobs;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using ImportExportLib;
 using ImportExportLib.Edookit;
 using static ImportExportLib.Import;
@@ -13,7 +13,7 @@ namespace brironex.Scheduling
     {
         public override (bool, string) DoJob()
         {
-            EdookitSetting edookitctx = new DraviraDbContext().EdookitSettings.SingleOrDefault();
+            EdookitSetting edookitctx = new CsbehereDbContext().EdookitSettings.SingleOrDefault();
             if (edookitctx == null || !edookitctx.ConnectionFilled())
                 return (false, "Edookit nastavení nejsou vyplněné");
 
@@ -27,7 +27,7 @@ namespace brironex.Scheduling
             var (iZaci, iZakiProblems) = zaci.Result;
             var (iPracovnici, iPracovnikyProblems) = pracovnici.Result;
 
-            var log = Import.ImportPeople(iZaci.Where(z => z.AktivniEvidence).Cast<IPerson>().Concat(iPracovnici.Where(p => p.AktivniEvidence)), new ImportOptions { ImportChip = edookitctx.DoImportKeys }, personsidsetid: edookitctx.persidsetid, obligatoryButEmptyGroup: edookitctx.ObligatoryButEmptyPersonGroup?.persongroupid);
+            var log = Import.ImportPeople(iZaci.Where(z => z.AktivniEvidence).Cast<IPerson>().Concat(iPracovnici.Where(p => p.AktivniEvidence)), new ImportOptions { ImportChip = edookitctx.DoImportKeys }, edookitctx.persidsetid, null, edookitctx.ObligatoryButEmptyPersonGroup?.persongroupid, MissingCourseHandlingStrategy.Create, false);
 
             return (true, string.Join(Environment.NewLine, iZakiProblems.Concat(iPracovnikyProblems)) + Environment.NewLine + log.Summary);
         }

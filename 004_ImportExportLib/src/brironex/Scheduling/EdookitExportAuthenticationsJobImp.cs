@@ -1,5 +1,5 @@
 using MilaLio.Scheduling.Jobs;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using ImportExportLib.Edookit;
 using System.Linq;
 
@@ -9,7 +9,7 @@ namespace brironex.Scheduling
     {
         public override (bool, string) DoJob()
         {
-            EdookitSetting edookitctx = new DraviraDbContext().EdookitSettings.SingleOrDefault();
+            EdookitSetting edookitctx = new CsbehereDbContext().EdookitSettings.SingleOrDefault();
             if (edookitctx == null || !edookitctx.ConnectionFilled())
                 return (false, "Edookit nastavení nejsou vyplněné");
             var exportTask = EdookitExport.ExportPruchodu(edookitctx, null);

@@ -44,9 +44,9 @@ namespace MilaLio.Data
             // Total shows a single value when both sums match, otherwise "included / included plus
             // registered".
             if (TotalIncluded == TotalIncludedPlusRegistered)
-                Total = Converters.TimeSpanHMSConverterLib.ToString(TotalIncluded);
+                Total = Utils.Converters.TimeSpanHMSConverterLib.ToString(TotalIncluded);
             else
-                Total = Converters.TimeSpanHMSConverterLib.ToString(TotalIncluded) + " / " + Converters.TimeSpanHMSConverterLib.ToString(TotalIncludedPlusRegistered);
+                Total = Utils.Converters.TimeSpanHMSConverterLib.ToString(TotalIncluded) + " / " + Utils.Converters.TimeSpanHMSConverterLib.ToString(TotalIncludedPlusRegistered);
         }
     }
 
@@ -162,8 +162,9 @@ namespace MilaLio.Data
         {
 
             // Only the date part is used. Week choices run Monday to Sunday: for Wednesday the
-            // 10th (DayOfWeek 3) this week is the 8th to the 14th.
+            // 10th (day 3) this week is the 8th to the 14th; Sunday counts as day 7.
             var today = date ?? DateTime.Today;
+            var dayofweek = ((int)today.Date.DayOfWeek + 6) % 7 + 1;
             var q = new List<IntervalAndCaption>();
             q.Add(new IntervalAndCaption(all ?? Labels.Vse, null, null));
             q.Add(new IntervalAndCaption(
@@ -174,20 +175,20 @@ namespace MilaLio.Data
 
             q.Add(new IntervalAndCaption(
                 Labels.MinulyTyden,
-                today.Date.AddDays(-(int)today.Date.DayOfWeek + 1 - 7),
-                today.Date.AddDays(-(int)today.Date.DayOfWeek)
+                today.Date.AddDays(-dayofweek + 1 - 7),
+                today.Date.AddDays(-dayofweek)
                 ));
 
             q.Add(new IntervalAndCaption(
                 Labels.TentoTyden,
-                today.Date.AddDays(-(int)today.Date.DayOfWeek + 1),
-                today.Date.AddDays(-(int)today.Date.DayOfWeek + 7)
+                today.Date.AddDays(-dayofweek + 1),
+                today.Date.AddDays(-dayofweek + 7)
                 ));
 
             q.Add(new IntervalAndCaption(
                 Labels.DalsiTyden,
-                today.Date.AddDays(-(int)today.Date.DayOfWeek + 1 + 7),
-                today.Date.AddDays(-(int)today.Date.DayOfWeek + 14)
+                today.Date.AddDays(-dayofweek + 1 + 7),
+                today.Date.AddDays(-dayofweek + 14)
                 ));
 
             // Month and year choices end on their last day, with both ends given as dates.

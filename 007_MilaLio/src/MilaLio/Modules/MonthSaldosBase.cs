@@ -106,10 +106,7 @@ namespace MilaLio.Modules
                     personstatsN = personstatsN.OrderBy(ps => Tuple.Create(ps.person.lastname, ps.person.firstname));                        
                 }
                 Persons = personstatsN.ToList();
-                _peopleView = CollectionViewSource.GetDefaultView(Persons);
-                // The filter reads GetCheckedPeople on every evaluation, so changes to the checked
-                // set take effect when the view is refreshed, without recomputing.
-                _peopleView.Filter = obj => (GetCheckedPeople().Any(cp => cp.personid == ((personstat)obj).person.personid));
+                _peopleView = CreatePeopleView(Persons);
                 // Year-to-date balance runs from the first day of the selected year to the month's
                 // last day, capped at yesterday so today's unfinished day is left out; for a past
                 // month the cap never applies.
@@ -162,6 +159,19 @@ namespace MilaLio.Modules
             }
 
             RaisePropertyChanged("Persons");
+        }
+
+        /// <summary>
+        /// The WPF view sits in a method of its own, so Compute runs where WPF is missing (the web
+        /// overrides this).
+        /// </summary>
+        protected virtual ICollectionView CreatePeopleView(IEnumerable<personstat> persons)
+        {
+            var view = CollectionViewSource.GetDefaultView(persons);
+            // The filter reads GetCheckedPeople on every evaluation, so changes to the checked
+            // set take effect when the view is refreshed, without recomputing.
+            view.Filter = obj => (GetCheckedPeople().Any(cp => cp.personid == ((personstat)obj).person.personid));
+            return view;
         }
 
         protected int ReportingTypeToOrder(ReportingType rt)

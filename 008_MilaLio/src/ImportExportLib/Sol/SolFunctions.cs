@@ -307,7 +307,7 @@ namespace ImportExportLib.Sol
 								// has no class.
 								if (interactive && skipPeopleWithNoClass == null)
 								{
-									if (MessageBox.Show($"Některé záznamy nemají vyplněnou třídu přestože je třída povinná pro vybranou kategorii '{person.team.name}', přeskočit tyto záznamy?", "Pole třída je povinné", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
+									if (AskSkipPeopleWithNoClass(person.team.name))
 									{
 										skipPeopleWithNoClass = true;
 									}
@@ -438,6 +438,15 @@ namespace ImportExportLib.Sol
 			return (ctrErr == 0, report);
 		}
 
+		/// <summary>
+		/// The WPF question sits in a method of its own, so that the scheduled (non-interactive)
+		/// import never compiles a method that names WPF types.
+		/// </summary>
+		private static bool AskSkipPeopleWithNoClass(string teamname)
+		{
+			return MessageBox.Show($"Některé záznamy nemají vyplněnou třídu přestože je třída povinná pro vybranou kategorii '{teamname}', přeskočit tyto záznamy?", "Pole třída je povinné", MessageBoxButton.OKCancel) == MessageBoxResult.OK;
+		}
+
 		public static (bool success, string message) ExportAuthentications(SOLSetting soldbctx, DateTime? from, DateTime? to, int? personid)
 		{
 			var valid = EnsureConnectionInformation(soldbctx);
@@ -499,11 +508,8 @@ namespace ImportExportLib.Sol
 				using (var writer = XmlWriter.Create(stringWriter, serdatastr))
 				{
 					ser.Serialize(writer, serdata, serdatans);
-
-					// The text is read while the writer is still open. The writer must have
-					// flushed by then, or the serialized string may be incomplete.
-					serialized = stringWriter.ToString();
 				}
+				serialized = stringWriter.ToString();
 			}
 
 			var solEA = new EndpointAddress(soldbctx.APIURL);

@@ -1,8 +1,8 @@
 using System;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using Lantavex.Base;
 using System.Collections.Generic;
-using ImportExportLib.Import;
+using static ImportExportLib.Import;
 using System.Linq;
 using SocialExplorer.IO.FastDBF;
 using System.IO;
@@ -14,9 +14,9 @@ namespace ImportExportLib.Stravne
 {
 	public class StravneCtx : VMBase
 	{
-		public DraviraDbContext dbctx { get; }
+		public CsbehereDbContext dbctx { get; }
 
-		public StravneCtx(DraviraDbContext adbctx)
+		public StravneCtx(CsbehereDbContext adbctx)
 		{
 			dbctx = adbctx;
 		}
@@ -51,8 +51,8 @@ namespace ImportExportLib.Stravne
 		{
 			get
 			{
-				// An unset setting falls back to LowerCase.
-				return ((ChipImportFormat?)dbctx.globalint["Skola.KeyTechId"]) ?? ChipImportFormat.LowerCase;
+				// An unset setting falls back to MIVEZO EM, the default format of the other imports.
+				return ((ChipImportFormat?)dbctx.globalint["Skola.KeyTechId"]) ?? ChipImportFormat.FlipFull;
 			}
 			set
 			{
@@ -124,7 +124,7 @@ namespace ImportExportLib.Stravne
 					try
 					{
 						var karta = karta_raw.Trim();
-						var ki = new keyinfo(Import.Import.GetKeyTechId(chipformat.Value), Import.Import.GetKeyBytes(karta, chipformat.Value), karta);
+						var ki = new keyinfo(Import.GetKeyTechId(chipformat.Value), Import.GetKeyBytes(karta, chipformat.Value), karta);
 						keys.Add(ki);
 					}
 					catch
@@ -200,13 +200,7 @@ namespace ImportExportLib.Stravne
 				{
 					// Cancelling or closing the dialog returns null before Commit, so the DBF file
 					// on disk keeps its rows unstamped for the next run.
-					if (!new Window
-					{
-						Content = new ExternalTeamMapV(),
-						DataContext = teammapvm,
-						Width = 350,
-						Height = 350
-					}.ShowDialog() ?? false)
+					if (!ShowTeamMap(teammapvm))
 					{
 						return null;
 					}
@@ -229,13 +223,7 @@ namespace ImportExportLib.Stravne
 																				select p.Group));
 			if (isInteractive && persongrpmapvm.Mapping.Count > 0)
 			{
-				if (!new Window
-				{
-					Content = new CoursePersongroupMap(),
-					DataContext = persongrpmapvm,
-					Width = 300,
-					Height = 350
-				}.ShowDialog() ?? false)
+				if (!ShowPersongroupMap(persongrpmapvm))
 				{
 					return null;
 				}
@@ -245,7 +233,7 @@ namespace ImportExportLib.Stravne
 				throw new InvalidOperationException("Persongroup mapping could not be unambiguously resolved");
 			}
 			ImportLog retval;
-			using (var kdbctx = new DraviraDbContext())
+			using (var kdbctx = new CsbehereDbContext())
 			{
 				// Left join so every team name in the file gets a key; a name without an alias
 				// maps to null, and the lookup below would then throw a NullReferenceException.
@@ -270,7 +258,7 @@ namespace ImportExportLib.Stravne
 					person.UpdateOnly = person.Discarded;
 				}
 			}
-			retval = Import.Import.ImportPeopleSequentially(stravnepeople, new ImportOptions(), stravnectx.persidsetid, MissingCourseHandlingStrategy.AddForced, isInteractive, false);
+			retval = Import.ImportPeopleSequentially(stravnepeople, new ImportOptions(), stravnectx.persidsetid, MissingCourseHandlingStrategy.Create, isInteractive, false);
 			// Commit runs only after the import succeeded; until then all DAT_IMPV stamps exist
 			// only in memory.
 			transaction.Commit();
@@ -287,6 +275,30 @@ namespace ImportExportLib.Stravne
 		public void Dispose()
 		{
 			transaction.Dispose();
+		}
+
+		// The WPF dialogs sit in methods of their own, so that the scheduled (non-interactive)
+		// imports never compile a method that names WPF types.
+		internal static bool ShowTeamMap(ExternalTeamMapVM teammapvm)
+		{
+			return new Window
+			{
+				Content = new ExternalTeamMapV(),
+				DataContext = teammapvm,
+				Width = 350,
+				Height = 350
+			}.ShowDialog() ?? false;
+		}
+
+		internal static bool ShowPersongroupMap(CoursePersongroupMapVM persongrpmapvm)
+		{
+			return new Window
+			{
+				Content = new CoursePersongroupMap(),
+				DataContext = persongrpmapvm,
+				Width = 300,
+				Height = 350
+			}.ShowDialog() ?? false;
 		}
 
 		// In-Memory DBF handling to abort transactions
@@ -430,13 +442,13 @@ namespace ImportExportLib.Stravne
 		private static StravnePerson RecordToPerson(DbfRecord record, ChipImportFormat chipformat)
 		{
 			string karta = record["KARTA"].Trim();
-			var techid = Import.Import.GetKeyTechId(chipformat);
+			var techid = Import.GetKeyTechId(chipformat);
 			byte[] keybytes;
 			try
 			{
 				// A parse failure leaves the person with no keys; the report below tells it apart
 				// from an empty card by the non-empty Karta.
-				keybytes = Import.Import.GetKeyBytes_EmptyAware(karta, chipformat);
+				keybytes = Import.GetKeyBytes_EmptyAware(karta, chipformat);
 			}
 			catch
 			{
@@ -468,13 +480,7 @@ namespace ImportExportLib.Stravne
 				{
 					if (isInteractive)
 					{
-						if (!new Window
-						{
-							Content = new ExternalTeamMapV(),
-							DataContext = teammapvm,
-							Width = 350,
-							Height = 350
-						}.ShowDialog() ?? false)
+						if (!Stravne5Import.ShowTeamMap(teammapvm))
 						{
 							return null;
 						}
@@ -495,13 +501,7 @@ namespace ImportExportLib.Stravne
 																					select p.Group));
 				if (isInteractive && persongrpmapvm.Mapping.Count > 0)
 				{
-					if (!new Window
-					{
-						Content = new CoursePersongroupMap(),
-						DataContext = persongrpmapvm,
-						Width = 300,
-						Height = 350
-					}.ShowDialog() ?? false)
+					if (!Stravne5Import.ShowPersongroupMap(persongrpmapvm))
 					{
 						return null;
 					}
@@ -512,7 +512,7 @@ namespace ImportExportLib.Stravne
 				}
 
 				int persidsetid;
-				using (var kdbctx = new DraviraDbContext())
+				using (var kdbctx = new CsbehereDbContext())
 				{
 					var teamdict = (from tn in teamsinfiledistinct
 									join ta in kdbctx.teamaliases
@@ -527,10 +527,10 @@ namespace ImportExportLib.Stravne
 					var pidss = kdbctx.persidsets.Single();
 					persidsetid = pidss.persidsetid;
 				}
-				var importLog = Import.Import.ImportPeopleSequentially(liststravnepersons, new ImportOptions
+				var importLog = Import.ImportPeopleSequentially(liststravnepersons, new ImportOptions
 				{
 					ImportChip = stravnectx.DoImportKeys
-				}, persidsetid, MissingCourseHandlingStrategy.AddForced, isInteractive, false);
+				}, persidsetid, MissingCourseHandlingStrategy.Create, isInteractive, false);
 				fileStream.Commit();
 
 				// Persons whose card text was present but produced no key are reported; empty

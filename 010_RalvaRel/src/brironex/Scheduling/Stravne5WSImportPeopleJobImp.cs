@@ -35,11 +35,11 @@ namespace brironex.Scheduling
             data.GetPersongroupMap().CreateAllMissingPersonGroups();
             data.LookupEvCislByParovaciID();
 
-            List<IPerson> people = data.Decode().Select(pi => pi.entry).ToList();
+            List<IPerson> people = data.Decode().Select(pi => pi.Item1).ToList();
             var opts = Stravne5WSImport.CreateImportOptions(settings);
 
             // Cast throws if the setting has no evcislo id set.
-            var log = ImportPeople(people, opts, (int)settings.persidsetid_evcislo);
+            var log = ImportPeople(people, opts, (int)settings.persidsetid_evcislo, null, null, MissingCourseHandlingStrategy.Create, false);
 
             return (true, log.Summary);
         }

@@ -1,6 +1,6 @@
 using Dravira.CommonControls;
 using Dravira.SpecificControls;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using MilaLio.Data;
 using MilaLio.Modules;
 using Lantavex.Base;
@@ -33,7 +33,7 @@ namespace Dravira.Modules.MonthOverview
             SaveCheckboxesCommand = new RelayCommand(
                 () =>
                 {
-                    using (var Ctx = new DraviraDbContext())
+                    using (var Ctx = new CsbehereDbContext())
                     {
                         //Údaje ze checkboxů
                         person p = Ctx.persons.Single(px => px.personid == App.LoggedPersonId.Value);

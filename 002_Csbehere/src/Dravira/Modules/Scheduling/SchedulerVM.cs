@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Lantavex.UI.Desktop;
 using Lantavex.UI.Generic;
-using DraviRaEFModel;
+using CSBeHereEFModel;
 using Dravira.Modules.Scheduling.Quartz;
 using Dravira.Utils;
 using Quartz;
@@ -32,7 +32,7 @@ namespace Dravira.Modules.Scheduling
             set => SetProperty(ref _currentTrigger, value);
         }
 
-        private DraviraDbContext ctx;
+        private CsbehereDbContext ctx;
         
         /// <summary>
         /// Builds the process-wide scheduler once from the "quartz" config section and the database
@@ -45,7 +45,7 @@ namespace Dravira.Modules.Scheduling
 
             QuartzScheduler.BuildScheduler(
                 (System.Collections.Specialized.NameValueCollection) ConfigurationManager.GetSection("quartz"),
-                DraviraDbContext.SqlConnectionString);
+                CsbehereDbContext.SqlConnectionString);
         }
 
 
@@ -55,7 +55,7 @@ namespace Dravira.Modules.Scheduling
             // The previous context is disposed before a new one is created, so each refresh starts
             // with a freshly loaded context and no stale tracked entities.
             ctx?.Dispose();
-            ctx = new DraviraDbContext();
+            ctx = new CsbehereDbContext();
             ctx.scheduledjobs.Load();
 
             // Items wrap the entities tracked by ctx, so later edits go through that same context
@@ -63,7 +63,7 @@ namespace Dravira.Modules.Scheduling
             Items = new ObservableCollection<JobVM>(ctx.scheduledjobs.Local.Select(sj => new JobVM(sj)));
         }
 
-        protected override void RemoveItemsFromDB(DraviraDbContext ctx, List<JobVM> vms)
+        protected override void RemoveItemsFromDB(CsbehereDbContext ctx, List<JobVM> vms)
         {
             var scheduledJobs = vms.Select(vm => vm.ScheduledJob).ToList();
             // Builds one predicate that matches any of the selected jobs by key; First() throws if

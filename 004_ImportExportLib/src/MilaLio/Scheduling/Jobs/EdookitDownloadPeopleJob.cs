@@ -1,5 +1,4 @@
-using DraviRaEFModel;
-using ImportExportLib.Edookit;
+using CSBeHereEFModel;
 
 namespace MilaLio.Scheduling.Jobs
 {

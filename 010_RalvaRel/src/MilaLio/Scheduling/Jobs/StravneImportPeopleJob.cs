@@ -1,6 +1,3 @@
-using Lantavex.Generic;
-using Lantavex.Scheduling;
-
 namespace MilaLio.Scheduling.Jobs
 {
 	/// <summary>

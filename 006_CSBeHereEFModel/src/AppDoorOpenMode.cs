@@ -1,0 +1,10 @@
+namespace CSBeHereEFModel
+{
+    using System;
+    
+    public enum AppDoorOpenMode : short
+    {
+        AllAvailableAlphabetically = 0,
+        ManualListOnly = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace CSBeHereEFModel
+{
+    using System;
+    
+    public enum ChipReaderMode : int
+    {
+        ClassicAllCOMPorts = 0
+    }
+}

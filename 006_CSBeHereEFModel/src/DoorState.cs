@@ -1,0 +1,10 @@
+namespace CSBeHereEFModel
+{
+    using System;
+    
+    public enum DoorState : short
+    {
+        Closed = 0,
+        Open = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace CSBeHereEFModel
+{
+    using System;
+    
+    public enum TerminalButtonAccessType : short
+    {
+        ButtonNoAccess = 0,
+        ButtonWeekSchedule = 1,
+        ButtonAdvSchedule = 2
+    }
+}

@@ -1,0 +1,96 @@
+namespace CSBeHereEFModel
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using System.Linq.Expressions;
+    using Lantavex.Base;
+    using Lantavex.Entity;
+    
+    public class roledevice : BaseModel, IKeyEquatable<roledevice>, IComparableByKey<roledevice> 
+    {
+        #region Primitive Properties
+    
+        private int _roleid;
+        private int _authentdeviceid;
+        private DeviceAccessType _accesstype;
+        private System.Nullable<int> _weekscheduleid;
+        private System.Nullable<int> _advancedscheduleid;
+        private System.Nullable<System.DateTime> _advancedschedulerefdate;
+        private role _role;
+        private authentdevice _authentdevice;
+        private weekschedule _weekschedule;
+        private advancedschedule _advancedschedule;
+        public int roleid
+        {
+            get { return _roleid; }
+            set { this.SetProperty(ref _roleid, value, "roleid"); }
+        }
+        public int authentdeviceid
+        {
+            get { return _authentdeviceid; }
+            set { this.SetProperty(ref _authentdeviceid, value, "authentdeviceid"); }
+        }
+        public DeviceAccessType accesstype
+        {
+            get { return _accesstype; }
+            set { this.SetProperty(ref _accesstype, value, "accesstype"); }
+        }
+        public System.Nullable<int> weekscheduleid
+        {
+            get { return _weekscheduleid; }
+            set { this.SetProperty(ref _weekscheduleid, value, "weekscheduleid"); }
+        }
+        public System.Nullable<int> advancedscheduleid
+        {
+            get { return _advancedscheduleid; }
+            set { this.SetProperty(ref _advancedscheduleid, value, "advancedscheduleid"); }
+        }
+        public System.Nullable<System.DateTime> advancedschedulerefdate
+        {
+            get { return _advancedschedulerefdate; }
+            set { this.SetProperty(ref _advancedschedulerefdate, value, "advancedschedulerefdate"); }
+        }
+    
+        #endregion
+        #region Navigation Properties
+    
+        public virtual role role
+        {
+            get { return _role; }
+            set { this.SetProperty(ref _role, value, "role"); }
+        }
+        public virtual authentdevice authentdevice
+        {
+            get { return _authentdevice; }
+            set { this.SetProperty(ref _authentdevice, value, "authentdevice"); }
+        }
+        public virtual weekschedule weekschedule
+        {
+            get { return _weekschedule; }
+            set { this.SetProperty(ref _weekschedule, value, "weekschedule"); }
+        }
+        public virtual advancedschedule advancedschedule
+        {
+            get { return _advancedschedule; }
+            set { this.SetProperty(ref _advancedschedule, value, "advancedschedule"); }
+        }
+    
+        #endregion
+        #region IKeyEquatable implementation
+    
+        public bool KeyEquals(roledevice other)
+        {
+            return roleid == other.roleid && authentdeviceid == other.authentdeviceid;
+        }
+    
+        public Expression<Func<roledevice, bool>> GetKeyComparer()
+        {
+            return other => roleid == other.roleid && authentdeviceid == other.authentdeviceid;
+        }
+    
+        #endregion
+        #region Custom code
+    
+        #endregion
+    }
+}
