@@ -25,7 +25,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Csbehere.Utils;
 using brironex.Scheduling;
 using csbeheresrv.Licensing;
-using csbeheresrv.Packager;
 
 namespace brironex
 {
@@ -433,9 +432,9 @@ namespace brironex
             return brironex.Licensing.Licence.GetLicenceProperties();
         }
 
-        public void SetLicenceProperties(LicenceClientProperties properties)
+        public void SetLicenceProperties(string customerExternalID, string customerNote)
         {
-            brironex.Licensing.Licence.SetLicenceProperties(properties);
+            brironex.Licensing.Licence.SetLicenceProperties(new LicenceClientProperties(customerExternalID, customerNote));
         }
 
         public bool TryPassTerminalButton(int terminalbuttonid, int personkeyid, out int authenticationid)

@@ -1,0 +1,93 @@
+using CSBeHereEFModel;
+using System;
+using System.ServiceModel;
+
+namespace CSBeHereSrvAccess.CSBeHereAccessReference
+{
+    /// <summary>
+    /// The client side of the server's contract ICSBeHereAccess (009 brironex), with the
+    /// operations the desktop and the web call. Operations the server inherits from
+    /// ICSBeHereBaseAccess keep that contract's actions.
+    /// </summary>
+    [ServiceContract(ConfigurationName = "CSBeHereAccessReference.ICSBeHereAccess")]
+    public interface ICSBeHereAccess
+    {
+        [OperationContract(Action = "http://tempuri.org/ICSBeHereBaseAccess/TryPassSWDevice", ReplyAction = "http://tempuri.org/ICSBeHereBaseAccess/TryPassSWDeviceResponse")]
+        bool TryPassSWDevice(int authentdeviceid, AuthType authtype);
+
+        [OperationContract]
+        ushort OpenLantavexDoor(byte[] controllerbytes, ushort timeout);
+
+        [OperationContract]
+        DateTime? LicenseValidTo();
+
+        [OperationContract]
+        string[] GetAddins();
+
+        /// <summary>
+        /// Item1 is the customer's external id, Item2 a note.
+        /// </summary>
+        [OperationContract]
+        Tuple<string, string> GetLicenceProperties();
+
+        [OperationContract]
+        void SetLicenceProperties(string customerExternalID, string customerNote);
+    }
+
+    public class CSBeHereAccessClient : ClientBase<ICSBeHereAccess>, ICSBeHereAccess
+    {
+        public bool TryPassSWDevice(int authentdeviceid, AuthType authtype) => Channel.TryPassSWDevice(authentdeviceid, authtype);
+
+        public ushort OpenLantavexDoor(byte[] controllerbytes, ushort timeout) => Channel.OpenLantavexDoor(controllerbytes, timeout);
+
+        public DateTime? LicenseValidTo() => Channel.LicenseValidTo();
+
+        public string[] GetAddins() => Channel.GetAddins();
+
+        public Tuple<string, string> GetLicenceProperties() => Channel.GetLicenceProperties();
+
+        public void SetLicenceProperties(string customerExternalID, string customerNote) => Channel.SetLicenceProperties(customerExternalID, customerNote);
+    }
+
+    /// <summary>
+    /// The client side of the server's duplex ICSBeHereNotificationService.
+    /// </summary>
+    [ServiceContract(ConfigurationName = "CSBeHereAccessReference.ICSBeHereNotificationService", SessionMode = SessionMode.Required, CallbackContract = typeof(ICSBeHereNotificationCallback))]
+    public interface ICSBeHereNotificationService
+    {
+        [OperationContract]
+        void OpenSession(string name);
+
+        [OperationContract]
+        void CloseSession();
+    }
+
+    public interface ICSBeHereNotificationCallback
+    {
+        [OperationContract(IsOneWay = true)]
+        void OnAuthentication(int authenticationid);
+
+        [OperationContract(IsOneWay = true)]
+        void OnSignal(int signalid);
+
+        [OperationContract(IsOneWay = true)]
+        void OnDoorOpening(int dooropeningid);
+
+        [OperationContract(IsOneWay = true)]
+        void OnOther(string msg);
+
+        [OperationContract(IsOneWay = true)]
+        void OnKick();
+    }
+
+    public class CSBeHereNotificationServiceClient : DuplexClientBase<ICSBeHereNotificationService>, ICSBeHereNotificationService
+    {
+        public CSBeHereNotificationServiceClient(InstanceContext callbackInstance) : base(callbackInstance)
+        {
+        }
+
+        public void OpenSession(string name) => Channel.OpenSession(name);
+
+        public void CloseSession() => Channel.CloseSession();
+    }
+}

@@ -1,0 +1,71 @@
+using CSBeHereEFModel;
+using System;
+using System.IdentityModel.Selectors;
+using System.IdentityModel.Tokens;
+using System.Linq;
+using System.Security.Principal;
+using System.ServiceModel;
+using System.Text;
+
+/// <summary>
+/// Who calls a WCF operation. A person signs in with the UserName credential: user name and
+/// password are each the Base64 of the UTF-16 text, the password being the person's password or
+/// login token. A caller signed in with a Windows account is the superuser; a caller with no
+/// credentials at all is an anonymous terminal.
+/// </summary>
+public static class IdentityProvider
+{
+    public abstract class LoggedUserInfo { }
+
+    public class NormalUser : LoggedUserInfo
+    {
+        public readonly string loggedinnick;
+
+        public NormalUser(string nick)
+        {
+            loggedinnick = nick;
+        }
+    }
+
+    public class SuperUser : LoggedUserInfo { }
+
+    public class Terminal : LoggedUserInfo { }
+
+    public static LoggedUserInfo GetLoggedInUserInfo()
+    {
+        var identity = ServiceSecurityContext.Current?.PrimaryIdentity;
+        if (identity == null || !identity.IsAuthenticated)
+            return new Terminal();
+        if (identity is WindowsIdentity)
+            return new SuperUser();
+        return new NormalUser(Decode(identity.Name));
+    }
+
+    static string Decode(string base64) => Encoding.Unicode.GetString(Convert.FromBase64String(base64));
+
+    /// <summary>
+    /// Registered in the service credentials of App.config (userNamePasswordValidationMode Custom).
+    /// </summary>
+    public class UserNameValidator : UserNamePasswordValidator
+    {
+        public override void Validate(string userName, string password)
+        {
+            string nick, secret;
+            try
+            {
+                nick = Decode(userName);
+                secret = Decode(password);
+            }
+            catch (FormatException)
+            {
+                throw new SecurityTokenException("Jméno a heslo nejsou v Base64.");
+            }
+            using (var ctx = new CsbehereDbContext())
+            {
+                var person = nick == "" ? null : ctx.persons.SingleOrDefault(p => p.nick == nick);
+                if (person == null || !((person.logintoken != null && person.logintoken == secret) || person.IsPasswordValid(secret)))
+                    throw new SecurityTokenException("Neplatné jméno nebo heslo.");
+            }
+        }
+    }
+}
