@@ -23,14 +23,14 @@ $$ LANGUAGE sql;
 
 -- The shifts of every week schedule on each day from "from" to before "to": a shift of the day's
 -- weekday (1 Monday .. 7 Sunday) starts between minfromtime and maxfromtime and ends between
--- mintotime and maxtotime, on the next day when that time is not after its start. Days in a
+-- mintotime and maxtotime; a time before minfromtime (an end also at it) is the next day's. Days in a
 -- free-day block of a category the schedule takes (weekschedulefreeblockcats) have no shifts.
 CREATE FUNCTION dbo.computeshiftinstances("from" timestamp, "to" timestamp)
 RETURNS TABLE (weekscheduleid integer, mindatetimefrom timestamp, maxdatetimefrom timestamp,
                mindatetimeto timestamp, maxdatetimeto timestamp, hours numeric(18,4)) AS $$
     SELECT s.weekscheduleid,
            d.day + s.minfromtime,
-           d.day + s.maxfromtime,
+           d.day + s.maxfromtime + CASE WHEN s.maxfromtime < s.minfromtime THEN interval '1 day' ELSE interval '0' END,
            d.day + s.mintotime + CASE WHEN s.mintotime <= s.minfromtime THEN interval '1 day' ELSE interval '0' END,
            d.day + s.maxtotime + CASE WHEN s.maxtotime <= s.minfromtime THEN interval '1 day' ELSE interval '0' END,
            s.hours

@@ -19,7 +19,7 @@ namespace CSBeHere.Tests.Database
 
         static person NewPerson(CsbehereDbContext ctx)
         {
-            var p = new person { firstname = "Jana", lastname = U("Dvořáková"), nick = U("jd"), team = new team { name = U("Třída"), teamshiftmodelid = TeamShiftModel.Constant } };
+            var p = new person { firstname = "Jana", lastname = U("Dvořáková"), nick = U("jd"), team = new team { name = U("Třída"), teamshiftmodelid = TeamShiftModel.Constant, worktimerounding = new worktimerounding { name = U("Zaokrouhlení") } } };
             ctx.persons.Add(p);
             return p;
         }

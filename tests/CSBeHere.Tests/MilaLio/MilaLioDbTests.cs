@@ -68,6 +68,7 @@ namespace CSBeHere.Tests.MilaLio
                 ctx.personduties.Add(w.duty);
                 ctx.areas.Add(w.area);
                 ctx.activities.Add(w.vacation);
+                ctx.activities.Add(w.work);
                 ctx.SaveChanges();
                 return w;
             }
@@ -276,7 +277,7 @@ namespace CSBeHere.Tests.MilaLio
 
             var second = NewChange(w, 10);
             using (var ctx = new CsbehereDbContext())
-                ctx.TestAndAuthorizePresences(new[] { second.worktimechangeid }, new int[0], w.person.personid);
+                ctx.TestAndAuthorizePresences(new[] { second.worktimechangeid }, new int[0], null);
             using (var ctx = new CsbehereDbContext())
             {
                 Assert.False(MyWorkTimeChangesUtils.CancelLast(ctx, second, w.person.personid, out var text, out var caption));
