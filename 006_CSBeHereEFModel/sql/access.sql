@@ -242,12 +242,15 @@ $$ LANGUAGE sql;
 -- A granted press of a terminal button with the person's key is his pass at the terminal.
 CREATE FUNCTION dbo.writeterminalaccess(terminalbuttonid integer, personkeyid integer, accepted boolean, requesttime timestamp,
     responsetime timestamp, OUT authenticationid integer) AS $$
+BEGIN
     INSERT INTO dbo.authentications (personid, persondutyid, personkeyid, requesttime, terminalbuttonid, authtype)
     SELECT k.personid, k.persondutyid, k.personkeyid, $4, $1, 2
     FROM dbo.personkeys k
     WHERE k.personkeyid = $2 AND k.personid IS NOT NULL AND $3
-    RETURNING authentications.authenticationid;
-$$ LANGUAGE sql;
+    RETURNING authentications.authenticationid INTO authenticationid;
+    -- a refused press writes no pass; the caller takes the id as an int
+    authenticationid := coalesce(authenticationid, 0);
+END $$ LANGUAGE plpgsql;
 
 -- The device of that technology and key, created or given the name, controller and area.
 CREATE FUNCTION dbo.createorupdateauthentdevice(devicetechid smallint, keybinarydata1 bytea, name varchar, controllerid integer,

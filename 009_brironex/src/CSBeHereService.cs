@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Linq;
 using System.Net;
@@ -7,6 +8,10 @@ using System.ServiceModel;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
+using brironex.Scheduling;
+using brironex.Scheduling.Tasks;
+using CSBeHereEFModel;
+using MilaLio.Scheduling;
 
 namespace brironex
 {
@@ -20,6 +25,8 @@ namespace brironex
         public static CSBeHereService Instance { get; private set; }
 
         readonly List<ServiceHost> hosts = new List<ServiceHost>();
+        // Started tasks are kept here: an unreferenced timer would be collected.
+        readonly List<AScheduledTask> tasks = new List<AScheduledTask>();
 
         public CSBeHereService()
         {
@@ -54,8 +61,12 @@ namespace brironex
             foreach (HwCommunicationSection.EndPointElement endpoint in hwcommunication.EndPoints)
                 LantavexCommunication.StartListener(new IPEndPoint(IPAddress.Parse(endpoint.Address), endpoint.Port));
 
-            // The Quartz scheduler (section quartz) and the periodic tasks of
-            // brironex.Scheduling.Tasks start here.
+            QuartzScheduler.BuildScheduler((NameValueCollection)ConfigurationManager.GetSection("quartz"), CsbehereDbContext.SqlConnectionString);
+            QuartzScheduler.Current.JobFactory = new JobFactory();
+            QuartzScheduler.Current.Start().Wait();
+            tasks.AddRange(new AScheduledTask[] { new ControllerInfosRefresh(), new NotRespondingControllers(), new VacationNotifications(), new UdpDataCleanup(), new JobHistoryCleanup() });
+            foreach (var task in tasks)
+                task.TryStart();
 
             // Last, so that no other start-up step reads the config at the same time: Mono's
             // configuration is not safe for that.
@@ -65,6 +76,10 @@ namespace brironex
 
         protected override void OnStop()
         {
+            foreach (var task in tasks)
+                task.Pause();
+            tasks.Clear();
+            QuartzScheduler.Current.Shutdown(true).Wait();
             LantavexCommunication.StopListeners();
             foreach (var host in hosts)
                 host.Close();

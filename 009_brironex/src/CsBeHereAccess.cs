@@ -352,7 +352,7 @@ namespace brironex
             if (!(loggedinuser is NormalUser loggedinnormaluser))
                 throw new Exception("function not available for nonstandard users!");
 
-            string dbrestorerexe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Restorer\DbRestorer.exe");
+            string dbrestorerexe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Restorer", "DbRestorer.exe");
             if (!File.Exists(dbrestorerexe))
                 throw new Exception("Nelze obnovit DB, nebyla nalezena aplikace pro obnovení " + dbrestorerexe);
 
@@ -362,13 +362,20 @@ namespace brironex
             using (var dd = new CsbehereDbContext())
             {
                 int userid = dd.persons.Single(pers => pers.nick == loggedinnormaluser.loggedinnick).personid;
+                string restorerargs = $@"-restore ""{CSBeHereService.Instance.ServiceName}"" ""{CsbehereDbContext.SqlConnectionString.Replace("\"", "\"\"")}"" ""{backupPath}"" {position} {userid}";
                 ProcessStartInfo psi = new ProcessStartInfo
                 {
                     FileName = "cmd.exe",
                     //winform app - vypada to, ze musi start cmd.exe a tam spustit winapp, jinak se to vypne pri vypinani csBeHere.exe (taskmonagera)
-                    Arguments = $@"/C start ""dbrestorer"" ""{dbrestorerexe}"" -restore ""{CSBeHereService.Instance.ServiceName}"" ""{CsbehereDbContext.SqlConnectionString.Replace("\"", "\"\"")}"" ""{backupPath}"" {position} {userid}",
+                    Arguments = $@"/C start ""dbrestorer"" ""{dbrestorerexe}"" {restorerargs}",
                     CreateNoWindow = true
                 };
+                // No cmd.exe under Mono: the restorer runs directly and the call waits for it.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    psi.FileName = dbrestorerexe;
+                    psi.Arguments = restorerargs;
+                }
 
                 Process process = new Process { StartInfo = psi };
                 if (!process.Start())

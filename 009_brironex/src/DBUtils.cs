@@ -32,5 +32,32 @@ namespace brironex
                 info = $"Databáze {connection.Database} zálohována do souboru {backup}.";
             }
         }
+
+        /// <summary>
+        /// Replaces the database by backup set position of the file. The database must be idle:
+        /// DbRestorer stops the service first.
+        /// </summary>
+        public static void RestoreDB(string connectionstring, string backup, int position)
+        {
+            using (var connection = DbConfiguration.DependencyResolver.GetService<DbProviderFactory>("System.Data.SqlClient").CreateConnection())
+            {
+                connection.ConnectionString = connectionstring;
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandTimeout = 0;
+                    command.CommandText = "restore database [" + connection.Database.Replace("]", "]]") + "] from disk = @p0 with file = @p1, replace";
+                    var file = command.CreateParameter();
+                    file.ParameterName = "@p0";
+                    file.Value = backup;
+                    command.Parameters.Add(file);
+                    var set = command.CreateParameter();
+                    set.ParameterName = "@p1";
+                    set.Value = position;
+                    command.Parameters.Add(set);
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
     }
 }

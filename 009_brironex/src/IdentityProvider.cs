@@ -3,8 +3,10 @@ using System;
 using System.IdentityModel.Selectors;
 using System.IdentityModel.Tokens;
 using System.Linq;
+using System.Net;
 using System.Security.Principal;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 
 /// <summary>
@@ -33,12 +35,28 @@ public static class IdentityProvider
 
     public static LoggedUserInfo GetLoggedInUserInfo()
     {
-        var identity = ServiceSecurityContext.Current?.PrimaryIdentity;
-        if (identity == null || !identity.IsAuthenticated)
-            return new Terminal();
-        if (identity is WindowsIdentity)
+        var context = OperationContext.Current;
+        var identity = context?.IncomingMessageProperties.Security?.ServiceSecurityContext.PrimaryIdentity;
+        if (identity is WindowsIdentity && identity.IsAuthenticated)
             return new SuperUser();
-        return new NormalUser(Decode(identity.Name));
+        var username = identity != null && identity.IsAuthenticated ? identity.Name : CheckedBasicUserName(context);
+        if (username == null)
+            return new Terminal();
+        return new NormalUser(Decode(username));
+    }
+
+    /// <summary>
+    /// The user name of the request's HTTP Basic credentials, if the endpoint's transport checks
+    /// them (with UserNameValidator). Mono's WCF checks them but leaves the security context empty.
+    /// </summary>
+    static string CheckedBasicUserName(OperationContext context)
+    {
+        var endpoint = context?.Host.Description.Endpoints.FirstOrDefault(e => e.Address.Uri == context.EndpointDispatcher.EndpointAddress.Uri);
+        if (endpoint?.Binding.CreateBindingElements().Find<HttpTransportBindingElement>()?.AuthenticationScheme != AuthenticationSchemes.Basic
+            || !context.IncomingMessageProperties.TryGetValue(HttpRequestMessageProperty.Name, out var request))
+            return null;
+        var credentials = Encoding.ASCII.GetString(Convert.FromBase64String(((HttpRequestMessageProperty)request).Headers[HttpRequestHeader.Authorization].Substring("Basic ".Length)));
+        return credentials.Substring(0, credentials.IndexOf(':'));
     }
 
     static string Decode(string base64) => Encoding.Unicode.GetString(Convert.FromBase64String(base64));

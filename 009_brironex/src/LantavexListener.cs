@@ -31,24 +31,24 @@ namespace brironex
         const byte URESP_FAILED = 2;
         const byte URESP_SIGNAL = 3;
 
-        const byte URESP_DATE_RQ = 48;
-        const byte URESP_WIEGAND26_RQ = 49;
-        const byte URESP_RETCODE = 51;
-        const byte URESP_WRITE_CORRUPTED = 52;
-        const byte URESP_DOOR_STATE = 53;
-        const byte URESP_FAULT_REPORT = 54;
-        const byte URESP_MIVEZO_RQ = 55;
-        const byte URESP_WIEGANDFULL_RQ = 56;
-        const byte URESP_WIEGANDFULL_RQACT = 57;
-        const byte URESP_WIEGAND26RAW_RQ = 58;
-        const byte URESP_WIEGANDFULLRAW_RQACT = 59;
-        const byte URESP_WRITE_CORRUPTEDRAW = 60;
-        const byte URESP_DOOROPEN = 128;
-        const byte URESP_GET_PUBLICEEPROM = 129;
-        const byte URESP_SET_PUBLICEEPROM = 130;
-        const byte URESP_DATE = 133;
-        const byte URESP_GET_SDSTATE = 134;
-        const byte URESP_DOOROPEN_INTERVALS = 135;
+        const byte URESP_DATE_RQ = UCFUN.HEARTBEAT;
+        const byte URESP_WIEGAND26_RQ = UCFUN.CHIPONWIEGAND26;
+        const byte URESP_RETCODE = UCFUN.RESP_RETCODE;
+        const byte URESP_WRITE_CORRUPTED = UCFUN.CORRUPTEDCHIP;
+        const byte URESP_DOOR_STATE = UCFUN.DOORSTATE;
+        const byte URESP_FAULT_REPORT = UCFUN.FAULT;
+        const byte URESP_MIVEZO_RQ = UCFUN.CHIPONVIS;
+        const byte URESP_WIEGANDFULL_RQ = UCFUN.CHIPONWIEGANDFULL;
+        const byte URESP_WIEGANDFULL_RQACT = UCFUN.CHIPONWIEGANDFULLWACT;
+        const byte URESP_WIEGAND26RAW_RQ = UCFUN.CHIPONWIEGAND26_RAW;
+        const byte URESP_WIEGANDFULLRAW_RQACT = UCFUN.CHIPONWIEGANDFULL_W_ACT_RAW;
+        const byte URESP_WRITE_CORRUPTEDRAW = UCFUN.CORRUPTEDCHIP_RAW;
+        const byte URESP_DOOROPEN = USFUN.OPENDOOR;
+        const byte URESP_GET_PUBLICEEPROM = USFUN.GETPUBEEPROM;
+        const byte URESP_SET_PUBLICEEPROM = USFUN.SETPUBEEPROM;
+        const byte URESP_DATE = USFUN.TIMESYNC;
+        const byte URESP_GET_SDSTATE = USFUN.GETSDSTATEEEPROM;
+        const byte URESP_DOOROPEN_INTERVALS = USFUN.SETDOORINTERVALS;
 
         public const byte HBTYPE_NORMAL = 0;
         public const byte HBTYPE_RESET = 0b1;
@@ -71,6 +71,11 @@ namespace brironex
         /// and always removes it again, and ProcessData completes it when the reply arrives.
         /// </summary>
         ConcurrentDictionary<byte[], WaitingForReply> waitings = new ConcurrentDictionary<byte[], WaitingForReply>(new ArrayEqualityComparer<byte>());
+        /// <summary>
+        /// Where fault reports go; read when the listener starts, as Mono's configuration is not
+        /// safe to read from several threads at once.
+        /// </summary>
+        readonly string bugtrackerurl = System.Configuration.ConfigurationManager.AppSettings["BugTrackerUrl"];
         #endregion
 
         #region constructor
@@ -461,6 +466,9 @@ namespace brironex
                         {
                             await Task.WhenAll(respTask, respTask2);
                         }
+                        // The sends may have finished already, and the receive loop must not run
+                        // what follows: it waits for the controller's replies.
+                        await Task.Yield();
                         if ((hbreq.type & HBTYPE_HASDATA) != 0)
                         {
                             // A sync is started only if the last failed SD data download was more
@@ -631,7 +639,7 @@ namespace brironex
                             var http = new System.Net.Http.HttpClient();
                             // The fault message is made single-line for the short description, and
                             // the full details go into the comment field.
-                            var result = http.PostAsync("http://bugtracker.example/btnet/insert_bug.aspx", new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>() {
+                            var result = http.PostAsync(bugtrackerurl, new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string>() {
 {"username", "<username>"},
 {"password", "<password>"},
 {

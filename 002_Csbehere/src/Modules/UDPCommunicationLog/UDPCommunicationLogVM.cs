@@ -58,7 +58,7 @@ namespace Csbehere.Modules.UDPCommunicationLog
         controller = controllers[header.serialnr];
 
         // A message can parse and still be invalid; valid is only set when validation returns ok.
-        if (LantavexCommunicationUtils.ValidateMessage(data, header, _payload) == MessageState.ok)
+        if (LantavexCommunicationUtils.ValidateMessage(data, header, _payload) == MessageState.OK)
         {
           valid = true;
         }

@@ -4,6 +4,7 @@ using CSBeHereEFModel;
 using ImportExportLib;
 using ImportExportLib.Edookit;
 using static ImportExportLib.Import;
+using System.Data.Entity;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -13,7 +14,9 @@ namespace brironex.Scheduling
     {
         public override (bool, string) DoJob()
         {
-            EdookitSetting edookitctx = new CsbehereDbContext().EdookitSettings.SingleOrDefault();
+            // The pupils' and the employees' downloads below run at once and read their teams: a
+            // context cannot load them lazily on two threads.
+            EdookitSetting edookitctx = new CsbehereDbContext().EdookitSettings.Include(s => s.PupilsTeam).Include(s => s.EmployeesTeam).SingleOrDefault();
             if (edookitctx == null || !edookitctx.ConnectionFilled())
                 return (false, "Edookit nastavení nejsou vyplněné");
 

@@ -54,7 +54,8 @@ namespace MilaLio.Scheduling
 
 		/// <summary>
 		/// The quartz section names the job store and its data source; the data source gets the
-		/// product's connection string, turned into an Npgsql one when its provider is Npgsql.
+		/// product's connection string, turned into an Npgsql one when its provider is Npgsql (the
+		/// database then being the SQL Server stand-in's PostgreSQL).
 		/// </summary>
 		public static void BuildScheduler(NameValueCollection quartz, string sqlConnectionString)
 		{
@@ -67,7 +68,9 @@ namespace MilaLio.Scheduling
 		}
 
 		/// <summary>
-		/// Data Source "host[\instance][,port]", Initial Catalog, User ID and Password.
+		/// Initial Catalog, User ID and Password, and the port after the comma of Data Source, reach
+		/// the PostgreSQL server that the SQL Server stand-in reaches: on SQLSTANDIN_HOST, the port
+		/// else SQLSTANDIN_PORT, Integrated Security as SQLSTANDIN_USER with SQLSTANDIN_PASSWORD.
 		/// </summary>
 		private static string ToNpgsqlConnectionString(string sqlConnectionString)
 		{
@@ -75,13 +78,12 @@ namespace MilaLio.Scheduling
 			string[] server = sql.DataSource.Split(',');
 			var npgsql = new DbConnectionStringBuilder
 			{
-				["Host"] = server[0].Split('\\')[0],
+				["Host"] = Environment.GetEnvironmentVariable("SQLSTANDIN_HOST") ?? "127.0.0.1",
+				["Port"] = server.Length > 1 ? server[1].Trim() : Environment.GetEnvironmentVariable("SQLSTANDIN_PORT") ?? "5432",
 				["Database"] = sql.InitialCatalog,
-				["Username"] = sql.UserID,
-				["Password"] = sql.Password
+				["Username"] = sql.IntegratedSecurity ? Environment.GetEnvironmentVariable("SQLSTANDIN_USER") ?? "postgres" : sql.UserID,
+				["Password"] = sql.IntegratedSecurity ? Environment.GetEnvironmentVariable("SQLSTANDIN_PASSWORD") ?? "" : sql.Password
 			};
-			if (server.Length > 1)
-				npgsql["Port"] = server[1].Trim();
 			return npgsql.ConnectionString;
 		}
 	}

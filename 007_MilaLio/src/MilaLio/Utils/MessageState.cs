@@ -6,12 +6,12 @@ namespace MilaLio.Utils
 	public enum MessageState
 	{
 		/// <summary>
-		/// OK is 0. The other values name the length or digest check that failed.
+		/// OK is 0. The other values name the check that failed.
 		/// </summary>
 		OK,
-		SerialWrongLength,
-		DigestWrongLength,
-		PayLoadWrongLength,
-		DigestIncorrect
+		BadLantavex,
+		BadSource,
+		BadLength,
+		BadDigest
 	}
 }
