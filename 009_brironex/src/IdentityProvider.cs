@@ -13,7 +13,8 @@ using System.Text;
 /// Who calls a WCF operation. A person signs in with the UserName credential: user name and
 /// password are each the Base64 of the UTF-16 text, the password being the person's password or
 /// login token. A caller signed in with a Windows account is the superuser; a caller with no
-/// credentials at all is an anonymous terminal.
+/// credentials at all is an anonymous terminal. On Mono the user name comes in HTTP Basic or, on a
+/// net.tcp session, in a message header.
 /// </summary>
 public static class IdentityProvider
 {
@@ -39,7 +40,7 @@ public static class IdentityProvider
         var identity = context?.IncomingMessageProperties.Security?.ServiceSecurityContext.PrimaryIdentity;
         if (identity is WindowsIdentity && identity.IsAuthenticated)
             return new SuperUser();
-        var username = identity != null && identity.IsAuthenticated ? identity.Name : CheckedBasicUserName(context);
+        var username = identity != null && identity.IsAuthenticated ? identity.Name : CheckedBasicUserName(context) ?? CheckedHeaderUserName(context);
         if (username == null)
             return new Terminal();
         return new NormalUser(Decode(username));
@@ -57,6 +58,20 @@ public static class IdentityProvider
             return null;
         var credentials = Encoding.ASCII.GetString(Convert.FromBase64String(((HttpRequestMessageProperty)request).Headers[HttpRequestHeader.Authorization].Substring("Basic ".Length)));
         return credentials.Substring(0, credentials.IndexOf(':'));
+    }
+
+    /// <summary>
+    /// The user name of the "UserName" header (user name and password) that CSBehereSrvConnection
+    /// sends with OpenSession: Mono's net.tcp has no message security to carry the ClientCredentials.
+    /// </summary>
+    static string CheckedHeaderUserName(OperationContext context)
+    {
+        int index = context?.IncomingMessageHeaders.FindHeader("UserName", "urn:csbehere") ?? -1;
+        if (index < 0)
+            return null;
+        var credentials = context.IncomingMessageHeaders.GetHeader<string[]>(index);
+        new UserNameValidator().Validate(credentials[0], credentials[1]);
+        return credentials[0];
     }
 
     static string Decode(string base64) => Encoding.Unicode.GetString(Convert.FromBase64String(base64));

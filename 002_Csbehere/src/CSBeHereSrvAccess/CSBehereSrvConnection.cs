@@ -2,6 +2,7 @@ using CSBeHereSrvAccess.CSBeHereAccessReference;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 
 namespace CSBeHereSrvAccess
@@ -44,7 +45,11 @@ namespace CSBeHereSrvAccess
             notifications = new CSBeHereNotificationServiceClient(new InstanceContext(this));
             notifications.ClientCredentials.UserName.UserName = username;
             notifications.ClientCredentials.UserName.Password = password;
-            notifications.OpenSession(Environment.MachineName);
+            using (new OperationContextScope(notifications.InnerChannel))
+            {
+                OperationContext.Current.OutgoingMessageHeaders.Add(MessageHeader.CreateHeader("UserName", "urn:csbehere", new[] { username, password }));
+                notifications.OpenSession(Environment.MachineName);
+            }
         }
 
         internal CSBeHereAccessClient CreateClient()

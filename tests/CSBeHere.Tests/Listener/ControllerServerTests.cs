@@ -18,7 +18,7 @@ using ICSBeHereAccess = brironex.ICSBeHereAccess;
 namespace CSBeHere.Tests.Listener
 {
     /// <summary>
-    /// Jobs S4, S7, S8 and S9 (with L9 and L10) against the started server (its UDP endpoint of
+    /// Jobs S4, S7, S8 and S9 (with L9 and L10) and the notification of L3 against the started server (its UDP endpoint of
     /// App.config, 127.0.0.1:43536) and the controller simulator, through the client library and the
     /// server's own contract on the endpoints of the test config.
     /// </summary>
@@ -148,6 +148,18 @@ namespace CSBeHere.Tests.Listener
             var fault = Assert.Throws<FaultException<ControllerCommunicationFault>>(() => Call(Person, cbha => cbha.OpenLantavexDoor(unconnected, 0), employee.nick));
             Assert.Equal("NCY", fault.Code.Name);
             Assert.Equal(unconnected, fault.Detail.ControllerId);
+        }
+
+        [Fact]
+        public void L3_ChipPassReachesThePersonsNotificationSession()
+        {
+            var notified = Server.ServerFixture.Notified(employee.nick, Password, () =>
+            {
+                sim.Send(UCFUN.CHIPONWIEGAND26, new ChipOnWiegand26 { gate = new byte[] { 1 }, chipid = employeekey.wiegand26, meanDt = 500, bitStd = 10 });
+                Assert.Equal((byte?)1, sim.WaitFor<ResultCodes>(UCFUN.RESP_RETCODE)?.Code);
+            });
+            using (var ctx = new CsbehereDbContext())
+                Assert.Equal(employee.personid, ctx.authentications.Find(notified).personid);
         }
 
         [Fact]

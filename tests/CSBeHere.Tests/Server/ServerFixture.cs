@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Data.Entity.Core.EntityClient;
 using System.Diagnostics;
 using System.IO;
@@ -6,6 +7,8 @@ using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
 using CSBeHereEFModel;
+using CSBeHereSrvAccess;
+using Xunit;
 
 namespace CSBeHere.Tests.Server
 {
@@ -89,6 +92,30 @@ namespace CSBeHere.Tests.Server
                         throw new Exception($"{Path.GetFileName(exe)} did not start:\n{output}");
                 }
             return process;
+        }
+
+        /// <summary>
+        /// The authentication that reaches the person's notification session, opened as the desktop
+        /// opens it (CSBehereSrvConnection), while the pass is made.
+        /// </summary>
+        public static int Notified(string nick, string password, Action pass)
+        {
+            var reached = new BlockingCollection<int>();
+            EventHandler<AuthenticationEventArgs> handler = (s, e) => reached.Add(e.AuthenticationID);
+            var connection = CSBehereSrvConnection.Instance;
+            connection.OnAuthentication += handler;
+            connection.Connect(nick, password);
+            try
+            {
+                pass();
+                Assert.True(reached.TryTake(out var id, TimeSpan.FromSeconds(10)), "no notification reached the session");
+                return id;
+            }
+            finally
+            {
+                connection.OnAuthentication -= handler;
+                connection.DisconnectAll();
+            }
         }
 
         public void Dispose()

@@ -173,17 +173,20 @@ namespace CSBeHere.Tests.Server
                 ctx.SaveChanges();
             }
 
-            var service = new CSBeHereAccessClient();
-            service.ClientCredentials.UserName.UserName = B64(w.person.nick);
-            service.ClientCredentials.UserName.Password = B64(token);
-            Assert.True(service.TryPassSWDevice(w.door.authentdeviceid, AuthType.GuiButtons));
-            Assert.False(service.TryPassSWDevice(elsewhere.authentdeviceid, AuthType.GuiButtons));
-            service.Close();
+            var notified = ServerFixture.Notified(w.person.nick, "heslo", () =>
+            {
+                var service = new CSBeHereAccessClient();
+                service.ClientCredentials.UserName.UserName = B64(w.person.nick);
+                service.ClientCredentials.UserName.Password = B64(token);
+                Assert.True(service.TryPassSWDevice(w.door.authentdeviceid, AuthType.GuiButtons));
+                Assert.False(service.TryPassSWDevice(elsewhere.authentdeviceid, AuthType.GuiButtons));
+                service.Close();
+            });
 
             using (var ctx = new CsbehereDbContext())
             {
                 var pass = ctx.authentications.Single(a => a.personid == w.person.personid);
-                Assert.Equal((w.area.areaid, AuthType.GuiButtons), (pass.toareaid, pass.authtype));
+                Assert.Equal((w.area.areaid, AuthType.GuiButtons, notified), (pass.toareaid, pass.authtype, pass.authenticationid));
             }
         }
 
@@ -208,8 +211,11 @@ namespace CSBeHere.Tests.Server
                 ctx.SaveChanges();
             }
 
-            var (passed, authenticationid) = Call("Terminal", cbha => (cbha.TryPassTerminalButton(button.terminalbuttonid, key.personkeyid, out var id), id));
+            bool passed = false;
+            int authenticationid = 0;
+            var notified = ServerFixture.Notified(w.person.nick, "heslo", () => (passed, authenticationid) = Call("Terminal", cbha => (cbha.TryPassTerminalButton(button.terminalbuttonid, key.personkeyid, out var id), id)));
             Assert.True(passed);
+            Assert.Equal(authenticationid, notified);
             Assert.False(Call("Terminal", cbha => cbha.TryPassTerminalButton(button.terminalbuttonid, loose.personkeyid, out _)));
 
             using (var ctx = new CsbehereDbContext())
