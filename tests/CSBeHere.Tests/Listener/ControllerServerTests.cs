@@ -18,9 +18,9 @@ using ICSBeHereAccess = brironex.ICSBeHereAccess;
 namespace CSBeHere.Tests.Listener
 {
     /// <summary>
-    /// Jobs S4, S7, S8 and S9 (with L9 and L10) and the notification of L3 against the started server (its UDP endpoint of
-    /// App.config, 127.0.0.1:43536) and the controller simulator, through the client library and the
-    /// server's own contract on the endpoints of the test config.
+    /// Jobs S4, S7, S8 and S9 (with L9 and L10) and the notification of L3 against the started
+    /// server (its UDP endpoint of App.config, 127.0.0.1:43536) and the controller simulator, through
+    /// the client library and the server's own contract on the endpoints of the test config.
     /// </summary>
     [Collection("Database")]
     public class ControllerServerTests : IClassFixture<Server.ServerFixture>, IDisposable
