@@ -19,7 +19,7 @@ namespace Lantavex.UI.Desktop
         /// <param name="source">Zdroj</param>
         /// <param name="columns">Sloupce datagridu</param>
         /// <returns>List hodnot</returns>
-        public static IEnumerable<ListOfObject> XFormEnumerable(IEnumerable source, IEnumerable<ColumnInfo> columns)
+        public static IEnumerable<ListOfObject> XFormEnumerable(this IEnumerable source, IEnumerable<ColumnInfo> columns)
         {
             // One shared provider is the source for every column binding. Setting ObjectInstance
             // per row points them all at that row.

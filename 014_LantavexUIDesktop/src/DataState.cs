@@ -48,9 +48,9 @@ public abstract class DataState
 
         public override void ProcessSaveRequest()
         {
-            // Saving happens only when the prompt reports an approved save; any other answer
-            // leaves the data unsaved.
-            if (PreapprovedAskIfSave() == AskSaveChangesResult.YesAskedAndSaved)
+            // Saving happens only when the document saves in place; any other answer leaves the
+            // data unsaved.
+            if (PreapprovedAskIfSave() == AskSaveChangesResult.SaveInPlace)
             {
                 SaveChanges();
             }

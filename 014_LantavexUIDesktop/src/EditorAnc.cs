@@ -1,5 +1,4 @@
 using Lantavex.UI.Generic;
-using CSBase;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -261,7 +260,7 @@ namespace Lantavex.UI.Desktop
 
 			public override AskSaveChangesResult PreapprovedAskIfSave()
 			{
-				return AskSaveChangesResult.Save;
+				return AskSaveChangesResult.SaveInPlace;
 			}
 
 			protected override void SaveChanges()

@@ -1,5 +1,3 @@
-using CswiFilter.NETStandard.BaseClasses;
-using CSBase;
 using Microsoft.Reporting.WinForms;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,8 +9,6 @@ using System.Windows.Data;
 
 namespace Lantavex.UI.Desktop
 {
-	using CswiFilter.NETStandard.Extensions;
-
 	/// <summary>
 	/// Interaction logic for GenericReportV.xaml
 	/// </summary>

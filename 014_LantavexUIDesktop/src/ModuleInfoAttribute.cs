@@ -14,8 +14,8 @@ public class ModuleInfoAttribute : Attribute
 {
     public string ModuleName { get; set; }
     internal  string Caption { get; }
-    public string[] AccessLevelNames { get; set; }
-    public (string ParentTitle,string NodeTitle)[] TreePos { get; }
+    public string[] LevelNames { get; set; }
+    public (string Title,string ImageKey)[] TreePos { get; }
     public Dictionary<string, string> ModuleSubItems { get; }
     public virtual FrameworkElement SmallIcon { get; }
 
@@ -29,7 +29,7 @@ public class ModuleInfoAttribute : Attribute
         remove => WeakEventManager<ModuleInfoAttribute, EventArgs>.RemoveHandler(this,nameof(smallIconChanged), value);
     }
 
-    protected ModuleInfoAttribute(string modulename,(string ParentTitle,string NodeTitle)[]  atreepos, string acaption, Type aaccesslevelnames)
+    protected ModuleInfoAttribute(string modulename,(string Title,string ImageKey)[]  atreepos, string acaption, Type aaccesslevelnames)
     {
         ModuleName = modulename;
         Caption = acaption;
@@ -39,16 +39,16 @@ public class ModuleInfoAttribute : Attribute
         var met = aaccesslevelnames.GetMethod("Names");
         if (met == null)
             throw new ArgumentException("Trida " + aaccesslevelnames.FullName + " v parametru aaccesslevelnames neobsahuje metodu Names.");
-        AccessLevelNames = (string[])(met.Invoke(null, null) ?? throw new Exception("accesslevel names vratilo null?!"));
+        LevelNames = (string[])(met.Invoke(null, null) ?? throw new Exception("accesslevel names vratilo null?!"));
         ModuleSubItems = null;
     }
 
-    protected ModuleInfoAttribute(string modulename,(string ParentTitle,string NodeTitle)[]  atreepos, string acaption, string[] aaccesslevelnames, Dictionary<string, string> amodulesubitems=null)
+    protected ModuleInfoAttribute(string modulename,(string Title,string ImageKey)[]  atreepos, string acaption, string[] aaccesslevelnames, Dictionary<string, string> amodulesubitems=null)
     {
         ModuleName = modulename;
         Caption = acaption;
         TreePos = atreepos;
-        AccessLevelNames = aaccesslevelnames;
+        LevelNames = aaccesslevelnames;
         ModuleSubItems = amodulesubitems;
     }
 

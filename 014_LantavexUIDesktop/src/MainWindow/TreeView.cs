@@ -1,5 +1,4 @@
 using Lantavex.Base;
-using Lantavex.Base.LongOps;
 using Lantavex.UI.Generic;
 using System;
 using System.Collections.Generic;

@@ -502,17 +502,17 @@ namespace Csbehere.Modules.MonthSaldos
 
             /// <summary>
             /// Used when saving is already approved: only the running-month question is asked, and
-            /// declining it reports FAILED.
+            /// declining it cancels.
             /// </summary>
             public override AskSaveChangesResult PreapprovedAskIfSave()
             {
                 if (EnsureMonthRunningStateAcceptable())
                 {
-                    return AskSaveChangesResult.SUCCESS;
+                    return AskSaveChangesResult.SaveInPlace;
                 }
                 else
                 {
-                    return AskSaveChangesResult.FAILED;
+                    return AskSaveChangesResult.Cancel;
                 }
             }
 

@@ -53,5 +53,25 @@ namespace Lantavex.Base
         {
             return value;
         }
+
+        /// <summary>
+        /// The elements in arrays of the given size, the last one shorter when the count does not divide evenly
+        /// (net48 has no Enumerable.Chunk).
+        /// </summary>
+        public static IEnumerable<T[]> Chunk<T>(this IEnumerable<T> source, int size)
+        {
+            var chunk = new List<T>(size);
+            foreach (var item in source)
+            {
+                chunk.Add(item);
+                if (chunk.Count == size)
+                {
+                    yield return chunk.ToArray();
+                    chunk.Clear();
+                }
+            }
+            if (chunk.Count > 0)
+                yield return chunk.ToArray();
+        }
     }
 }

@@ -17,6 +17,11 @@ namespace CSWatchIt.Dialogs.VyberMultiAnc
         {
         }
 
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            DialogResult = true;
+        }
+
         public List<objektavyber> Vyber { get; private set; }
 
         public class objektavyber
