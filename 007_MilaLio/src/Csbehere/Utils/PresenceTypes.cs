@@ -246,6 +246,8 @@ namespace Csbehere.Utils
 
         public bool authorizationmissing() => _authorizationmissing;
 
+        public string TimeDescription() => description;
+
         /// <summary>
         /// The length from since on: 8:00-16:00 with since 12:00 gives 4 h.
         /// </summary>
