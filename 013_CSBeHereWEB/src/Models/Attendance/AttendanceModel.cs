@@ -54,7 +54,7 @@ namespace CSBeHereWEB.Models.Attendance
             {
                 // All rows for the year are grouped by activity and only the first group is used,
                 // which assumes a single activity id yields one group.
-                var prediction = new ActivityFundComputer(dbc, DateTime.Today.FirstDayOfYear(), DateTime.Today.LastDayOfYear(), DateTime.Today, new int[] { UserId }, ActivityId.Value).Compute().GroupBy(i => i.activity).FirstOrDefault();
+                var prediction = new ActivityFundComputer(dbc, DateTime.Today.FirstDayOfYear(), DateTime.Today.LastDayOfYear(), DateTime.Today, new int[] { UserId }, new[] { ActivityId.Value }).Compute().GroupBy(i => i.activity).FirstOrDefault();
 
                 // With no fund data for the activity, both boxes show a dash rather than zero.
                 if (prediction != null)
@@ -89,7 +89,7 @@ namespace CSBeHereWEB.Models.Attendance
             }
             else
             {
-                var prediction = new ActivityFundComputer(dbc, DateTime.Today.FirstDayOfYear(), DateTime.Today.LastDayOfYear(), DateTime.Today, new int[] { UserId }, ActivityId.Value).Compute().GroupBy(i => i.activity).FirstOrDefault();
+                var prediction = new ActivityFundComputer(dbc, DateTime.Today.FirstDayOfYear(), DateTime.Today.LastDayOfYear(), DateTime.Today, new int[] { UserId }, new[] { ActivityId.Value }).Compute().GroupBy(i => i.activity).FirstOrDefault();
 
                 if (prediction != null)
                 {
@@ -220,8 +220,8 @@ namespace CSBeHereWEB.Models.Attendance
             get
             {
                 var list = new List<SelectListItem>();
-                list.Add(new SelectListItem() { Text = generally.FirstHalf, Value = DayPart.First.ToString(), Selected = this.Fraction == DayPart.First });
-                list.Add(new SelectListItem() { Text = generally.SecondHalf, Value = DayPart.Second.ToString(), Selected = this.Fraction == DayPart.Second });
+                list.Add(new SelectListItem() { Text = generally.FirstHalf, Value = DayPart.FirstHalf.ToString(), Selected = this.Fraction == DayPart.FirstHalf });
+                list.Add(new SelectListItem() { Text = generally.SecondHalf, Value = DayPart.SecondHalf.ToString(), Selected = this.Fraction == DayPart.SecondHalf });
                 return list;
             }
         }
