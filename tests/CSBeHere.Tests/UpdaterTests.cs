@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using CSBeHere.Tests.Database;
+using Csbehere.commoncs;
+using csbehereupd;
+using SqlServerStandIn;
 using Xunit;
 
 namespace CSBeHere.Tests
@@ -35,6 +40,56 @@ namespace CSBeHere.Tests
             {
                 Environment.CurrentDirectory = cwd;
                 Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void UpdateDBUnderItsLockCreatesAnEmptyDatabaseAndKeepsAnUpToDateOne()
+        {
+            string name = "csbehere_upd_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            DatabaseFixture.Execute("postgres", "CREATE DATABASE " + name + " TEMPLATE template0 ENCODING 'UTF8' LOCALE 'C.UTF-8'");
+            string cs = "data source=127.0.0.1;initial catalog=" + name + ";integrated security=True";
+            try
+            {
+                var log = new StringWriter();
+                using (new DBLock(cs))
+                    DBUpdater.UpdateDB(cs, log);
+                Assert.Contains("running schema.sql", log.ToString());
+                Assert.Equal(VersionConstants.REQUIRED_VERSION, Convert.ToInt32(Scalar(cs, "select dbversion from dbo.csbehereglobals")));
+
+                log = new StringWriter();
+                Task second;
+                using (new DBLock(cs))
+                {
+                    second = Task.Run(() => new DBLock(cs).Dispose());
+                    Assert.False(second.Wait(500));
+                    DBUpdater.UpdateDB(cs, log);
+                }
+                Assert.True(second.Wait(10000));
+                Assert.Equal("database is up to date", log.ToString().Trim());
+                Assert.Equal(1, Convert.ToInt32(Scalar(cs, "select count(*) from dbo.csbehereglobals")));
+
+                Scalar(cs, "update dbo.csbehereglobals set dbversion = dbversion - 1");
+                Assert.Throws<InvalidOperationException>(() => DBUpdater.UpdateDB(cs, null));
+            }
+            finally
+            {
+                Npgsql.NpgsqlConnection.ClearAllPools();
+                DatabaseFixture.Execute("postgres", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)");
+            }
+        }
+
+        static object Scalar(string connectionString, string sql)
+        {
+            using (var connection = SqlStandInFactory.Instance.CreateConnection())
+            {
+                connection.ConnectionString = connectionString;
+                connection.Open();
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = sql;
+                    return command.ExecuteScalar();
+                }
             }
         }
     }

@@ -30,7 +30,7 @@ namespace CSBeHere.Tests.Database
 
         static int Order(string file) => Array.IndexOf(FirstFiles, file) is var i && i >= 0 ? i : FirstFiles.Length;
 
-        static void Execute(string database, string sql)
+        internal static void Execute(string database, string sql)
         {
             var builder = new NpgsqlConnectionStringBuilder
             {
