@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("CSBeHere.Tests")]
+[assembly: InternalsVisibleTo("Installer")]

@@ -74,7 +74,7 @@ namespace brironex.Licensing
         /// <summary>
         /// The physical addresses of the machine's network adapters.
         /// </summary>
-        static string HardwareID()
+        internal static string HardwareID()
         {
             return string.Join("-", NetworkInterface.GetAllNetworkInterfaces()
                 .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)

@@ -4,11 +4,12 @@ using System.Runtime.InteropServices;
 
 namespace IWshRuntimeLibrary {
 	/// <summary>
-	/// This is the COM shortcut interface of Windows Script Host, matched by its Guid, so the
-	/// DispIds and member order must stay as the type library defines them. Save writes the
+	/// This is the COM shortcut interface of Windows Script Host, matched by its Guid and called
+	/// through IDispatch by its DispIds (it holds only some of the members). Save writes the
 	/// shortcut to the path in FullName.
 	/// </summary>
 	[ComImport]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[DefaultMember("FullName")]
 	[TypeIdentifier]
 	[Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]

@@ -35,7 +35,7 @@ namespace Installer.Installers
         /// Returns the name of the first public, readable and writable string property that is
         /// null, or null when all are set. Empty strings pass.
         /// </summary>
-        protected string Ready()
+        protected virtual string Ready()
         {
             //get all string properties
             foreach (PropertyInfo pi in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))

@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Xml;
 using Library;
 using System.Security.Cryptography.X509Certificates;
-using CSBase;
 using System.Configuration;
 
 namespace Installer.Installers

@@ -94,9 +94,9 @@ namespace Installer.Installers
 
         /// <summary>
         /// When IIS is not being set, an empty pool name is temporarily set to "_" for the base
-        /// check, then restored.
+        /// check, then restored. Returns the name of the first missing property, or null.
         /// </summary>
-        protected new bool Ready()
+        protected override string Ready()
         {
             bool restoreAppPool = false;
             string x = "";
@@ -108,13 +108,13 @@ namespace Installer.Installers
             }
             if (DataSourceDefinition == null)
             {
-                return false;
+                return nameof(DataSourceDefinition);
             }
             if (Reports == null)
             {
-                return false;
+                return nameof(Reports);
             }
-            bool ready = base.Ready() == null;
+            string ready = base.Ready();
             if (restoreAppPool)
             {
                 IISAppPoolName = x;

@@ -180,11 +180,13 @@ namespace Installer.Installers
             }
 
             Owner.StartAction("Waiting for online...");
-            // Polls every 100 ms until sys.databases reports state 0 (ONLINE). There is no
-            // timeout.
+            // Polls every 100 ms until sys.databases reports state 0 (ONLINE) for the database.
+            // There is no timeout.
             while (true)
             {
-                Object[][] arrobj = (Object[][])Library.CSSqlServer.SqlDataQuery("select state from sys.databases where database_id = db_id()", ServerName);
+                SqlCommand stateCommand = new SqlCommand("select state from sys.databases where database_id = db_id(@db)");
+                stateCommand.Parameters.AddWithValue("db", DatabaseName);
+                Object[][] arrobj = (Object[][])Library.CSSqlServer.SqlDataQuery(stateCommand, ServerName);
                 byte state = (byte)arrobj[0][0];
                 if (state == 0)
                 {

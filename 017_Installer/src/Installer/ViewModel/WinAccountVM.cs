@@ -105,14 +105,14 @@ namespace Installer.ViewModel
 
 
         /// <summary>
-        /// Throws ApplicationException when the two passwords differ. Otherwise it returns
-        /// Password1 as plain text.
+        /// Throws ApplicationException when the password is empty or the two passwords differ.
+        /// Otherwise it returns Password1 as plain text.
         /// </summary>
         public string Password 
         {
             get {
-                if (this["Password2"] != null)
-                    throw new ApplicationException("Validation failed: " + this["Password2"]);
+                if (this["Password1"] != null)
+                    throw new ApplicationException("Validation failed: " + this["Password1"]);
                 if (this["Password2"] != null)
                     throw new ApplicationException("Validation failed: " + this["Password2"]);
                 return Unsecure(_pwd1);
