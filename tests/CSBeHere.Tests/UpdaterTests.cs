@@ -79,6 +79,16 @@ namespace CSBeHere.Tests
             }
         }
 
+        [Fact]
+        public void SaltAndHashAsTheInstallerWritesThemLetThePersonLogIn()
+        {
+            string salt = StringUtils.GenerateSalt();
+            var admin = new CSBeHereEFModel.person { passwordsalt = salt, passwordhash = StringUtils.GetSha256HashDataAsBytes(salt + "Heslo1") };
+            Assert.True(admin.IsPasswordValid("Heslo1"));
+            Assert.False(admin.IsPasswordValid("heslo1"));
+            Assert.NotEqual(salt, StringUtils.GenerateSalt());
+        }
+
         static object Scalar(string connectionString, string sql)
         {
             using (var connection = SqlStandInFactory.Instance.CreateConnection())
