@@ -1,7 +1,8 @@
-// Namespaces the parts import without taking anything from them.
-namespace DC { }
-namespace CSBeHereEFModel.Custom { }
-namespace CSBeHereEFModel.FilterArgs { }
-namespace CSBeHereEFModel.IdSets { }
-namespace CSBeHereEFModel.Migrations { }
-namespace CSBeHereEFModel.SQL { }
+// Namespaces the parts import without taking anything from them. A namespace reaches another
+// assembly only with a type in it, hence the marker.
+namespace DC { internal static class NamespaceMarker { } }
+namespace CSBeHereEFModel.Custom { internal static class NamespaceMarker { } }
+namespace CSBeHereEFModel.FilterArgs { internal static class NamespaceMarker { } }
+namespace CSBeHereEFModel.IdSets { internal static class NamespaceMarker { } }
+namespace CSBeHereEFModel.Migrations { internal static class NamespaceMarker { } }
+namespace CSBeHereEFModel.SQL { internal static class NamespaceMarker { } }

@@ -1,4 +1,5 @@
 using CSBeHereEFModel;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Z.EntityFramework.Plus;
@@ -43,6 +44,18 @@ namespace CSBeHereEFPlus
         public static FuturePersonCheckboxes PreparePersonCheckboxes(this CsbehereDbContext ctx, int? personid, params string[] names)
         {
             return new FuturePersonCheckboxes(ctx.personbits.Where(pb => pb.personid == personid && names.Contains(pb.bitname)).Future());
+        }
+
+        /// <summary>
+        /// Passes from "from" to before toExclusive; a missing bound leaves that side open.
+        /// </summary>
+        public static IQueryable<authentication> AuthenticationsFilterElletra(this IQueryable<authentication> authentications, DateTime? from, DateTime? toExclusive)
+        {
+            if (from != null)
+                authentications = authentications.Where(a => a.requesttime >= from.Value);
+            if (toExclusive != null)
+                authentications = authentications.Where(a => a.requesttime < toExclusive.Value);
+            return authentications;
         }
     }
 

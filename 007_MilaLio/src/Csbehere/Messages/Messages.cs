@@ -1,0 +1,24 @@
+namespace Csbehere.Messages
+{
+    /// <summary>
+    /// Work time changes and vacations were just authorized.
+    /// </summary>
+    public class PresenceAuthorizedNotification
+    {
+        public PresenceAuthorizedNotification(int[] wtcids, int[] vacids)
+        {
+            this.wtcids = wtcids;
+            this.vacids = vacids;
+        }
+
+        public int[] wtcids { get; }
+        public int[] vacids { get; }
+    }
+
+    /// <summary>
+    /// The logged person's favourites changed.
+    /// </summary>
+    public class RefreshCurrentPersonFavourites
+    {
+    }
+}
