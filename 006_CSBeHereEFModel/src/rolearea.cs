@@ -1,17 +1,22 @@
 namespace CSBeHereEFModel
 {
     using System;
+    using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
     using System.Linq.Expressions;
     using Lantavex.Base;
     using Lantavex.Entity;
     
     /// <summary>
-    /// Access of a role into an area, always or by a schedule. masterroleid names the role it was taken
-    /// over from.
+    /// Access of a role into an area, always or by a schedule; roles are its master roles.
     /// </summary>
     public class rolearea : BaseModel, IKeyEquatable<rolearea>, IComparableByKey<rolearea> 
     {
+        public rolearea()
+        {
+            this.roles = new HashSet<role>();
+        }
+    
         #region Primitive Properties
     
         private int _roleid;
@@ -20,11 +25,11 @@ namespace CSBeHereEFModel
         private System.Nullable<int> _weekscheduleid;
         private System.Nullable<int> _advancedscheduleid;
         private System.Nullable<System.DateTime> _advancedschedulerefdate;
-        private System.Nullable<int> _masterroleid;
         private role _role;
         private area _area;
         private weekschedule _weekschedule;
         private advancedschedule _advancedschedule;
+        private ICollection<role> _roles;
         public int roleid
         {
             get { return _roleid; }
@@ -55,11 +60,6 @@ namespace CSBeHereEFModel
             get { return _advancedschedulerefdate; }
             set { this.SetProperty(ref _advancedschedulerefdate, value, "advancedschedulerefdate"); }
         }
-        public System.Nullable<int> masterroleid
-        {
-            get { return _masterroleid; }
-            set { this.SetProperty(ref _masterroleid, value, "masterroleid"); }
-        }
     
         #endregion
         #region Navigation Properties
@@ -83,6 +83,11 @@ namespace CSBeHereEFModel
         {
             get { return _advancedschedule; }
             set { this.SetProperty(ref _advancedschedule, value, "advancedschedule"); }
+        }
+        public virtual ICollection<role> roles
+        {
+            get { return _roles; }
+            set { this.SetProperty(ref _roles, value, "roles"); }
         }
     
         #endregion

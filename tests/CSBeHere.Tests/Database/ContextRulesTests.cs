@@ -1,0 +1,165 @@
+using System;
+using System.Linq;
+using CSBeHereEFModel;
+using MilaLio.Modules;
+using Xunit;
+
+namespace CSBeHere.Tests.Database
+{
+    /// <summary>
+    /// The context's rules that the desktop's person, role and pass modules rest on, on data each
+    /// test makes.
+    /// </summary>
+    [Collection("Database")]
+    public class ContextRulesTests
+    {
+        static string U(string s) => s + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        static team NewTeam() => new team { name = U("Tým"), teamshiftmodelid = TeamShiftModel.Constant };
+
+        static person NewPerson(CsbehereDbContext ctx, team team = null, params role[] roles)
+        {
+            var p = new person { firstname = "Jana", lastname = U("Nová"), nick = U("jn"), team = team ?? NewTeam() };
+            foreach (var r in roles)
+                p.roles.Add(r);
+            ctx.persons.Add(p);
+            return p;
+        }
+
+        [Fact]
+        public void EachRelationTypeShowsThePeopleAndOnlyItsOwnGivesPassOrVacationRights()
+        {
+            using (var ctx = new CsbehereDbContext())
+            {
+                var staff = new role { name = U("Zaměstnanci"), accesscontroltype = AccessControlLevel.ReadOnly };
+                var staffteam = NewTeam();
+                staffteam.roles.Add(staff);
+                var worker = NewPerson(ctx, null, staff);
+                var teamworker = NewPerson(ctx, staffteam);
+                var outsider = NewPerson(ctx);
+                var bosses = new[] { RelationType.roleroleCommand, RelationType.roleroleWrite, RelationType.roleroleAuthenticationsEditing, RelationType.roleroleVacationEditing }
+                    .ToDictionary(rt => rt, rt =>
+                    {
+                        var master = new role { name = U("Vedoucí"), accesscontroltype = AccessControlLevel.ReadOnly };
+                        master.roleroles.Add(new rolerole { relatedrole = staff, relationtype = rt });
+                        return NewPerson(ctx, null, master);
+                    });
+                ctx.SaveChanges();
+                var staffids = new[] { worker.personid, teamworker.personid };
+
+                foreach (var b in bosses)
+                {
+                    var bossid = b.Value.personid;
+                    Assert.Equal(staffids.Concat(new[] { bossid }).OrderBy(id => id).ToArray(), ctx.GetVisiblePersons(bossid).Select(p => p.personid).OrderBy(id => id).ToArray());
+                    var passes = ctx.GetPersonsWithChangablePassPresence(bossid).Select(vp => vp.relatedpersonid).ToList();
+                    var vacations = ctx.GetPersonIdsWithChangableBlockPresence(bossid);
+                    Assert.Equal(b.Key == RelationType.roleroleAuthenticationsEditing, staffids.All(passes.Contains));
+                    Assert.Equal(b.Key == RelationType.roleroleVacationEditing, staffids.All(vacations.Contains));
+                    Assert.Equal(b.Key == RelationType.roleroleAuthenticationsEditing, CsbehereDbContext.CanPersonChangePassPresenceOfOtherPersons_Static(bossid, staffids));
+                }
+                var clerkid = bosses[RelationType.roleroleAuthenticationsEditing].personid;
+                Assert.False(CsbehereDbContext.CanPersonChangePassPresenceOfOtherPersons_Static(clerkid, new[] { worker.personid, outsider.personid }));
+                Assert.False(ctx.CanPersonChangePassPresenceOfOtherPerson(worker.personid, worker.personid));
+                Assert.True(ctx.CanPersonChangePassPresenceOfOtherPerson(null, outsider.personid));
+                Assert.Equal(new[] { outsider.personid }, ctx.GetVisiblePersons(outsider.personid).Select(p => p.personid).ToArray());
+                Assert.Contains(outsider.personid, ctx.GetVisiblePersons(null).Select(p => p.personid).ToList());
+
+                // a person who ignores his team's roles drops out of its relations
+                teamworker.ignoreteamroles = true;
+                ctx.SaveChanges();
+                Assert.DoesNotContain(teamworker.personid, ctx.GetVisiblePersons(clerkid).Select(p => p.personid).ToList());
+            }
+        }
+
+        /// <summary>
+        /// PersonVM.Validate's queries: a login or personal number another person has clashes, his own
+        /// does not; an external number clashes only within its numbering set.
+        /// </summary>
+        [Fact]
+        public void NickAndNumbersClashOnlyWithAnotherPerson()
+        {
+            using (var ctx = new CsbehereDbContext())
+            {
+                var school = new persidset { name = U("Škola") };
+                var canteen = new persidset { name = U("Jídelna") };
+                var first = NewPerson(ctx);
+                first.personalnr = U("42");
+                first.persids.Add(new persid { persidset = school, persid1 = "A1", ismain = true });
+                var second = NewPerson(ctx);
+                ctx.SaveChanges();
+
+                bool NickClash(person p) => ctx.persons.Any(o => o.nick == p.nick && o.personid != p.personid);
+                bool NumberClash(person p) => ctx.persons.Any(o => o.personalnr == p.personalnr && o.personid != p.personid);
+                bool PersidClash(person p)
+                {
+                    var mine = p.persids.Select(pid => new { pid.persidsetid, pid.persid1 }).ToArray();
+                    return ctx.persids.Where(o => o.personid != p.personid).AsEnumerable().Any(o => mine.Any(m => m.persidsetid == o.persidsetid && m.persid1 == o.persid1));
+                }
+
+                Assert.False(NickClash(first) || NumberClash(first) || PersidClash(first));
+                second.nick = first.nick;
+                second.personalnr = first.personalnr;
+                Assert.True(NickClash(second));
+                Assert.True(NumberClash(second));
+                second.persids.Add(new persid { persidset = canteen, persid1 = "A1", ismain = true });
+                ctx.SaveChanges();
+                Assert.False(PersidClash(second));
+                second.persids.Add(new persid { persidset = school, persid1 = "A1", ismain = true });
+                ctx.SaveChanges();
+                Assert.True(PersidClash(second));
+            }
+        }
+
+        /// <summary>
+        /// AuthenticationDeleter's deletion: the passes are marked by a work time change, authorized at
+        /// once only for one who may change the person's passes; the person can undo a pending one.
+        /// </summary>
+        [Fact]
+        public void DeletedPassStaysMarkedByAWorkTimeChangeThatTheRightsAuthorize()
+        {
+            int workerid, clerkid, pendingpass, authorizedpass;
+            using (var ctx = new CsbehereDbContext())
+            {
+                var staff = new role { name = U("Zaměstnanci"), accesscontroltype = AccessControlLevel.ReadOnly };
+                var clerks = new role { name = U("Mzdová"), accesscontroltype = AccessControlLevel.ReadOnly };
+                clerks.roleroles.Add(new rolerole { relatedrole = staff, relationtype = RelationType.roleroleAuthenticationsEditing });
+                var worker = NewPerson(ctx, null, staff);
+                var clerk = NewPerson(ctx, null, clerks);
+                var day = new DateTime(2025, 3, 3);
+                var passes = Enumerable.Range(0, 2).Select(i => ctx.authentications.Add(new authentication { person = worker, requesttime = day.AddHours(6 + i), authtype = AuthType.Chip, dbwritetime = day })).ToList();
+                ctx.SaveChanges();
+                (workerid, clerkid, pendingpass, authorizedpass) = (worker.personid, clerk.personid, passes[0].authenticationid, passes[1].authenticationid);
+            }
+
+            void Delete(int passid, int loggedid)
+            {
+                using (var ctx = new CsbehereDbContext())
+                {
+                    var pass = ctx.authentications.Single(a => a.authenticationid == passid);
+                    var wtc = new worktimechange { madeat = DateTime.Now, madeby = loggedid, changetype = WorkTimeChangeType.change, personid = pass.personid };
+                    if (ctx.GetPersonsWithChangablePassPresence(loggedid).Any(vp => vp.relatedpersonid == pass.personid))
+                        wtc.presauth = new presenceauthorization { authorizedat = DateTime.Now, authorizedby = loggedid };
+                    ctx.worktimechanges.Add(wtc);
+                    pass.deletedwtc = wtc;
+                    ctx.SaveChanges();
+                }
+            }
+
+            Delete(authorizedpass, clerkid);
+            Delete(pendingpass, workerid);
+            using (var ctx = new CsbehereDbContext())
+            {
+                Assert.Empty(ctx.effauthentications.Where(a => a.personid == workerid));
+                Assert.Equal(2, ctx.authentications.Count(a => a.personid == workerid && a.deletedwtc.changetype == WorkTimeChangeType.change));
+                Assert.Equal(clerkid, ctx.authentications.Where(a => a.authenticationid == authorizedpass).Select(a => a.deletedwtc.presauth.authorizedby).Single());
+                Assert.Null(ctx.authentications.Where(a => a.authenticationid == pendingpass).Select(a => a.deletedwtc.presauthid).Single());
+
+                // the pending deletion is the person's last change: he takes it back, the pass returns
+                ctx.deletelastworktimechange(workerid);
+                Assert.Equal(new[] { pendingpass }, ctx.effauthentications.Where(a => a.personid == workerid).Select(a => a.authenticationid).ToArray());
+                var ex = Assert.ThrowsAny<Exception>(() => ctx.deletelastworktimechange(workerid));
+                Assert.True(PresenceAlreadyAuthorizedException.IsExceptionAlreadyAuthorizedException(ex));
+            }
+        }
+    }
+}
