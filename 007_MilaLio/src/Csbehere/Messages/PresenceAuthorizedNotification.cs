@@ -14,11 +14,4 @@ namespace Csbehere.Messages
         public int[] wtcids { get; }
         public int[] vacids { get; }
     }
-
-    /// <summary>
-    /// The logged person's favourites changed.
-    /// </summary>
-    public class RefreshCurrentPersonFavourites
-    {
-    }
 }
