@@ -35,6 +35,7 @@ namespace CSBeHereEFModel
         public virtual DbSet<authentication> authentications { get; set; }
         public virtual DbSet<BakalariSetting> BakalariSettings { get; set; }
         public virtual DbSet<controllerdoorstate> controllerdoorstates { get; set; }
+        public virtual DbSet<dooropening> dooropenings { get; set; }
         public virtual DbSet<controllerlog> controllerlogs { get; set; }
         public virtual DbSet<corruptedchipreading> corruptedchipreadings { get; set; }
         public virtual DbSet<csbehereglobal> csbehereglobals { get; set; }

@@ -82,7 +82,7 @@ namespace CSBeHere.Tests.Database
 
                 int id = ctx.writeswdooropen(c.controllerid, p.personid, true, Day.AddHours(7), Day.AddHours(7).AddSeconds(1));
                 Assert.True(id > 0);
-                Assert.Equal(p.personid, ctx.Database.SqlQuery<int>("select personid from dbo.dooropenings where dooropeningid = @p0 and controllerid = @p1 and accepted", id, c.controllerid).Single());
+                Assert.Equal(p.personid, ctx.dooropenings.Where(d => d.dooropeningid == id && d.controller.controllerid == c.controllerid && d.accepted).Select(d => d.person.personid).Single());
                 Assert.Equal(id + 1, ctx.writeswdooropen(c.controllerid, null, false, null, null));
             }
         }
