@@ -38,8 +38,6 @@ namespace MilaLio.Modules
         public person SelectedPerson { get => _selectedPerson; set => SetProperty(ref _selectedPerson, value); }
         public weekschedule SelectedWeekSchedule { get => _selectedWeekschedule; set => SetProperty(ref _selectedWeekschedule, value); }
         public advancedschedule SelectedAdvancedSchedule { get => _selectedAdvancedSchedule; set => SetProperty(ref _selectedAdvancedSchedule, value); }
-        public DateTime DisplayFrom { get => _displayFrom; set => SetProperty(ref _displayFrom, value); }
-        public DateTime DisplayTo { get => _displayTo; set => SetProperty(ref _displayTo, value); }
         public DateTime ReferenceDate { get; set; } = DateTime.Today;
 
         private List<PersonShift> _personResults, _scheduleResults;
