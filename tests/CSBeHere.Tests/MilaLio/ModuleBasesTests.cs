@@ -6,11 +6,14 @@ using System.Text;
 using CSBeHereEFModel;
 using CSBeHereEFPlus;
 using Csbehere.Utils;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Reporting.WinForms;
 using MilaLio.CommonControls;
 using MilaLio.Const;
 using MilaLio.Modules;
 using MilaLio.SpecificControls;
+using OutsideHosts;
 using Xunit;
 
 namespace CSBeHere.Tests.MilaLio
@@ -270,14 +273,16 @@ namespace CSBeHere.Tests.MilaLio
         }
 
         [Fact]
-        public void B6_WorkReportHoldsTheDutysPresencesOfTheMonthAndNamesTheUnauthorizedOnes()
+        public void B6_WorkReportHoldsTheDutysPresencesOfTheMonthNamesTheUnauthorizedOnesAndGoesByMail()
         {
             person p;
+            var mail = U("jana").Replace(' ', '.') + "@firma.cz";
             using (var ctx = new CsbehereDbContext())
             {
                 var area = ctx.areas.Add(new area { name = U("Budova") });
                 var work = ctx.activities.Add(NewActivity(PresenceMode.Normal));
                 p = NewPerson(ctx, NewTeam());
+                p.personmails.Add(new personmail { mail = mail });
                 ctx.SaveChanges();
                 Pass(ctx, p, Monday.AddHours(8), area, work);
                 Pass(ctx, p, Monday.AddHours(12), null);
@@ -293,6 +298,29 @@ namespace CSBeHere.Tests.MilaLio
             var rows = (List<vykazitem>)local.DataSources.Single().Value;
             Assert.Equal(new[] { ("8:00", "12:00", "4:00:00"), ("0:00", "8:00", "8:00:00") }, rows.Select(r => (r.from, r.to, r.hours)));
             Assert.Contains("| 8:00 | 12:00 |", Encoding.ASCII.GetString(local.Render("PDF", null)));
+
+            var smtp = new SmtpStandIn();
+            int port;
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            smtp.Start(port);
+            try
+            {
+                using (var ctx = new CsbehereDbContext())
+                {
+                    var smtpsetting = ctx.smtpsettings.SingleOrDefault() ?? ctx.smtpsettings.Add(new smtpsetting { fromaddress = "csbehere@example.cz", fromname = "CSBeHere" });
+                    (smtpsetting.host, smtpsetting.port, smtpsetting.enablessl, smtpsetting.username) = ("127.0.0.1", port, false, null);
+                    ctx.SaveChanges();
+                    report.SendMassEmail(ctx, ctx.personduties.Where(pd => pd.personid == p.personid).ToList());
+                }
+                var sent = smtp.Messages.Single();
+                Assert.Equal(new[] { mail }, sent.To);
+                Assert.Contains("application/pdf", sent.Data);
+            }
+            finally
+            {
+                smtp.Stop();
+            }
         }
     }
 }
