@@ -1,6 +1,5 @@
 using CSBeHereEFModel;
 
-using CSBeHereRes;
 
 namespace Csbehere.CommonControls
 {

@@ -78,13 +78,14 @@ namespace Csbehere.Dialogs
             {
                 await Task.Run(() =>
                 {
-                    // InvokeNoThrow's own failure handling decides whether the catch below runs.
-                    ServerAccess.InvokeNoThrow(cbha =>
+                    // An unreachable server counts as a failed load, as does a thrown fault.
+                    if (!ServerAccess.InvokeNoThrow(cbha =>
                     {
                         var result = cbha.GetLicenceProperties();
                         CustomerExternalID = result.Item1;
                         CustomerNote = result.Item2;
-                    });
+                    }))
+                        throw new System.ServiceModel.CommunicationException("server unreachable");
                     // Runs off the UI thread; the values reach the view through property change
                     // notification.
                     SecretModeLoaded = true;

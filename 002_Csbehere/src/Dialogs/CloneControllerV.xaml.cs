@@ -23,5 +23,11 @@ namespace Csbehere.Dialogs
             }
             return false;
         }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            if (((CloneControllerVM)DataContext).Source != null)
+                DialogResult = true;
+        }
     }
 }

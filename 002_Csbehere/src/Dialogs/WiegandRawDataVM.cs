@@ -13,7 +13,7 @@ namespace Csbehere.Dialogs
             // rest is the clock. An odd trailing byte is dropped. Example: 0x0003 gives Data 1,
             // Clk 1.
             var ushorts = new ushort[rawdata.Length / 2];
-            Buffer.BlockCopy(rawdata, 0, ushorts, 0, rawdata.Length);
+            Buffer.BlockCopy(rawdata, 0, ushorts, 0, ushorts.Length * 2);
             int counter = 1;
             // Counter changes on each enumeration, so re-enumerating Items continues the numbering
             // from where it stopped.

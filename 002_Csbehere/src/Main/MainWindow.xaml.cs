@@ -3,12 +3,11 @@ using AvalonDock.Layout;
 
 using Lantavex.Base.Annotations;
 using Lantavex.UI.Desktop;
+using Lantavex.UI.Desktop.MainWindow;
 using Lantavex.UI.Generic;
-using Lantavex.UI.Generic.ButtonWithPopup;
 
 using Csbehere.Dialogs;
 using Csbehere.Dialogs.Login;
-using Csbehere.Main.AppClipboard;
 using Csbehere.Modules;
 using Csbehere.SpecificControls;
 using Csbehere.Utils;
@@ -32,12 +31,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 
-using SortDir = Lantavex.UI.Generic.SortDir;
-
 using ContextMenu = Lantavex.UI.Desktop.ContextMenu;
 using UserControl = System.Windows.Controls.UserControl;
 using Application = System.Windows.Application;
-using CSBeHereRes;
 
 namespace Csbehere.Main
 {

@@ -9,9 +9,7 @@ using Lantavex.UI.Generic;
 
 using CSBeHereEFModel;
 using Csbehere.Dialogs.ExceptionViewer;
-using Csbehere.Modules.Persons;
 using Csbehere.Properties;
-using Csbehere.Tasks;
 using Microsoft.Win32;
 
 namespace Csbehere.Modules {

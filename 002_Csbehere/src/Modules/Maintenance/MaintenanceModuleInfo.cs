@@ -1,4 +1,4 @@
-namespace Dravira.Modules.Maintenance
+namespace Csbehere.Modules.Maintenance
 {
     /// <summary>
     /// Registers the "Maintenance" module under the given tree position, label and access level.

@@ -9,12 +9,12 @@ using System.Windows.Controls;
 using Lantavex.UI.Desktop;
 using Lantavex.UI.Generic;
 using CSBeHereEFModel;
-using Dravira.Modules.Scheduling.Quartz;
-using Dravira.Utils;
+using Csbehere.Modules.Scheduling.Quartz;
+using Csbehere.Utils;
 using Quartz;
 using Z.EntityFramework.Plus;
 
-namespace Dravira.Modules.Scheduling
+namespace Csbehere.Modules.Scheduling
 {
     /// <summary>
     /// View model for the scheduling grid; each row wraps a saved scheduledjob and deletion removes

@@ -1,5 +1,5 @@
 using Lantavex.Base;
-using Dravira.Properties;
+using Csbehere.Properties;
 using Lantavex.UI.Generic;
 using Microsoft.Win32;
 using System;
@@ -11,7 +11,7 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Windows;
 
-namespace Dravira.Modules.Maintenance
+namespace Csbehere.Modules.Maintenance
 {
     /// <summary>
     /// Interaction logic for BackupDbDialog.xaml

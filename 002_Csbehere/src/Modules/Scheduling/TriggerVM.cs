@@ -4,11 +4,11 @@ using System.Linq;
 using System.Text;
 using Lantavex.Base;
 using Lantavex.UI.Generic;
-using Dravira.Modules.Scheduling.Quartz;
-using Dravira.Utils;
+using Csbehere.Modules.Scheduling.Quartz;
+using Csbehere.Utils;
 using Quartz;
 
-namespace Dravira.Modules.Scheduling
+namespace Csbehere.Modules.Scheduling
 {
     /// <summary>
     /// Editable form of one Quartz trigger; loading a key fills the fields from the live trigger,

@@ -1,19 +1,19 @@
-using Dravira.CommonControls;
-using Dravira.SpecificControls;
+using Csbehere.CommonControls;
+using Csbehere.SpecificControls;
 using CSBeHereEFModel;
 using MilaLio.Data;
 using MilaLio.Modules;
 using Lantavex.Base;
 using Lantavex.UI.Desktop;
 using Lantavex.UI.Generic;
-using Dravira.Properties;
+using Csbehere.Properties;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Data.Entity;
 using System.Linq;
 
-namespace Dravira.Modules.MonthOverview
+namespace Csbehere.Modules.MonthOverview
 {
     internal sealed class MonthOverviewVM : MonthOverviewBase, IHasContextButtons
     {

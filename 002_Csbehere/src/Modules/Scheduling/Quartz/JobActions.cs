@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows.Controls;
 using MilaLio.Scheduling;
 
-namespace Dravira.Modules.Scheduling.Quartz
+namespace Csbehere.Modules.Scheduling.Quartz
 {
     /// <summary>
     /// Registry of job actions discovered from user controls carrying JobMetadataAttribute.

@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace Dravira.Dialogs.EnterPersonKey
+namespace Csbehere.Dialogs.EnterPersonKey
 {
     /// <summary>
     /// Interaction logic for EnterPersonKey.xaml
@@ -11,6 +11,12 @@ namespace Dravira.Dialogs.EnterPersonKey
         {
             // Loads the XAML markup; named elements exist only after this call.
             InitializeComponent();
+        }
+
+        private void OK_Click(object sender, RoutedEventArgs e)
+        {
+            if (((EnterPersonKeyVM)DataContext).Validate())
+                DialogResult = true;
         }
     }
 }

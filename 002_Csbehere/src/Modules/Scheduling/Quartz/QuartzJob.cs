@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Quartz;
 
-namespace Dravira.Modules.Scheduling.Quartz
+namespace Csbehere.Modules.Scheduling.Quartz
 {
     /// <summary>
     /// Wrapper around a scheduler job key with lazily loaded detail and triggers.

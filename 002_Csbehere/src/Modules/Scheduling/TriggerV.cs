@@ -1,9 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using Lantavex.UI.Desktop;
-using Dravira.Modules.Scheduling.Quartz;
+using Csbehere.Modules.Scheduling.Quartz;
 
-namespace Dravira.Modules.Scheduling
+namespace Csbehere.Modules.Scheduling
 {
     /// <summary>
     /// Interakční logika pro TriggerV.xaml

@@ -1,7 +1,7 @@
 using System.Windows.Controls;
 using Lantavex.UI.Desktop;
 
-namespace Dravira.Modules.Maintenance
+namespace Csbehere.Modules.Maintenance
 {
     /// <summary>
     /// Interaction logic for MaintenanceV.xaml

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Csbehere.Dialogs
+{
+    public partial class WiegandRawDataV : Window
+    {
+        public WiegandRawDataV()
+        {
+            InitializeComponent();
+        }
+    }
+}

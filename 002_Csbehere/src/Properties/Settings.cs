@@ -1,0 +1,23 @@
+using System.Configuration;
+
+namespace Csbehere.Properties
+{
+    /// <summary>
+    /// The user's settings of the desktop program, kept in the user's config file.
+    /// </summary>
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        public static Settings Default { get; } = (Settings)Synchronized(new Settings());
+
+        /// <summary>
+        /// Closing the main window ends the program instead of hiding it in the notification area.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("False")]
+        public bool CloseNoMinimize
+        {
+            get => (bool)this[nameof(CloseNoMinimize)];
+            set => this[nameof(CloseNoMinimize)] = value;
+        }
+    }
+}
