@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CSBeHereEFModel;
 using CSBeHereSrvAccess;
+using Lantavex.Base;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -25,6 +25,6 @@ namespace Csbehere.Modules.ActivityFundOverview
 		/// This registers the activity fund overview under its module key in the overviews tree,
 		/// with the simple access level.
 		/// </summary>
-		public ActivityFundOverviewModuleInfoAttribute() : base("ActivityFundOverview", TreePositions.Vyhodnoceni.Prehledy, "Přehled fondů aktivit", Modules.AccessLevelNames.Simple) { }
+		public ActivityFundOverviewModuleInfoAttribute() : base("ActivityFundOverview", TreePositions.Vyhodnoceni.Prehledy, "Přehled fondů aktivit", AccessLevelNames.Simple) { }
 	}
 }

@@ -43,6 +43,6 @@ namespace Csbehere.Modules.Authentications
 		/// This registers the passages overview under its module key in the overviews tree. It
 		/// allows full and read-only access levels.
 		/// </summary>
-		public AuthenticationsModuleInfo() : base("Authentications", TreePositions.Vyhodnoceni.Prehledy, Properties.Labels.Pruchody, Modules.AccessLevelNames.FullAndReadOnly) { }
+		public AuthenticationsModuleInfo() : base("Authentications", TreePositions.Vyhodnoceni.Prehledy, Properties.Labels.Pruchody, AccessLevelNames.FullAndReadOnly) { }
 	}
 }

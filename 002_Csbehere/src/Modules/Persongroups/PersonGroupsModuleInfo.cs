@@ -13,7 +13,7 @@ namespace Csbehere.Modules.Persongroups
             base("PersonGroups",
                 TreePositions.BazovaData.Lide,
                 (string)Application.Current.FindResource("Label_persongroups"),
-                Modules.AccessLevelNames.FullAndReadOnly,
+                AccessLevelNames.FullAndReadOnly,
                 null)
         { }
     }

@@ -32,7 +32,7 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace Csbehere.Modules.Persons
 {
-	using Modules=Csbehere.Utils.Modules;
+	using Modules=Csbehere.Modules.Modules;
 
 	public class PersonVM : ItemVMBase<person>
 	{
