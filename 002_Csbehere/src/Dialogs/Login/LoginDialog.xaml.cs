@@ -9,6 +9,8 @@ namespace Csbehere.Dialogs.Login
     /// </summary>
     public partial class LoginDialog : Window
     {
+        bool loggedIn;
+
         public LoginDialog()
         {
             InitializeComponent();
@@ -28,8 +30,19 @@ namespace Csbehere.Dialogs.Login
                 ErrorText.Text = "Neplatné jméno nebo heslo.";
                 return;
             }
+            loggedIn = true;
             App.LogIn(person, nick, password);
             Close();
+        }
+
+        /// <summary>
+        /// Closing the login without signing in ends the program.
+        /// </summary>
+        protected override void OnClosed(System.EventArgs e)
+        {
+            base.OnClosed(e);
+            if (!loggedIn)
+                Application.Current.Shutdown();
         }
 
         private void Exit_Click(object sender, RoutedEventArgs e)
