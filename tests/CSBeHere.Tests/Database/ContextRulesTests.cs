@@ -72,6 +72,60 @@ namespace CSBeHere.Tests.Database
         }
 
         /// <summary>
+        /// What the person's roles give him (PersonVM's devices and doors) and its save, which keeps
+        /// overlapping vacations out.
+        /// </summary>
+        [Fact]
+        public void RolesGiveDevicesByAreaOrDeviceAndDoorsAndOverlappingVacationsAreNotSaved()
+        {
+            using (var ctx = new CsbehereDbContext())
+            {
+                var hall = new area { name = U("Hala") };
+                var store = new area { name = U("Sklad") };
+                authentdevice Device(area to) => ctx.authentdevices.Add(new authentdevice { name = U("Čtečka"), toarea = to, devicetechid = DeviceTechId.Lantavex });
+                var (intohall, intostore, outside, gate) = (Device(hall), Device(store), Device(null), Device(null));
+                var byareas = new role { name = U("Haly"), accesscontroltype = AccessControlLevel.Level2, rolenoarea = new rolenoarea { accesstype = NoAreaAccessType.NoAreaWeekSchedule } };
+                byareas.roleareas.Add(new rolearea { area = hall, accesstype = AreaAccessType.AreaWeekSchedule });
+                byareas.roleareas.Add(new rolearea { area = store, accesstype = AreaAccessType.AreaNoAccess });
+                var bydevices = new role { name = U("Brána"), accesscontroltype = AccessControlLevel.Level3 };
+                bydevices.roledevices.Add(new roledevice { authentdevice = gate, accesstype = DeviceAccessType.DeviceAdvSchedule });
+                bydevices.roledevices.Add(new roledevice { authentdevice = intohall, accesstype = DeviceAccessType.DeviceNoAccess });
+                var door = new controller { name = U("Vrata"), serialnr = new byte[] { 9, 9, 9, 1 } };
+                var other = new controller { name = U("Okno"), serialnr = new byte[] { 9, 9, 9, 2 } };
+                byareas.rolecontrollers.Add(new rolecontroller { controller = door, canOpenDoor = true });
+                bydevices.rolecontrollers.Add(new rolecontroller { controller = door, canOpenDoor = true });
+                bydevices.rolecontrollers.Add(new rolecontroller { controller = other, canOpenDoor = false });
+                ctx.roles.Add(byareas);
+                ctx.roles.Add(bydevices);
+                ctx.SaveChanges();
+
+                var roleids = new[] { byareas.roleid, bydevices.roleid };
+                var mine = new[] { intohall, intostore, outside, gate };
+                var devices = ctx.GetAccessibleDevices(roleids).Where(g => mine.Contains(g.Key)).ToDictionary(g => g.Key, g => g.Select(r => r.roleid).ToArray());
+                Assert.Equal(new[] { intohall, outside, gate }.OrderBy(d => d.authentdeviceid).ToArray(), devices.Keys.OrderBy(d => d.authentdeviceid).ToArray());
+                Assert.Equal(new[] { byareas.roleid }, devices[intohall]);
+                Assert.Equal(new[] { byareas.roleid }, devices[outside]);
+                Assert.Equal(roleids.OrderBy(id => id).ToArray(), devices[gate].OrderBy(id => id).ToArray());
+                var doors = ctx.AllowedControllersForRoles(roleids).Where(c => c.controller.controllerid == door.controllerid || c.controller.controllerid == other.controllerid).ToList();
+                Assert.Equal(door.controllerid, doors.Single().controller.controllerid);
+                Assert.Equal(roleids.OrderBy(id => id).ToArray(), doors.Single().roles.Select(r => r.roleid).OrderBy(id => id).ToArray());
+
+                var work = new activity { name = U("Dovolená"), activitycategory = new activitycategory { name = U("Nepřítomnost") }, presencemode = PresenceMode.Vacation };
+                var duty = new personduty { person = NewPerson(ctx), name = "Úvazek", fromdate = new DateTime(2024, 1, 1), weekhours = 40, dayhours = 8, reportingtype = ReportingType.ReportingWithCountInDays };
+                ctx.personduties.Add(duty);
+                vacation Vacation(int fromday, int today) => ctx.vacations.Add(new vacation { personduty = duty, activity = work, datefrom = new DateTime(2025, 7, fromday), timefrom = 0, dateto = new DateTime(2025, 7, today), timeto = 1, createdat = DateTime.Now });
+                Vacation(1, 5);
+                Assert.True(ctx.SaveChangesWithoutValidationAndWithVacationOverlapCheck());
+                var overlapping = Vacation(5, 9);
+                Assert.False(ctx.SaveChangesWithoutValidationAndWithVacationOverlapCheck());
+                Assert.Equal(System.Data.Entity.EntityState.Added, ctx.Entry(overlapping).State);
+                overlapping.datefrom = new DateTime(2025, 7, 6);
+                Assert.True(ctx.SaveChangesWithoutValidationAndWithVacationOverlapCheck());
+                Assert.Equal(2, ctx.vacations.Count(v => v.persondutyid == duty.persondutyid));
+            }
+        }
+
+        /// <summary>
         /// PersonVM.Validate's queries: a login or personal number another person has clashes, his own
         /// does not; an external number clashes only within its numbering set.
         /// </summary>
