@@ -15,7 +15,7 @@ namespace CSBeHere.Tests.Database
     {
         static string U(string s) => s + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
-        static team NewTeam() => new team { name = U("Tým"), teamshiftmodelid = TeamShiftModel.Constant };
+        static team NewTeam() => new team { name = U("Tým"), teamshiftmodelid = TeamShiftModel.Constant, worktimerounding = new worktimerounding { name = U("Zaokrouhlení") } };
 
         static person NewPerson(CsbehereDbContext ctx, team team = null, params role[] roles)
         {
