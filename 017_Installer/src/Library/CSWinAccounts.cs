@@ -14,7 +14,7 @@ namespace Library
 
         public static IEnumerable<DirectoryEntry> GetGroups()
         {
-            return Machine().Children.Cast<DirectoryEntry>().Where(e => e.SchemaClassName == "group");
+            return Machine().Children.Cast<DirectoryEntry>().Where(e => e.SchemaClassName == "Group");
         }
 
         /// <summary>
