@@ -5,7 +5,6 @@ using Lantavex.UI.Generic;
 using System;
 using System.Windows.Controls;
 using CSBeHereEFPlus;
-using Lantavex.Utils.Generic;
 
 namespace Csbehere.Modules
 {
