@@ -22,7 +22,6 @@ namespace Csbehere.Modules.Scheduling {
 
     using MilaLio.Scheduling;
 
-    using CSDesktopUIEF6;
 
     using Csbehere.Modules.Scheduling.Quartz;
     using Csbehere.Properties;
@@ -103,7 +102,7 @@ namespace Csbehere.Modules.Scheduling {
 
         protected override void CreateContextButtons(List<ButtonData> list) {
             base.CreateContextButtons(list);
-            list.AddRange(
+            list.AddRange(new[] {
                 new ButtonData {
                     Command = new RelayCommand(() => this.CurrentItem.Refresh(), () => !this.CurrentItem.IsNew),
                     Label = Labels.Aktualizovat,
@@ -116,7 +115,7 @@ namespace Csbehere.Modules.Scheduling {
                     Drawing = (Drawing)Application.Current.FindResource("_285_play3DrawingGroup"),
                     Key = Key.F6
                 }
-            );
+            });
         }
 
         /// <summary>

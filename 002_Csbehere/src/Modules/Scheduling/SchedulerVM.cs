@@ -12,6 +12,7 @@ using CSBeHereEFModel;
 using Csbehere.Modules.Scheduling.Quartz;
 using Csbehere.Utils;
 using Quartz;
+using MilaLio.Scheduling;
 using Z.EntityFramework.Plus;
 
 namespace Csbehere.Modules.Scheduling

@@ -7,6 +7,7 @@ using Lantavex.UI.Generic;
 using Csbehere.Modules.Scheduling.Quartz;
 using Csbehere.Utils;
 using Quartz;
+using MilaLio.Scheduling;
 
 namespace Csbehere.Modules.Scheduling
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Quartz;
+using MilaLio.Scheduling;
 
 namespace Csbehere.Modules.Scheduling.Quartz
 {
