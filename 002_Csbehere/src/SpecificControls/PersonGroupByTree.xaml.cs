@@ -248,14 +248,14 @@ namespace Csbehere.SpecificControls
 		public System.Windows.Input.ICommand SaveCheckboxesCommand { get; }
 
 		public PersonGroupByTreeVM(
-			string awithdutyonlysavename,
-			string apresentonlysavename,
-			string agroupingindexsavename,
-			string apeoplelistsavename,
-			Expression<Func<person, bool>> aSelectablePeopleFilter,
-			bool acheckwithdutyonlyifnotsaved,
-			bool acheckpresentonlyifnotsaved,
-			bool acheckallitemsifnotloaded,
+			string awithdutyonlysavename = null,
+			string apresentonlysavename = null,
+			string agroupingindexsavename = null,
+			string apeoplelistsavename = null,
+			Expression<Func<person, bool>> aSelectablePeopleFilter = null,
+			bool acheckwithdutyonlyifnotsaved = true,
+			bool acheckpresentonlyifnotsaved = false,
+			bool acheckallitemsifnotloaded = true,
 			IEnumerable<GroupingDef> additionalgroupings = null)
 		{
 			withdutyonlysavename = awithdutyonlysavename;

@@ -21,6 +21,21 @@ namespace Lantavex.Base
             return two.Count == 1 ? two[0] : default;
         }
 
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class
+        {
+            return source.Where(s => s != null);
+        }
+
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T?> source) where T : struct
+        {
+            return source.Where(s => s.HasValue).Select(s => s.Value);
+        }
+
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
         public static IEnumerable<int?> MakeNullable(this IEnumerable<int> source)
         {
             return source.Select(i => (int?)i);
