@@ -1,8 +1,6 @@
 using System;
 using CSBeHereEFModel;
 using Lantavex.Base;
-using CSGenericUI;
-using Csbehere.Modules.WeekSchedCats;
 using System.Windows;
 namespace Csbehere.Modules.PersonKeyCats
 {

@@ -3,7 +3,6 @@ using System.Data.Entity;
 using System.Windows;
 using System.Windows.Controls;
 using Lantavex.UI.Desktop;
-using Lantavex.Utils.Generic;
 using CSBeHereEFModel;
 using CSBeHereEFPlus;
 

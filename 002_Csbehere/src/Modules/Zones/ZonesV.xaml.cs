@@ -1,17 +1,12 @@
 using System.Windows.Controls;
 using CSBeHereEFModel;
-using Csbehere.Dialogs.Filters;
 using System.Windows;
 using CSBeHereEFPlus;
-using Lantavex.Utils.Generic;
 using System.Collections.ObjectModel;
-using Csbehere.Enumerators;
 using System.Linq;
 using Csbehere.Properties;
-using Lantavex.Legacy.Entity;
 using System.Windows.Threading;
 using Lantavex.UI.Generic;
-using Lantavex.Legacy.NonGeneric;
 using Lantavex.UI.Desktop;
 using Labels = Csbehere.Properties.Labels;
 using Z.EntityFramework.Plus;
