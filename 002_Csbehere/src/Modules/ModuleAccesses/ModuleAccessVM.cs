@@ -3,7 +3,6 @@ using Csbehere.Modules.Roles;
 using MilaLio.Utils;
 using CSBeHereEFModel;
 using Lantavex.Entity;
-using Lantavex.Log;
 using Lantavex.UI.Desktop;
 using Lantavex.UI.Generic;
 using System;

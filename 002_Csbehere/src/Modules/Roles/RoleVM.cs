@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Resources;
+using Lantavex.Base;
 using Lantavex.UI.Generic;
 using CSBeHereEFModel;
 using Csbehere.Properties;

@@ -31,6 +31,12 @@ namespace Lantavex.Base
             return source.Where(s => s.HasValue).Select(s => s.Value);
         }
 
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var s in source)
+                action(s);
+        }
+
         public static bool IsNullOrEmpty(this string value)
         {
             return string.IsNullOrEmpty(value);
