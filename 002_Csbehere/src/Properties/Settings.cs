@@ -19,5 +19,13 @@ namespace Csbehere.Properties
             get => (bool)this[nameof(CloseNoMinimize)];
             set => this[nameof(CloseNoMinimize)] = value;
         }
+
+        [UserScopedSetting]
+        [DefaultSettingValue("Hex")]
+        public Utils.DesktopUtils.KeyBinaryDisplayType KeybinaryDisplayMode
+        {
+            get => (Utils.DesktopUtils.KeyBinaryDisplayType)this[nameof(KeybinaryDisplayMode)];
+            set => this[nameof(KeybinaryDisplayMode)] = value;
+        }
     }
 }

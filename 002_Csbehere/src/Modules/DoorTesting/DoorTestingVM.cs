@@ -68,7 +68,7 @@ namespace Csbehere.Modules.DoorTesting
         /// </summary>
         void StartTesting()
         {
-            ModuleBusyState = ModuleBusy.Busy;
+            ModuleBusyState = ModuleBusy.Yes;
             OpenThem();
 
             // The first opening happens right away and the timer then repeats every Interval ms;

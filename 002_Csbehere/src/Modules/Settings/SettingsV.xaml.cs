@@ -15,7 +15,7 @@ namespace Csbehere.Modules.Settings
     internal class SettingsModuleInfo : ModuleInfoAttribute
     {
         public SettingsModuleInfo()
-            : base(nameof(Favourites), TreePositions.BazovaData.Ostatni, Properties.Labels.UzivatelskaNastaveni, AccessLevelNames.Simple, null) { }
+            : base("Favourites", TreePositions.BazovaData.Ostatni, Properties.Labels.UzivatelskaNastaveni, AccessLevelNames.Simple, null) { }
     }
     [SettingsModuleInfo]
     public partial class SettingsV
@@ -24,7 +24,7 @@ namespace Csbehere.Modules.Settings
         {
             InitializeComponent();
             var vm = new SettingsVM();
-            vm.InitEdit(App.LoggedPerson,readOnly: true);
+            vm.InitEdit(App.LoggedPerson,editable: true);
             DataContext = vm;
         }
     }

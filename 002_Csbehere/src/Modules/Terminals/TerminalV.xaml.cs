@@ -1,7 +1,6 @@
 using CSBeHereEFModel;
 using Lantavex.Entity;
 using Lantavex.UI.Generic;
-using Csbehere.Modules.Generic;
 using Microsoft.Win32;
 using System.Data.Entity;
 using System.Linq;
@@ -17,6 +16,14 @@ using System.Collections.Generic;
 using Lantavex.UI.Desktop;
 namespace Csbehere.Modules.Terminals
 {
+    public partial class TerminalV : UserControlBase
+    {
+        public TerminalV()
+        {
+            InitializeComponent();
+        }
+    }
+
     internal class TerminalVM : ItemVMBase<terminal>
     {
         public override string TabTitle => "Terminál: " + CurrentItem.name;

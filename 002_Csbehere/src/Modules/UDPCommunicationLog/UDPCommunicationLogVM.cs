@@ -156,7 +156,7 @@ namespace Csbehere.Modules.UDPCommunicationLog
       {
         // Serial numbers are byte arrays, so the dictionary needs a content comparer; with
         // reference equality no lookup by header.serialnr would ever match.
-        var controllers = ctx.controllers.ToDictionary(c => (IEnumerable<byte>)c.serialnr, c => c, new EnumerableEqualityComparer<byte>());
+        var controllers = ctx.controllers.ToDictionary(c => (IEnumerable<byte>)c.serialnr, c => c, new ImportExportLib.Import.EnumerableComparer<byte>());
 
         // The typ tag (0 received, 1 sent) lets both tables share one query and picks the subclass
         // below; it also orders a received message before a sent one at the same instant, with id

@@ -44,7 +44,7 @@ namespace Csbehere.Modules.WiegandButtons
             {
                 if (this.button == null)
                 {
-                    this.button = new wiegandbutton() { wiegandid = this.wiegandid };
+                    this.button = new wiegandbutton() { wiegandid = (byte)this.wiegandid };
                     this.dbctx.wiegandbuttons.Add(this.button);
                 }
             }
