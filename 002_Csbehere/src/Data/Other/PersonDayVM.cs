@@ -236,33 +236,7 @@ namespace Csbehere.Data.Other
             {
                 var pastmonthday = MathUtils.Lerp(Day.From, Day.To, (float)relativeX);
 
-                Interval interval;
-                DateTime intervalFrom, intervalTo;
-                var ph = Presence;
-                if (ph != null && ph.Count > 0)
-                {
-                    var presbefore = ph.Where(p => p.IntervalInDay.To < pastmonthday);
-                    if (presbefore.Count() > 0)
-                    {
-                        PersonDayPassPresence prespr = presbefore.Aggregate((i1, i2) => i1.IntervalInDay.To > i2.IntervalInDay.To ? i1 : i2);
-                        if (prespr.PersonPresence.IsOpen)
-                        {
-                            interval = null;        //tohle se provede v dialogu
-                        }
-                        intervalFrom = prespr.IntervalInDay.To;
-                    }
-                    else intervalFrom = Day.From;
-
-                    var presafter = ph.Where(p => p.IntervalInDay.From > pastmonthday);
-                    intervalTo = presafter.Count() == 0 ? DateTime.Now : presafter.Min(p => p.IntervalInDay.From).AddSeconds(-1);
-                    interval = new Interval(intervalFrom, intervalTo);
-                }
-                else
-                {
-                    intervalFrom = Day.From;
-                    intervalTo = GenericMinMax.Min(Day.To, DateTime.Now);
-                    interval = new Interval(intervalFrom, intervalTo);
-                }
+                var interval = findDefaultInterval(pastmonthday);
                 if (interval == null)
                 {
                     MessageBox.Show("Nelze vložit před neukončenou prezenci.");

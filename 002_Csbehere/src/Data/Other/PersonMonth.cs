@@ -81,18 +81,19 @@ namespace Csbehere.Data.Other
         /// Presences and holidays are copied into lists here. Later changes to the source sequences
         /// do not reach this month.
         /// </summary>
-        public PersonMonth(person person, Interval month, IEnumerable<PersonPresence> personpresence, IEnumerable<PersonPresence> personholidays, WeakAction presaddedcallback, WeakAction vacaddedcallback, WeakAction preschangedcallback, WeakAction vacchangedcallback, List<computepersonshifts_Result> shifts)
+        public PersonMonth(person person, Interval month, IEnumerable<PersonPresence> openpresence, IEnumerable<PersonPresence> holidays, List<computepersonshifts_Result> personshifts,
+            WeakAction setpersencecommand = null, WeakAction changepersencecommand = null, WeakAction refreshpersencecommand = null)
         {
             this.Person = person;
             this.Month = month;
-            this.PersonPresence = personpresence.ToList();
-            this.PersonHolidays = personholidays.ToList();
-            this.PresenceAddedCallback = presaddedcallback;
-            this.VacationAddedCallback = vacaddedcallback;
+            this.PersonPresence = openpresence.ToList();
+            this.PersonHolidays = holidays.ToList();
+            this.PresenceAddedCallback = setpersencecommand;
+            this.VacationAddedCallback = refreshpersencecommand;
 
-            PresenceChangedCallback = preschangedcallback;
-            VacationChangedCallback = vacchangedcallback;
-            this._shifts = shifts;
+            PresenceChangedCallback = changepersencecommand;
+            VacationChangedCallback = refreshpersencecommand;
+            this._shifts = personshifts;
         }
 
         /// <summary>

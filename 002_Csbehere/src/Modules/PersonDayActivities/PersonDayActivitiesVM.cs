@@ -69,7 +69,7 @@ namespace Csbehere.Modules.PersonDayActivities
                     // run together at this ToList; the visiblePresence and personshifts lookups
                     // throw if a person is missing from them.
                     var pmlist = persons.ToList().Select(p => new PersonMonth(p, new Interval(IntervalFrom, IntervalTo.AddDays(1)), 
-                                                                                        visiblePresence[p.personid], 
+                                                                                        visiblePresence[p.personid] ?? Enumerable.Empty<PersonPresence>(), 
                                                                                         holidaypresence.SingleOrDefault(hp => hp.Person.personid == p.personid) is PersonAndPersence _hp ? _hp.Presence : Enumerable.Empty<PersonPresence>(), 
                                                                                         pc.personshifts[p.personid].ToList())).ToList();
                     // One entry per person and day, each carrying that day's activity sums; later
