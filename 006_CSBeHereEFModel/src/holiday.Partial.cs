@@ -10,7 +10,7 @@ namespace CSBeHereEFModel
     /// timefrom and timeto are fractions of a day counted from dt.
     /// </summary>
     [MetadataType(typeof(holidayMetadata))]
-    public class holiday : BaseModel, IComparableByKey<holiday>
+    public class holiday : BaseModel, IKeyEquatable<holiday>, IComparableByKey<holiday>
     {
         private int _holidayid;
         private DateTime _dt;

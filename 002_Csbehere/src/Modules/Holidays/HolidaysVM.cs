@@ -16,14 +16,14 @@ namespace Csbehere.Modules.Holidays
         }
 
         /// <summary>
-        /// Loads holidays with their activity in a short-lived context ordered by start time, so
+        /// Loads holidays with their activity in a short-lived context ordered by date, so
         /// the rows are detached.
         /// </summary>
         protected override void FillItems()
         {
             using var csbctx = new CsbehereDbContext();
             Items = new ObservableCollection<holiday>(
-                csbctx.holidays.Include(h => h.activity).OrderBy(h => h.timefrom));
+                csbctx.holidays.Include(h => h.activity).OrderBy(h => h.dt));
         }
 
         protected override string GenericTitle => Properties.Labels.Svatky;
