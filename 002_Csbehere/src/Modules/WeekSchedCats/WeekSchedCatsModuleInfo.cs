@@ -7,7 +7,7 @@ namespace Csbehere.Modules.WeekSchedCats
         /// Registers the module under the time branch of basic data, open in full and read-only
         /// access modes.
         /// </summary>
-        public WeekSchedCatsModuleInfo() : base("WeekSchedCats", TreePositions.BazovaData.Cas, caption: "Kategorie rozvrhů", accessLevelName: AccessLevelNames.FullAndReadOnly)
+        public WeekSchedCatsModuleInfo() : base("WeekSchedCats", TreePositions.BazovaData.Cas, acaption: "Kategorie rozvrhů", aaccesslevelnames: AccessLevelNames.FullAndReadOnly)
         {
         }
     }

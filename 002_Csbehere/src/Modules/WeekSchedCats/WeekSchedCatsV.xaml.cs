@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Csbehere.Modules.WeekSchedCats
+{
+    [WeekSchedCatsModuleInfo]
+    public partial class WeekSchedCatsV : UserControl
+    {
+        public WeekSchedCatsV()
+        {
+            InitializeComponent();
+            DataContext = new WeekSchedCatsVM(maingrid);
+        }
+    }
+}
