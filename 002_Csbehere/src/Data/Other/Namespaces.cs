@@ -1,2 +1,7 @@
 // Namespaces that the time and presence modules import without taking anything from them.
 namespace CSGenericUI { }
+namespace Lantavex.Utils.Generic { }
+namespace Csbehere.Modules.TeamUserOrganizer { }
+namespace Csbehere.Dialogs.Filters { }
+namespace CSBeHereEFModel.FilterArgs { }
+namespace Lantavex.UI.Generic.Extensions { }

@@ -17,6 +17,8 @@ namespace Csbehere.Modules.WorkTimeRoundings
         {
             InitializeComponent();
         }
+
+        private void OK_Click(object sender, RoutedEventArgs e) => DialogResult = true;
     }
 
     class EditActXFormVM
