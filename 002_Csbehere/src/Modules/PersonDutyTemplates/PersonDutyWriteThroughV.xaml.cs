@@ -30,5 +30,7 @@ namespace Csbehere.Modules.PersonDutyTemplates
             }
             return false;
         }
+
+        private void OK_Click(object sender, RoutedEventArgs e) => DialogResult = true;
     }
 }

@@ -1,0 +1,26 @@
+using System.Collections.ObjectModel;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace Csbehere.CommonControls
+{
+    /// <summary>
+    /// A data grid (its columns are the content) with the count of its rows below it.
+    /// </summary>
+    [ContentProperty(nameof(Columns))]
+    public class DataGridAndStats : DockPanel
+    {
+        public DataGrid InnerGrid { get; } = new DataGrid { AutoGenerateColumns = false };
+
+        public ObservableCollection<DataGridColumn> Columns => InnerGrid.Columns;
+
+        public DataGridAndStats()
+        {
+            var stats = new TextBlock();
+            stats.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Items.Count") { Source = InnerGrid, StringFormat = "Počet: {0}" });
+            SetDock(stats, Dock.Bottom);
+            Children.Add(stats);
+            Children.Add(InnerGrid);
+        }
+    }
+}
