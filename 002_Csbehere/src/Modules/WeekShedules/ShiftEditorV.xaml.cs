@@ -21,6 +21,8 @@ namespace Csbehere.Modules.WeekShedules
             this.InitializeComponent();
         }
 
+        private void OK_Click(object sender, RoutedEventArgs e) => this.DialogResult = true;
+
         /// <summary>
         /// Floating shift. The ref arguments are overwritten only when the dialog returns true. On
         /// cancel or close they keep their input values.

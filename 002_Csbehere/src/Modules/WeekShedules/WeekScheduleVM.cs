@@ -3,6 +3,7 @@ using Lantavex.UI.Generic;
 using CSBeHereEFModel;
 using Csbehere.Modules.CommonUI;
 using MilaLio.Utils;
+using Lantavex.Base;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -161,6 +162,8 @@ namespace Csbehere.Modules.WeekShedules
         }
 
 
+
+        public IEnumerable<weekschedcategory> Categories => dbctx.weekschedcategories.Local;
 
         public WeekScheduleVM()
         {
