@@ -1,4 +1,5 @@
 using Csbehere.CommonControls;
+using Csbehere.Utils;
 using Csbehere.Utils.Converters;
 using CSBeHereEFModel;
 using MilaLio.CommonControls;
@@ -42,11 +43,11 @@ namespace Csbehere.Modules.MonthTable
         protected override IEnumerable<ColumnDefLib> CreateActivityTemplates_Mid(activity act)
         {
             yield return new TextColumnDef($"{act.name}{System.Environment.NewLine}{LocalizedWPLabels.PocetDni}",
-                        new Binding($"{nameof(activitydaycounts)}[{act.activityid}]")
+                        new Binding($"{nameof(personstat.activitydaycounts)}[{act.activityid}]")
                         );
             if (act.presencemode.ReportDays())
                 yield return new TextColumnDef($"{act.name}{System.Environment.NewLine}{LocalizedWPLabels.Datumy}",
-                            new Binding($"{nameof(activitydays)}[{act.activityid}]")
+                            new Binding($"{nameof(personstat.activitydays)}[{act.activityid}]")
                             );
         }
         /// <summary>
@@ -54,7 +55,7 @@ namespace Csbehere.Modules.MonthTable
         /// hours-minutes-seconds converter.
         /// </summary>
         protected override ColumnDefLib CreateActivityTemplate_End(activity act) => new TextColumnDef(act.name,
-                            new Binding($"{nameof(activitysums)}[{act.activityid}]")
+                            new Binding($"{nameof(personstat.activitysums)}[{act.activityid}]")
                             {
                             Converter = new TimeSpanHMSConverter()
                             }
