@@ -1,11 +1,12 @@
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Markup;
 
 namespace Csbehere.CommonControls
 {
     /// <summary>
-    /// A data grid (its columns are the content) with the count of its rows below it.
+    /// A grid with the count of its rows below it; the columns are given as Columns.
     /// </summary>
     [ContentProperty(nameof(Columns))]
     public class DataGridAndStats : DockPanel
@@ -17,7 +18,7 @@ namespace Csbehere.CommonControls
         public DataGridAndStats()
         {
             var stats = new TextBlock();
-            stats.SetBinding(TextBlock.TextProperty, new System.Windows.Data.Binding("Items.Count") { Source = InnerGrid, StringFormat = "Počet: {0}" });
+            stats.SetBinding(TextBlock.TextProperty, new Binding("Items.Count") { Source = InnerGrid, StringFormat = "Počet: {0}" });
             SetDock(stats, Dock.Bottom);
             Children.Add(stats);
             Children.Add(InnerGrid);
