@@ -1,12 +1,14 @@
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Markup;
 
 namespace Csbehere.CommonControls
 {
     /// <summary>
     /// A grid with the count of its rows below it; the columns are given as Columns.
     /// </summary>
+    [ContentProperty(nameof(Columns))]
     public class DataGridAndStats : DockPanel
     {
         public DataGrid InnerGrid { get; } = new DataGrid { AutoGenerateColumns = false };

@@ -94,5 +94,9 @@ namespace Lantavex.Base
             if (chunk.Count > 0)
                 yield return chunk.ToArray();
         }
+
+        public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> source) => source ?? Enumerable.Empty<T>();
+
+        public static IEnumerable<T> Concat<T>(this IEnumerable<T> source, T item) => source.Concat(new[] { item });
     }
 }
