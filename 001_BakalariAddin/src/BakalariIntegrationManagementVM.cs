@@ -119,7 +119,7 @@ namespace BakalariAddin
                         _importRunning = false;
                     }
 
-                }, () => this.CurrentItem.TeachersTeam != null && this.CurrentItem.TeachersTeam != null && this.CurrentItem.AmbiguousTeam != null && !_importRunning));
+                }, () => this.CurrentItem.PupilsTeam != null && this.CurrentItem.TeachersTeam != null && this.CurrentItem.AmbiguousTeam != null && !_importRunning));
             }
         }//eo SyncCommand;
         public RelayCommand ExportPresenceCommand

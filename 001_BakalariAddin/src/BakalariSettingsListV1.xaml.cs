@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using Lantavex.UI.Desktop;
 
 using Csbehere.Modules;
-using Csbehere.CSEnumsUIHelpers;
 
 namespace BakalariAddin
 {

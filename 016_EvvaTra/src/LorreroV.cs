@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using CSGenericUI;
 
 namespace EvvaTra {
     [LorreroModuleInfo]

@@ -1,6 +1,5 @@
 using System.Windows;
 using Lantavex.UI.Desktop;
-using CSDesktopUI.Properties;
 using Csbehere.AddInInterfaces;
 
 namespace Skola

@@ -131,7 +131,7 @@ namespace SolAddin
             // imports nothing. The success flag is not checked here; the report summary is shown
             // either way.
             var (succ, report) = SolFunctions.ImportPeople(CurrentItem, importedpeople, pgmapping, true);
-            if (MessageBox.Show(report.Summary + "\nPřejete si zobrazit detailní zprávu o importu?", "Import osob ze systému Škola Online by dokončen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (MessageBox.Show(report.Summary + "\nPřejete si zobrazit detailní zprávu o importu?", "Import osob ze systému Škola Online byl dokončen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                 ReportViewDialog.Show(report);
         }
         /// <summary>

@@ -9,19 +9,13 @@ using Csbehere.Properties;
 using System.IO;
 using Lantavex.UI.Generic;
 using Lantavex.Base;
-using Lantavex.UI.WPF;
 using System.Data.Entity;
 using CSBeHereEFModel;
-using CSBeHereReports.PDF;
 using System.Collections;
 using Microsoft.Win32;
 using CSBeHereReports;
-using ImportExportLib.Barcoding;
-using ImportExportLib.Cathegorization;
-using CSBeHereReports.UI;
-using CSBeHereEFModel.IdSets;
 using ImportExportLib.Stravne;
-using ImportExportLib.Import;
+using static ImportExportLib.Import;
 
 namespace Skola.StravneImport
 {

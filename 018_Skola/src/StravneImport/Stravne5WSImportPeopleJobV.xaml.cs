@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Csbehere.Properties;
 using Csbehere.Modules;
-using Csbehere.Base;
 using CSBeHereEFModel;
 using Lantavex.UI.Generic;
 using Csbehere;

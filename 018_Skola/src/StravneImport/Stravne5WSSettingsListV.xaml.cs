@@ -5,7 +5,6 @@ using Lantavex.UI.Desktop;
 using Csbehere.Modules;
 using Csbehere.Properties;
 using System.Data.Entity;
-using Csbehere.Base;
 using CSBeHereEFModel;
 using Csbehere;
 

@@ -3,14 +3,9 @@ using System.Windows.Controls;
 using Lantavex.UI.Desktop;
 using CSBeHereEFModel;
 using System.Windows.Controls.Primitives;
-using Csbehere.Base;
 using Csbehere.Modules;
 using Lantavex.UI.Generic;
-using Lantavex.UI.Printing;
-using ImportExportLib.Stravne5WS;
 using Csbehere;
-using CSBeHereReports.UI;
-using CSBeHereReports.PDF;
 using System.Windows.Threading;
 
 namespace Skola.StravneImport

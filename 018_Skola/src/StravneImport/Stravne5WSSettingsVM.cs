@@ -3,9 +3,8 @@ using Csbehere.Modules;
 using CSBeHereEFModel;
 using CSBeHereReports.Reports;
 using RalvaRel;
-using ImportExportLib.Import;
+using static ImportExportLib.Import;
 using ImportExportLib;
-using InspectorAddin.Reports.EventRankingReport;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -13,11 +12,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Lantavex.Base;
 using Lantavex.UI.Generic;
-using CSBeHereReports.BHModules;
-using Csbehere.Reports;
-using InspectorAddin.Dialogs;
-using Csbehere.Modules.Startovky.Pages.ImportStartovnihoPoradi;
-using Csbehere.DatabaseExport;
 using System.Windows;
 using CSBeHereReports;
 using System.CodeDom.Compiler;
@@ -121,7 +115,7 @@ namespace Skola.StravneImport {
 			return true;
 		}
 
-		/// <inheritdoc cref="Stravne4ImportBoxVM.ImportPeople"/>
+		/// <inheritdoc cref="StravneImportVM.ImportPeople"/>
 		[RelayCommand]
 		public async Task ImportPeople() {
 			// Busy state is set again after each dialog, because showing a dialog can end the
@@ -155,11 +149,11 @@ namespace Skola.StravneImport {
 			var importResult = ImportExportLib.Import.ImportPeople(
 				iplist,
 				Stravne5WSImport.CreateImportOptions(CurrentItem),
-				persondatasetid: CurrentItem.persidsetid_evcislo.Value,
-				subsetassignmentfunc: null,
-				subsetExlusiveAssignmentFunc:null,
+				CurrentItem.persidsetid_evcislo.Value,
+				null,
+				null,
 				MissingCourseHandlingStrategy.Create,
-				allowImportZeroEvCislo:true
+				true
 			);
 
 			if (MessageBox.Show(importResult.Summary + "\nPřejete si zobrazit detailní zprávu o importu?", "Import osob ze systému Stravné 5 byl dokončen", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {

@@ -9,7 +9,7 @@ namespace Skola.StravneImport {
 	/// </summary>
 	class StravneImportModuleInfo : ModuleInfoAttribute {
 		public StravneImportModuleInfo()
-			: base("StravneImport", TreePositions.Addiny, Labels.IntegraceSystemuStravne4, AccessLevelNames.Simple) {
+			: base("StravneImport", TreePositions.Addiny, Csbehere.Properties.Labels.IntegraceSystemuStravne4, AccessLevelNames.Simple) {
 		}
 	}
 

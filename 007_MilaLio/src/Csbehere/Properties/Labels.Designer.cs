@@ -280,6 +280,24 @@ namespace Csbehere.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Integrace systému Stravné 4.
+        /// </summary>
+        public static string IntegraceSystemuStravne4 {
+            get {
+                return ResourceManager.GetString("IntegraceSystemuStravne4", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Integrace systému Stravné 5.
+        /// </summary>
+        public static string IntegraceSystemuStravne5 {
+            get {
+                return ResourceManager.GetString("IntegraceSystemuStravne5", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Jen prohlížení.
         /// </summary>
         public static string JenProhlizeni {

@@ -1,0 +1,3 @@
+using Csbehere.AddInInterfaces;
+
+[assembly: AddinMetadata("BakalariAddin")]
