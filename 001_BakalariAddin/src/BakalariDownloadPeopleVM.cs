@@ -76,6 +76,11 @@ namespace BakalariAddin
         }
 
         [JobParam(ParameterName = "bakalarisettingid")]
-        public int? BakalariSettingId { get; set; }
+        public int? BakalariSettingId
+        {
+            get => _bakalariSettingId;
+            set => SetProperty(ref _bakalariSettingId, value);
+        }
+        private int? _bakalariSettingId;
     }
 }

@@ -34,6 +34,11 @@ namespace BakalariAddin
         public List<BakalariSetting> BakalariSettings { get; }
 
         [JobParam(ParameterName = "bakalarisettingid")]
-        public int? BakalariSettingId { get; set; }
+        public int? BakalariSettingId
+        {
+            get => _bakalariSettingId;
+            set => SetProperty(ref _bakalariSettingId, value);
+        }
+        private int? _bakalariSettingId;
     }
 }
