@@ -55,3 +55,58 @@
     document.addEventListener('DOMContentLoaded', function () { init(document); });
     window.site = { request: request, show: show, load: load };
 })();
+
+// The person filter (Shared/PersonGroupByTree) inside a form with data-rerender: a group's checkbox
+// sets its people, a quick period fills the range, and any change redraws the filter from that URL.
+(function () {
+    document.addEventListener('change', function (e) {
+        var form = e.target.closest('form[data-rerender]');
+        if (!form)
+            return;
+        if (e.target.type === 'checkbox' && !e.target.name) {
+            e.target.closest('li').querySelectorAll('input[type=checkbox]').forEach(function (box) { box.checked = e.target.checked; });
+        }
+        if (e.target.hasAttribute('data-period')) {
+            if (!e.target.value)
+                return;
+            form.elements.selectDate.value = e.target.value.split(';').map(function (date) {
+                var p = date.split('/');
+                return p[0] + '.' + ('0' + p[1]).slice(-2) + '.' + p[2];
+            }).join(' - ');
+        }
+        site.request(form.getAttribute('data-rerender'), { method: 'POST', body: new URLSearchParams(new FormData(form)) })
+            .then(function (answer) {
+                var filter = form.querySelector('[data-filter]') || form;
+                filter.innerHTML = answer.body;
+                filter.querySelectorAll('[data-indeterminate]').forEach(function (box) { box.indeterminate = true; });
+                if (form.hasAttribute('data-reload'))
+                    site.load(document.getElementById(form.getAttribute('data-reload')));
+            });
+    });
+})();
+
+// A dialog's confirming button (MessageBox's action id) sends again the form whose data-confirm
+// names it, with its data-confirmed field true (to data-confirm-action, if given); a button with
+// data-url-click calls that URL.
+(function () {
+    document.addEventListener('click', function (e) {
+        if (e.target.hasAttribute('data-url-click')) {
+            site.request(e.target.getAttribute('data-url-click')).then(function (answer) { site.show(null, answer); });
+            return;
+        }
+        var form = e.target.id && document.querySelector('form[data-confirm="' + e.target.id + '"]');
+        if (!form)
+            return;
+        var confirmed = form.querySelector('[data-confirmed]');
+        var action = form.getAttribute('action');
+        if (confirmed)
+            confirmed.value = 'true';
+        if (form.hasAttribute('data-confirm-action'))
+            form.setAttribute('action', form.getAttribute('data-confirm-action'));
+        document.getElementById('dialog').innerHTML = '';
+        form.requestSubmit();
+        if (confirmed)
+            confirmed.value = 'false';
+        form.setAttribute('action', action);
+    });
+})();

@@ -299,9 +299,9 @@ namespace CSBeHereWEB.Controllers
         }
 
         [CsAuthorize("WorkList")]
-        public ActionResult MultiWorkReportFrame(string type , int treeVariant, bool onlyEmployed = false, bool onlyPresent = false, params int[] persons)
+        public ActionResult MultiWorkReportFrame(string type , int treeVariant, bool onlyEmployed = false, bool onlyPresnet = false, params int[] persons)
         {
-            var (persondutyId, date, id, unauthorizedMessage, unauthorized) = VykazPraceModel.MassWorkReport(Session, treeVariant, onlyEmployed, onlyPresent, persons);
+            var (persondutyId, date, id, unauthorizedMessage, unauthorized) = VykazPraceModel.MassWorkReport(Session, treeVariant, onlyEmployed, onlyPresnet, persons);
 
             var url = persondutyId.Length != 0 ? $"{Url.Action(type + "WorkReport", WebConst.MonthEnd.This)}?date={date.ToString("yyyy-MM")}&" +
                                             string.Join("&", persondutyId.Select(x => $"pd={x}")) : null;

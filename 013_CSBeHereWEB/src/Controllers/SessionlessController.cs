@@ -107,7 +107,7 @@ namespace CSBeHereWEB.Controllers
         /// </summary>
         public ActionResult ShiftEnumeratorFilterRerender(string selectDate, int treeVariant)
         {
-            PersonGroupByTreeModel model = new PersonGroupByTreeModel(Session, FilterDateType.Month);
+            PersonGroupByTreeModel model = new PersonGroupByTreeModel(Session, FilterDateType.Range);
             model.Rerender(selectDate, treeVariant, false, false, false, false, null);
             model.FilterButton = false;
             model.PeopleSelect = false;

@@ -52,7 +52,7 @@ namespace CSBeHereWEB.Models.DailyOverview
         /// </summary>
         public DailyOverviewPresenceModel(HttpSessionStateBase session, string selectDate, int treeVariant, bool? onlyEmployed, bool? onlyPresnet, params int[] persons) : this(session, false)
         {
-            FilterModel.Set(selectDate, treeVariant, onlyEmployed, onlyPresnet, pers: persons);
+            FilterModel.Set(selectDate, treeVariant, onlyEmployed, onlyPresnet, persons: persons);
         }
 
         public void GenerateRows(int userId)

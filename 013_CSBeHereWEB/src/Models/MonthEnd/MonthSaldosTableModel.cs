@@ -79,7 +79,7 @@ namespace CSBeHereWEB.Models.MonthEnd {
 
                     // A row with no activity fund columns posts null here, so fund values are left
                     // as computed.
-                    if(activityid[i] != null) {
+                    if(activityid?[i] != null) {
                         for(int j = 0; j < activityid[i].Length; j++) {
                             // Ids that do not parse as integers are ignored rather than failing
                             // the whole save.
@@ -176,6 +176,10 @@ namespace CSBeHereWEB.Models.MonthEnd {
 
         protected override void SetDynamicColumns(IEnumerable<ColumnDefLib> columns) {
             DynamicColumns = columns;
+        }
+
+        protected override System.ComponentModel.ICollectionView CreatePeopleView(IEnumerable<personstat> persons) {
+            return null;
         }
 
         /// <summary>

@@ -96,5 +96,10 @@ namespace CSBeHereWEB.Models.MonthEnd
         {
             DynamicColumns = columns;
         }
+
+        protected override System.ComponentModel.ICollectionView CreatePeopleView(IEnumerable<personstat> persons)
+        {
+            return null;
+        }
     }
 }

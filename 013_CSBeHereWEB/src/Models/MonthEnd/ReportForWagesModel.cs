@@ -24,7 +24,7 @@ namespace CSBeHereWEB.Models.MonthEnd
         public ReportForWagesModel(HttpSessionStateBase session, bool get = true)
         {
             LoggedPersonId = session.UserID();
-            FilterModel = new PersonGroupByTreeModel(session, FilterDateType.Date);
+            FilterModel = new PersonGroupByTreeModel(session, FilterDateType.Month);
             FilterModel.EmployedAndPresentOptions = true;
             if (get)
             {

@@ -115,6 +115,25 @@ namespace CSBeHereWEB.Models.MonthEnd
             }
         }
 
+        /// <summary>
+        /// The view is the one whose selection is given (person, week schedule, shift plan); a
+        /// given date range is stored in the filter.
+        /// </summary>
+        public ShiftEnumeratorModel(HttpSessionStateBase session, string selectDate, int? person, int? schedule, int? advanced, DateTime? refd)
+            : this(session, person != null ? View.People : schedule != null ? View.Schedules : advanced != null ? View.ShiftPlans : (View?)null)
+        {
+            if (selectDate != null)
+            {
+                FilterModel.Set(selectDate, null, persons: null);
+                _displayFrom = FilterModel.Date;
+                _displayTo = FilterModel.DateTo;
+            }
+            SelectedPerson = People.FirstOrDefault(x => x.personid == person) ?? SelectedPerson;
+            _selectedWeekschedule = WeekSchedules.FirstOrDefault(x => x.weekscheduleid == schedule) ?? _selectedWeekschedule;
+            _selectedAdvancedSchedule = AdvancedSchedules.FirstOrDefault(x => x.advancedscheduleid == advanced) ?? _selectedAdvancedSchedule;
+            ReferenceDate = refd ?? ReferenceDate;
+        }
+
         public enum View
         {
             People,

@@ -43,7 +43,7 @@ namespace CSBeHereWEB.Models.School {
 			List<personstate> presentChildren = new List<personstate>();
 			// Results are appended per activity in array order, so a person is listed under each
 			// activity that returns them.
-			selectedActivities.ForEach(activtyid => {
+			Array.ForEach(selectedActivities, activtyid => {
 				presentChildren.AddRange(GetActivePersons(userID, activtyid, dbctx));
 			});
 			return presentChildren;

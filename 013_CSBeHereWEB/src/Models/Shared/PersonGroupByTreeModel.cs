@@ -141,8 +141,8 @@ namespace CSBeHereWEB.Models.Shared
         /// <param name="onlyUnauthorized"></param>
         /// <param name="onlyWithRights"></param>
         /// <param name="persons"></param>
-        public void Set(string selectDate, int? personTreeVariant, bool? onlyEmployed, bool? onlyPresent,
-            bool? onlyUnauthorized, bool? onlyWithRights, params int[] persons)
+        public void Set(string selectDate, int? personTreeVariant, bool? onlyEmployed = null, bool? onlyPresent = null,
+            bool? onlyUnauthorized = null, bool? onlyWithRights = null, params int[] persons)
         {
             var (from, to) = ParseDates(selectDate);
 

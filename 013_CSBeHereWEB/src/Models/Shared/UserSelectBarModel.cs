@@ -164,7 +164,7 @@ namespace CSBeHereWEB.Models.Shared
         }
         public void Set(DateTime? date, int? group, int? team, int? person, int? personduty)
         {
-            Date = session.TryGetDate("USBDA", date, DateTime.Now);
+            Date = session.TryGetDate("USBDA", date, DateTimeExtensions.StartOfMonth(DateTime.Now));
             SelectedPersonGroupId = session.TryGetInt("USBG", group);
             SelectedTeamId = session.TryGetInt("USBT", team);
             SelectedPersonId = person;
