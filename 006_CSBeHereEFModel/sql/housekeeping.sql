@@ -1,5 +1,6 @@
--- Housekeeping (job D3): who changed a vacation, vacation notifications, clean-ups of old data, the
--- import of holidays and free days, external person ids. Run after schema.sql and procedures.sql.
+-- Housekeeping (job D3): who changed a vacation, vacation notifications, the handover history of keys,
+-- clean-ups of old data, the import of holidays and free days, external person ids. Run after
+-- schema.sql and procedures.sql.
 
 -- The person making the changes, as setupcontext_person left him for the session; null for the
 -- system itself or an unknown one.
@@ -41,6 +42,20 @@ END $$ LANGUAGE plpgsql;
 
 CREATE TRIGGER vacations_added AFTER INSERT ON dbo.vacations
 FOR EACH ROW WHEN (NEW.presauthid IS NULL) EXECUTE FUNCTION dbo.vacations_added();
+
+-- A key given to a person, or taken from him (to nobody), goes into its handover history.
+CREATE FUNCTION dbo.personkeys_handedover() RETURNS trigger AS $$
+BEGIN
+    INSERT INTO dbo.personkeyassignmenthistories (personkeyid, personid, assignmentdate)
+    VALUES (NEW.personkeyid, NEW.personid, LOCALTIMESTAMP);
+    RETURN NULL;
+END $$ LANGUAGE plpgsql;
+
+CREATE TRIGGER personkeys_given AFTER INSERT ON dbo.personkeys
+FOR EACH ROW WHEN (NEW.personid IS NOT NULL) EXECUTE FUNCTION dbo.personkeys_handedover();
+
+CREATE TRIGGER personkeys_handedover AFTER UPDATE OF personid ON dbo.personkeys
+FOR EACH ROW WHEN (NEW.personid IS DISTINCT FROM OLD.personid) EXECUTE FUNCTION dbo.personkeys_handedover();
 
 -- The next vacation whose notification is due (null when none): one not notified yet whose
 -- notification was not started, or was started over an hour ago and never committed.

@@ -1186,7 +1186,7 @@ ALTER TABLE dbo.personkeys ADD FOREIGN KEY (personid) REFERENCES dbo.persons (pe
 ALTER TABLE dbo.personkeys ADD FOREIGN KEY (persondutyid) REFERENCES dbo.personduties (persondutyid);
 ALTER TABLE dbo.personkeys ADD FOREIGN KEY (personkeycatid) REFERENCES dbo.personkeycats (personkeycatid);
 ALTER TABLE dbo.personkeyassignmenthistories ADD FOREIGN KEY (personid) REFERENCES dbo.persons (personid);
-ALTER TABLE dbo.personkeyassignmenthistories ADD FOREIGN KEY (personkeyid) REFERENCES dbo.personkeys (personkeyid);
+ALTER TABLE dbo.personkeyassignmenthistories ADD FOREIGN KEY (personkeyid) REFERENCES dbo.personkeys (personkeyid) ON DELETE CASCADE;
 ALTER TABLE dbo.personmails ADD FOREIGN KEY (personid) REFERENCES dbo.persons (personid);
 ALTER TABLE dbo.personmaillogs ADD FOREIGN KEY (personmailid) REFERENCES dbo.personmails (personmailid);
 ALTER TABLE dbo.personmaillog_blockpresence ADD FOREIGN KEY (personmailid) REFERENCES dbo.personmails (personmailid);

@@ -128,6 +128,13 @@ namespace CSBeHereEFModel
         #region Custom code
     
         /// <summary>
+        /// When the key was given to the person who holds it, from its handover history; null when
+        /// nobody holds it or the history does not tell.
+        /// </summary>
+        public DateTime? AssignedOn => personid == null ? null
+            : personkeyassignmenthistories.Where(h => h.personid == personid).Select(h => (DateTime?)h.assignmentdate).Max();
+    
+        /// <summary>
         /// Stores the chip as read and the codes the other kinds of readers give for it.
         /// </summary>
         public void SetData(KeyTechId kti, byte[] data)

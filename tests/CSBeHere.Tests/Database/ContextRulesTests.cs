@@ -1,4 +1,5 @@
 using System;
+using System.Data.Entity;
 using System.Linq;
 using CSBeHereEFModel;
 using MilaLio.Modules;
@@ -122,6 +123,39 @@ namespace CSBeHere.Tests.Database
                 overlapping.datefrom = new DateTime(2025, 7, 6);
                 Assert.True(ctx.SaveChangesWithoutValidationAndWithVacationOverlapCheck());
                 Assert.Equal(2, ctx.vacations.Count(v => v.persondutyid == duty.persondutyid));
+            }
+        }
+
+        /// <summary>
+        /// The handover history the database keeps of a key, which the key and person modules show.
+        /// </summary>
+        [Fact]
+        public void AKeyHandedOverGoesIntoItsHistory()
+        {
+            int keyid, firstid, secondid;
+            using (var ctx = new CsbehereDbContext())
+            {
+                var first = NewPerson(ctx);
+                var second = NewPerson(ctx);
+                var key = new personkey { person = first, personkeycat = new personkeycat { name = U("Čip") } };
+                key.SetData(KeyTechId.descriptor, Guid.NewGuid().ToByteArray().Take(5).ToArray());
+                ctx.personkeys.Add(key);
+                ctx.SaveChanges();
+                first.personkeys.Remove(key);
+                ctx.SaveChanges();
+                key.person = second;
+                key.name = U("Klíč");
+                ctx.SaveChanges();
+                (keyid, firstid, secondid) = (key.personkeyid, first.personid, second.personid);
+            }
+            using (var ctx = new CsbehereDbContext())
+            {
+                var key = ctx.personkeys.Include(k => k.personkeyassignmenthistories).Single(k => k.personkeyid == keyid);
+                Assert.Equal(new int?[] { firstid, null, secondid }, key.personkeyassignmenthistories.OrderBy(h => h.pkahid).Select(h => h.personid).ToArray());
+                Assert.Equal(key.personkeyassignmenthistories.Single(h => h.personid == secondid).assignmentdate, key.AssignedOn);
+                key.personid = null;
+                ctx.SaveChanges();
+                Assert.Null(key.AssignedOn);
             }
         }
 
