@@ -84,6 +84,11 @@ namespace CSBeHereEFModel
         public bool IsFloating => shifts.Any(s => s.minfromtime != s.maxfromtime || s.mintotime != s.maxtotime || s.standardfromtime != s.minfromtime);
     
         /// <summary>
+        /// The hours of all the schedule's shifts in a week.
+        /// </summary>
+        public decimal HoursSum => shifts.Sum(s => s.hours);
+    
+        /// <summary>
         /// Fixes every shift at the earliest start and end of its windows.
         /// </summary>
         public void MakeNotFloating()
