@@ -3,3 +3,4 @@
 namespace MilaLio.Entities { internal static class NamespaceMarker { } }
 namespace MilaLio.MinistationsConnection { internal static class NamespaceMarker { } }
 namespace CSBeHereEFPlus.LogicSimply { internal static class NamespaceMarker { } }
+namespace Csbehere.Utils.Custom { internal static class NamespaceMarker { } }
