@@ -1354,3 +1354,8 @@ FROM (
     JOIN dbo.person_allroles rel ON rel.roleid = rr.relatedroleid
 ) v
 GROUP BY v.masterpersonid, v.relatedpersonid;
+
+-- The product's one row of globals, with the default category of imported chips.
+INSERT INTO dbo.personkeycats (name) VALUES ('Čip');
+INSERT INTO dbo.csbehereglobals (dbversion, defaultpersonkeycatid, successsignal, failuresignal, corruptedsignal, unknownsignal)
+SELECT 1, personkeycatid, 0, 0, 0, 0 FROM dbo.personkeycats;

@@ -5,6 +5,7 @@ using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceProcess;
 using System.Threading;
 using System.Threading.Tasks;
@@ -54,6 +55,16 @@ namespace brironex
         {
             hosts.Add(new ServiceHost(typeof(CSBeHereAccess)));
             hosts.Add(new ServiceHost(typeof(CSBeHereNotificationService)));
+            // Mono's webHttpBinding leaves HTTP Basic off its transport, and its formatter does
+            // wrapped JSON only in part.
+            foreach (var endpoint in hosts[0].Description.Endpoints.Where(e => e.Binding is WebHttpBinding))
+            {
+                var elements = endpoint.Binding.CreateBindingElements();
+                if (((WebHttpBinding)endpoint.Binding).Security.Transport.ClientCredentialType == HttpClientCredentialType.Basic)
+                    elements.Find<HttpTransportBindingElement>().AuthenticationScheme = AuthenticationSchemes.Basic;
+                endpoint.Binding = new CustomBinding(elements);
+                endpoint.Behaviors.Add(new WrappedJsonFormatter());
+            }
             foreach (var host in hosts)
                 host.Open();
 

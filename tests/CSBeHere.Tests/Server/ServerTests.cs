@@ -142,19 +142,34 @@ namespace CSBeHere.Tests.Server
                 Assert.False(ctx.authentications.Any(a => a.personid == w.person.personid));
         }
 
-        [Fact]
-        public void S2_BasicCredentialsCountOnlyWhereTheTransportChecksThem()
+        static string Json(string operation, string body, string nick, string secret)
         {
-            var w = NewPerson("heslo");
-            var other = NewPerson("heslo").work;
-            using (var web = new System.Net.WebClient())
+            using (var web = new System.Net.WebClient { Encoding = Encoding.UTF8 })
             {
                 web.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
-                web.Headers[System.Net.HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(B64(w.person.nick) + ":nic"));
-                var answer = web.UploadString("http://127.0.0.1:43534/ThirdPartyAccess/MobileAppActivities", "{}");
-
-                Assert.Contains(other.name, answer);
+                web.Headers[System.Net.HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(B64(nick) + ":" + B64(secret)));
+                return web.UploadString("http://127.0.0.1:43534/ThirdPartyAccess/" + operation, body);
             }
+        }
+
+        static string JsonDate(DateTime local) => $@"""\/Date({(long)(local.ToUniversalTime() - new DateTime(1970, 1, 1)).TotalMilliseconds}+0000)\/""";
+
+        [Fact]
+        public void S12_JsonEndpointAnswersThePersonOfItsBasicCredentials()
+        {
+            var w = NewPerson("heslo");
+            Pass(w, DateTime.Now.AddMinutes(-5));
+            var from = DateTime.Today.AddDays(-1).AddHours(10);
+
+            var last = Json("GetLastOperation", "{}", w.person.nick, "heslo");
+            string presence(string note) => $@"{{""activityid"":{w.work.activityid},""fromdatetime"":{JsonDate(from)},""todatetime"":{JsonDate(from.AddHours(2))},""note"":""{note}"",""areaid"":{w.area.areaid}}}";
+            Json("NewPassPresence", presence("Porada"), w.person.nick, "heslo");
+            var refused = Assert.Throws<System.Net.WebException>(() => Json("NewPassPresence", presence("Oběd"), w.person.nick, "jiné"));
+
+            Assert.Contains($@"""area"":""{w.area.name}"",""activity"":""{w.work.name}""", last);
+            using (var ctx = new CsbehereDbContext())
+                Assert.Equal(new[] { "Porada" }, ctx.authentications.Where(a => a.personid == w.person.personid && a.requesttime == from && a.activityid == w.work.activityid).Select(a => a.note).ToArray());
+            Assert.Equal(System.Net.HttpStatusCode.Unauthorized, ((System.Net.HttpWebResponse)refused.Response).StatusCode);
         }
 
         [Fact]
@@ -254,13 +269,6 @@ namespace CSBeHere.Tests.Server
         [Fact]
         public void S3_WithoutLicenceTheServerRefusesTheConnectionString()
         {
-            using (var ctx = new CsbehereDbContext())
-                if (!ctx.csbehereglobals.Any())
-                {
-                    ctx.csbehereglobals.Add(new csbehereglobal { dbversion = 1, personkeycat = new personkeycat { name = U("Čip") } });
-                    ctx.SaveChanges();
-                }
-
             var fault = Assert.Throws<FaultException<CsBeHereLicensingFault>>(() => Call("Terminal", cbha =>
             {
                 cbha.RefreshLicence();
