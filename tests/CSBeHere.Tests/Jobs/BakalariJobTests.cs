@@ -36,11 +36,11 @@ namespace CSBeHere.Tests.Jobs
                 using (var ctx = new CsbehereDbContext())
                 {
                     var people = People(ctx, setting.persidsetid).ToDictionary(p => ExtId(p, setting.persidsetid));
-                    Assert.Equal(new[] { "U7", "Z101" }, people.Keys.OrderBy(k => k));
+                    Assert.Equal(new[] { "P7", "Z101" }, people.Keys.OrderBy(k => k));
                     Assert.Equal(("Eva", "Malá", setting.PupilsTeamId, course), (people["Z101"].firstname, people["Z101"].lastname, (int?)people["Z101"].teamid, people["Z101"].persongroup.name));
-                    Assert.Equal(setting.TeachersTeamId, people["U7"].teamid);
+                    Assert.Equal(setting.TeachersTeamId, people["P7"].teamid);
                     Assert.Single(people["Z101"].personkeys);
-                    Assert.Single(people["U7"].personkeys);
+                    Assert.Single(people["P7"].personkeys);
                 }
             }
             finally
@@ -64,12 +64,12 @@ namespace CSBeHere.Tests.Jobs
                     setting.persidset = NewPersidset(ctx);
                     ctx.BakalariSettings.Add(setting);
                     ctx.SaveChanges();
-                    passes = PersonWithPasses(ctx, setting.persidsetid, "Z101");
+                    passes = PersonWithPasses(ctx, setting.persidsetid, "Z101").Concat(PersonWithPasses(ctx, setting.persidsetid, "P7")).ToArray();
                 }
 
                 Run(typeof(BakalariExportAuthenticationsJob), ("bakalarisettingid", setting.bakalarisettingid));
 
-                Assert.Equal(new[] { ("101", "Z", "1"), ("101", "Z", "0") }, bakalari.Passages.OrderBy(p => p.DateAndTime).Select(p => (p.UserID, p.UserType, p.Direction)));
+                Assert.Equal(new[] { ("101", "Z", "1"), ("101", "Z", "0"), ("7", "P", "1"), ("7", "P", "0") }, bakalari.Passages.OrderBy(p => p.UserID).ThenBy(p => p.DateAndTime).Select(p => (p.UserID, p.UserType, p.Direction)));
                 Assert.True(Exported(passes));
             }
             finally

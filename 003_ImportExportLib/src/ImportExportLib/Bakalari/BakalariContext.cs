@@ -84,7 +84,7 @@ namespace ImportExportLib.Bakalari
                     }
                     else
                         person.TeamId = staffTeam.teamid;
-                    person.PersonType = "U";
+                    person.PersonType = "P";
                     person.PersonChipFormat = chipimportformat;
                     person.FieldWithChip = fieldwithchip;
                 }

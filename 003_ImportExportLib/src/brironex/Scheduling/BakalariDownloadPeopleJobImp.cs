@@ -47,7 +47,7 @@ namespace brironex.Scheduling
 
                 foreach (Person person in peopleX)
                 {
-                    // Prefixes the ID with "Z" or "U" so a pupil and a staff member sharing a
+                    // Prefixes the ID with "Z" or "P" so a pupil and a staff member sharing a
                     // source ID stay distinct; export strips this first character again.
                     person.ID = person.PersonType + person.ID;
                 }
