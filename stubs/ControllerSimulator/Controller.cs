@@ -13,7 +13,14 @@
 //       (OfflineAuthorizations), GETOFFLINELOG (OfflineLog, cleared on the server's RETCODE);
 //       ReadOffline decides a reading by the offline authorizations and logs it
 //
-//   mono ControllerSimulator.exe host:port serialhex     a heartbeat every 10 s, until Ctrl+C
+// Its command line (restart number one higher than at its last start, kept in
+// ControllerSimulator-serialhex.restart of the current folder; the server's answer is printed):
+//   mono ControllerSimulator.exe host:port serialhex                   a heartbeat every 10 s, until Ctrl+C
+//   ... host:port serialhex w26|full|vis chiphex                       a chip read at gate 1: Wiegand-26
+//                                                                     (3 bytes), full RFID, MIVEZO (4 bytes)
+//   ... host:port serialhex door open|closed                           the door's state now
+//   ... host:port serialhex corrupted rawhex bitcount                  a corrupted reading at gate 1
+//   ... host:port serialhex fault severity text                        a fault report
 using Csbehere.Arduino;
 using Csbehere.Utils;
 using MilaLio.Utils;
@@ -314,19 +321,50 @@ namespace ControllerSimulator
 
         static void Main(string[] args)
         {
+            byte[] Hex(string text) => Enumerable.Range(0, text.Length / 2).Select(i => Convert.ToByte(text.Substring(2 * i, 2), 16)).ToArray();
             var server = args[0].Split(':');
-            var serial = Enumerable.Range(0, args[1].Length / 2).Select(i => Convert.ToByte(args[1].Substring(2 * i, 2), 16)).ToArray();
-            using (var controller = new Controller(serial, new IPEndPoint(IPAddress.Parse(server[0]), int.Parse(server[1]))))
+            // the restart number, kept as the controller keeps it in its EEPROM
+            var restartfile = $"ControllerSimulator-{args[1]}.restart";
+            var restart = (ushort)((File.Exists(restartfile) ? ushort.Parse(File.ReadAllText(restartfile)) : 0) + 1);
+            File.WriteAllText(restartfile, restart.ToString());
+            using (var controller = new Controller(Hex(args[1]), new IPEndPoint(IPAddress.Parse(server[0]), int.Parse(server[1])), restart))
             {
-                var stop = new ManualResetEventSlim();
-                Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
-                Console.WriteLine($"Controller {args[1]} on 127.0.0.1:{controller.Port} sends to {args[0]}");
-                do
+                var gate = new byte[] { 1 };
+                switch (args.Length > 2 ? args[2] : null)
                 {
-                    controller.Heartbeat();
-                    Console.WriteLine($"sent {controller.MessagesSent}, received {controller.MessagesReceived}, door opened {controller.Openings.Count}x");
+                    case null:
+                        var stop = new ManualResetEventSlim();
+                        Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+                        Console.WriteLine($"Controller {args[1]} on 127.0.0.1:{controller.Port} sends to {args[0]}");
+                        do
+                        {
+                            controller.Heartbeat();
+                            Console.WriteLine($"sent {controller.MessagesSent}, received {controller.MessagesReceived}, door opened {controller.Openings.Count}x");
+                        }
+                        while (!stop.Wait(10000));
+                        return;
+                    case "w26":
+                        controller.Send(UCFUN.CHIPONWIEGAND26, new ChipOnWiegand26 { gate = gate, chipid = Hex(args[3]), meanDt = 500, bitStd = 10 });
+                        break;
+                    case "full":
+                        var chip = Hex(args[3]);
+                        controller.Send(UCFUN.CHIPONWIEGANDFULL, new ChipOnWiegandFull { gate = gate, chipid = chip.Concat(new byte[10]).Take(10).ToArray(), chipidlength = (byte)chip.Length, meanDt = 500, bitStd = 10 });
+                        break;
+                    case "vis":
+                        controller.Send(UCFUN.CHIPONVIS, new ChipOnMIVEZO { gate = gate, chipid = Convert.ToUInt32(args[3], 16) });
+                        break;
+                    case "door":
+                        controller.Send(UCFUN.DOORSTATE, new DoorStateReq { state = (byte)(args[3] == "open" ? 1 : 0), time = Seconds(DateTime.Now) });
+                        break;
+                    case "corrupted":
+                        controller.Send(UCFUN.CORRUPTEDCHIP, new WriteCorrupted { gate = gate, rawData = Convert.ToUInt64(args[3], 16), bitCount = byte.Parse(args[4]), std = float.NaN, mean = 500 });
+                        break;
+                    case "fault":
+                        controller.Fault(byte.Parse(args[3]), DateTime.Now, args[4]);
+                        break;
                 }
-                while (!stop.Wait(10000));
+                var answer = controller.WaitFor<ResultCodes>(UCFUN.RESP_RETCODE, 2000);
+                Console.WriteLine(answer == null ? "no answer" : $"answer {answer.Value.Code}");
             }
         }
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -189,6 +191,32 @@ namespace CSBeHere.Tests.Listener
             Assert.Equal(new { personid = (int?)door.EmployeeId, personkeyid = (int?)door.EmployeeKey.personkeyid, toareaid = (int?)door.AreaId }, Assert.Single(passes));
             Assert.Equal(new[] { -door.VisitorId, door.EmployeeId }, Eventually(ctx => ctx.Database.SqlQuery<int>(
                 "select case when accepted then personid else -personid end from dbo.dooropenings where controllerid = @p0 order by 1", door.ControllerId).ToArray(), a => a.Length == 2));
+        }
+
+        /// <summary>
+        /// The simulator's command line, started twice as the README starts it: the second start
+        /// takes the next restart number, so its reading is not discarded as a replay.
+        /// </summary>
+        [Fact]
+        public void L3_SimulatorCommandLineSendsChipReads()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "controller-" + Guid.NewGuid().ToString("N"))).FullName;
+            string Read(personkey key)
+            {
+                var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ControllerSimulator.exe");
+                var start = new ProcessStartInfo("mono", $"\"{exe}\" 127.0.0.1:{server.Port} {BitConverter.ToString(door.Serial).Replace("-", "")} w26 {BitConverter.ToString(key.wiegand26).Replace("-", "")}")
+                    { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+                using (var process = Process.Start(start))
+                    return process.StandardOutput.ReadToEnd().Trim();
+            }
+            try
+            {
+                Assert.Equal(("answer 1", "answer 0"), (Read(door.EmployeeKey), Read(door.VisitorKey)));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
