@@ -56,6 +56,14 @@ namespace Lantavex.UI.Desktop
     {
     }
 
+    /// <summary>
+    /// A list that can be asked to select (and show) a given item.
+    /// </summary>
+    public interface ICanSelect<T>
+    {
+        void SelectItem(T item);
+    }
+
     public interface IModuleWithAccessControl
     {
         IEnumerable<short> AccessLevels { get; set; }

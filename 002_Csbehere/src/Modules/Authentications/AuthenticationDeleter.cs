@@ -1,13 +1,6 @@
-using Lantavex.Data;
 using MilaLio.Data;
 using CSBeHereEFModel;
-using Csbehere.BaseModules;
-using Lantavex.Data.Deleting;
-using Lantavex.Data.Deleting.DependencyResolvers;
-using Lantavex.Data.Save;
-using Csbehere.Data.Util;
 using Csbehere.Messages;
-using Lantavex.Utils.Exceptions;
 using Csbehere.Properties;
 using Csbehere.Utils;
 using System;

@@ -1,25 +1,15 @@
 using Lantavex.UI.Desktop;
 using Csbehere.Utils;
-using Csbehere.Utils.Custom;
 using System.Windows;
 using System.Windows.Controls;
 using CSBeHereEFModel;
-using Csbehere.Modules.DayChoice;
-using Csbehere.Modules.PersonPresence;
 using Lantavex.UI.Generic;
 using System.Windows.Threading;
 using MilaLio.MinistationsConnection;
-using static BCR.RCB_API;
-using Csbehere.Modules.PersonRecord;
-using CSEntity;
 using Csbehere.SpecificControls;
-using CPF.Base;
-using CSGenericUI;
 using System.Timers;
 using CSBeHereEFModel.Custom;
 using Csbehere.CommonControls;
-using Csbehere.Modules.Reports;
-using DataGridExtensions;
 using Csbehere.Dialogs;
 using Z.EntityFramework.Plus;
 
@@ -33,7 +23,9 @@ namespace Csbehere.Modules.Authentications
 			InitializeComponent();
 			// Each view instance gets its own view model, which starts loading items in its
 			// constructor.
-			DataContext = new AuthenticationsVMNew();
+			var vm = new AuthenticationsVMNew();
+			Grid.Items.Filter = vm.FilterPeopleAndDevice;
+			DataContext = vm;
 		}
 	}
 

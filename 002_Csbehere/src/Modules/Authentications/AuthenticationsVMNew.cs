@@ -1,16 +1,12 @@
 using Lantavex.Base;
-using Csbehere.Renderers.DataGrids.Rules.Valuestring;
 using Lantavex.UI.Desktop;
 using CSBeHereEFModel;
 using CSBeHereEFPlus;
 using MilaLio.Entities;
-using CSEntity;
 using Csbehere;
 using Csbehere.CommonControls;
-using Csbehere.Reports;
 using Csbehere.SpecificControls;
 using Csbehere.Utils;
-using Csbehere.Utils.Custom;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -25,8 +21,6 @@ using Csbehere.Dialogs;
 using Microsoft.Win32;
 using Z.EntityFramework.Plus;
 using System.Data;
-using Lantavex.UI.Transfer;
-using DataGridExtensions;
 using System.Windows.Controls;
 
 namespace Csbehere.Modules.Authentications

@@ -13,7 +13,9 @@ namespace Csbehere.Modules.PersonKeys
         {
             this.InitializeComponent();
             // The view model starts loading items itself in its constructor.
-            this.DataContext = new PersonKeysVM();
+            var vm = new PersonKeysVM { SumColumns = sumgrid.Columns };
+            maingrid.Items.Filter = vm.FilterPeople;
+            this.DataContext = vm;
         }
     }
 }

@@ -12,7 +12,6 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using System.Windows;
 using Csbehere.Properties;
-using Z.Core.Extensions;
 using Csbehere.SpecificControls;
 
 namespace Csbehere.Modules.PersonKeys

@@ -11,8 +11,6 @@ using Lantavex.UI.Desktop;
 using Csbehere.CommonControls;
 using System.Linq;
 using Csbehere.Properties;
-using CSEntity;
-using CSEntity.Utils;
 using System;
 using System.Windows.Data;
 using CSBeHereEFPlus.LogicSimply;
