@@ -14,6 +14,7 @@ using Csbehere.Messages;
 using Csbehere.SpecificControls;
 using System.Collections.Specialized;
 using Csbehere.Properties;
+using Lantavex.Base;
 using static Csbehere.App;
 
 namespace Csbehere.Modules.UnauthorizedPresence
@@ -106,13 +107,7 @@ namespace Csbehere.Modules.UnauthorizedPresence
             // may be null and then only vacation owners count, while Vacations is assumed
             // non-null.
             var treepersonids = (people ?? (WorkTimeChanges?.Select(wtc => wtc.personid.NotNullFK()) ?? Enumerable.Empty<int>()).Union(Vacations.Select(v => v.personduty.personid.NotNullFK()))).ToList();
-                PersonTree = new PersonGroupByTreeVM(
-                amalgamatePersGroups: true, ctx: null,
-                filterLabelGroup: null, 
-                filterOrgStruct: null,
-                filterPerson: p => treepersonids.Contains(p.personid),
-                showFilter: true
-                );
+                PersonTree = new PersonGroupByTreeVM(aSelectablePeopleFilter: p => treepersonids.Contains(p.personid));
             PersonTree.CheckedPeople.CollectionChanged += checkedPeople_CollectionChanged;
         }
 
