@@ -31,6 +31,14 @@ namespace Lantavex.Base
             return source.Where(s => s.HasValue).Select(s => s.Value);
         }
 
+        /// <summary>
+        /// The element with the least key (the first of equal ones).
+        /// </summary>
+        public static T MinBy<T, K>(this IEnumerable<T> source, Func<T, K> keySelector)
+        {
+            return source.OrderBy(keySelector).First();
+        }
+
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var s in source)
