@@ -32,6 +32,37 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
 
         [OperationContract]
         void SetLicenceProperties(string customerExternalID, string customerNote);
+
+        [OperationContract]
+        void RestoreDB(string backupPath, int position);
+
+        [OperationContract]
+        void BackupDB();
+
+        [OperationContract]
+        DbBackupInfo[] GetAllBackups();
+    }
+
+    /// <summary>
+    /// One backup of the database as the server lists it.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract(Namespace = "http://schemas.datacontract.org/2004/07/brironex")]
+    public class DbBackupInfo
+    {
+        [System.Runtime.Serialization.DataMember]
+        public string FullPath { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public string BackupDescription { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public DateTime BackupStartDate { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public short Position { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public bool IsFaulted { get; set; }
     }
 
     public class CSBeHereAccessClient : ClientBase<ICSBeHereAccess>, ICSBeHereAccess
@@ -55,6 +86,12 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
         public Tuple<string, string> GetLicenceProperties() => Channel.GetLicenceProperties();
 
         public void SetLicenceProperties(string customerExternalID, string customerNote) => Channel.SetLicenceProperties(customerExternalID, customerNote);
+
+        public void RestoreDB(string backupPath, int position) => Channel.RestoreDB(backupPath, position);
+
+        public void BackupDB() => Channel.BackupDB();
+
+        public DbBackupInfo[] GetAllBackups() => Channel.GetAllBackups();
     }
 
     /// <summary>

@@ -3,7 +3,6 @@ using Csbehere.Properties;
 using Lantavex.UI.Generic;
 using Microsoft.Win32;
 using System;
-using Lantavex.UI.Generic.Dialogs;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -23,6 +22,8 @@ namespace Csbehere.Modules.Maintenance
         {
             InitializeComponent();
         }
+
+        private void OK_Click(object sender, RoutedEventArgs e) => DialogResult = IsValid;
 
         public string FileName
         {
