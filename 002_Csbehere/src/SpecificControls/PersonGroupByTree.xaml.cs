@@ -75,7 +75,8 @@ namespace Csbehere.SpecificControls
 		/// <summary>
 		/// Assumes a non-null new value. Selectable persons must be loaded before
 		/// PeopleListCreated, which may check all of them. The bindings are set last, and each one
-		/// can rebuild the tree through its change callback, so by then the list exists.
+		/// can rebuild the tree through its change callback, so by then the list exists; the tree is
+		/// built once more at the end for bindings that changed nothing.
 		/// </summary>
 		private static void ViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
@@ -103,6 +104,7 @@ namespace Csbehere.SpecificControls
 				Source = vm,
 				Path = new PropertyPath(nameof(PersonGroupByTreeVM.CheckedPeople)),
 			});
+			c.CreateTree();
 		}
 		public int GroupingIndex
 		{
@@ -225,7 +227,7 @@ namespace Csbehere.SpecificControls
 			{
 				index = 0,
 				name = (string)Application.Current.FindResource("Label_team"),
-				GroupingFunc = p => (p.team, p.team.name),
+				GroupingFunc = p => (p.team, p.team?.name ?? Properties.Labels.Nezarazeni),
 			},
 			new GroupingDef
 			{
