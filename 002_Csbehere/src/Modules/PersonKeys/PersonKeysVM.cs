@@ -62,7 +62,7 @@ namespace Csbehere.Modules.PersonKeys
                         )
                     );
                 }
-                return total;
+                return total.Select(t => new { t.title, t.count, t.sum }).ToList();
             }
         }
 
