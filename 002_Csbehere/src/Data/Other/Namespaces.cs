@@ -5,3 +5,4 @@ namespace Csbehere.Modules.TeamUserOrganizer { }
 namespace Csbehere.Dialogs.Filters { }
 namespace CSBeHereEFModel.FilterArgs { }
 namespace Lantavex.UI.Generic.Extensions { }
+namespace Csbehere.Modules.Worksheet { }
