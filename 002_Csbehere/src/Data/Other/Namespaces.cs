@@ -6,3 +6,10 @@ namespace Csbehere.Dialogs.Filters { }
 namespace CSBeHereEFModel.FilterArgs { }
 namespace Lantavex.UI.Generic.Extensions { }
 namespace Csbehere.Modules.Worksheet { }
+namespace Csbehere.Utils.Custom { }
+namespace Csbehere.CompositeConverters { }
+namespace Csbehere.Converters { }
+namespace Lantavex.UI.Generic.FilterMapping { }
+namespace Csbehere.Renderers.DataGrids { }
+namespace DataGridExtensions { }
+namespace AvalonDock.Controls { }

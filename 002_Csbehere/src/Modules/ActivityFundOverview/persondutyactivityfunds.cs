@@ -7,7 +7,6 @@ using MilaLio.Data;
 using Csbehere.SpecificControls;
 using Csbehere.Converters;
 using Lantavex.UI.Generic.FilterMapping;
-using Csbehere.Modules.Reports.ReportConsoleTemplate;
 using Csbehere.Properties;
 using Csbehere.Renderers.DataGrids;
 using System.Data.Entity;
