@@ -13,3 +13,5 @@ namespace Lantavex.UI.Generic.FilterMapping { }
 namespace Csbehere.Renderers.DataGrids { }
 namespace DataGridExtensions { }
 namespace AvalonDock.Controls { }
+namespace Lantavex.Log { }
+namespace Csbehere.UIUtilities { }

@@ -15,7 +15,7 @@ namespace Csbehere.Modules.PersonDayActivities
         /// <summary>
         /// Places the overview under the evaluation reports and requires only simple access.
         /// </summary>
-        public PersonDayActivitiesModuleInfo() : base("PersonDayActivities", TreePositions.Vyhodnoceni.Prehledy, caption: "Osoba/datum/aktivita", accessLevelName: AccessLevelNames.Simple)
+        public PersonDayActivitiesModuleInfo() : base("PersonDayActivities", TreePositions.Vyhodnoceni.Prehledy, acaption: "Osoba/datum/aktivita", aaccesslevelnames: AccessLevelNames.Simple)
         {
         }
     }

@@ -19,7 +19,7 @@ namespace Csbehere.Modules.PersonDayActivities
     /// Viewmodel modulu pro vypocet pritomnosti
     /// - vysledkem bude CsDataGrid s daty, ktera se daji vytahnout do excelu
     /// </summary>
-    class PersonDayActivitiesVM : CsbehereSrv.UI.CSBeHereAsyncOverviewVMBase<PersonDayActivity>
+    class PersonDayActivitiesVM : CSBeHereAsyncOverviewVMBase<PersonDayActivity>
     {
         /// <summary>
         /// datum od
