@@ -4,10 +4,10 @@ using System.Windows.Controls;
 namespace Csbehere.Modules.DayOverview {
     class DayOverviewModuleInfo : ModuleInfoAttribute {
         public DayOverviewModuleInfo() : base(
-            moduleName: nameof(DayOverview),
-            position: TreePositions.Vyhodnoceni.Prehledy,
-            name: Properties.Labels.TAB_DAY_View,
-            accessLevelName: AccessLevelNames.Simple) { }
+            modulename: nameof(DayOverview),
+            atreepos: TreePositions.Vyhodnoceni.Prehledy,
+            acaption: Properties.Labels.TAB_DAY_View,
+            aaccesslevelnames: AccessLevelNames.Simple) { }
     }
 
     [DayOverviewModuleInfo]
