@@ -15,3 +15,4 @@ namespace DataGridExtensions { }
 namespace AvalonDock.Controls { }
 namespace Lantavex.Log { }
 namespace Csbehere.UIUtilities { }
+namespace Csbehere.BaseModules { }
