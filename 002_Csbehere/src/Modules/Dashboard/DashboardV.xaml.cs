@@ -7,10 +7,10 @@ using System.Windows.Threading;
 namespace Csbehere.Modules.Dashboard {
     class DashboardModuleInfo : ModuleInfoAttribute {
         public DashboardModuleInfo() : base(
-            moduleName: nameof(Dashboard),
-            position: TreePositions.Provoz,
-            name: (string)Application.Current.FindResource("Label_dashboard"),
-            accessLevelName: AccessLevelNames.Simple) { }
+            modulename: nameof(Dashboard),
+            atreepos: TreePositions.Provoz,
+            acaption: (string)Application.Current.FindResource("Label_dashboard"),
+            aaccesslevelnames: AccessLevelNames.Simple) { }
     }
 
     [DashboardModuleInfo]

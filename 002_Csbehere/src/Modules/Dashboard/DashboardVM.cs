@@ -20,6 +20,7 @@ using System.Data.SqlClient;
 using System.Data.Entity;
 using Z.EntityFramework.Plus;
 using Csbehere.Modules.MyWorkTimeChanges;
+using Csbehere.Modules.Vacations;
 using MilaLio.Data;
 
 namespace Csbehere.Modules.Dashboard

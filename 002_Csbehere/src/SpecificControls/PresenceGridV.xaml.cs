@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 
-namespace Csbehere.Modules.MonthOverview
+namespace Csbehere.SpecificControls
 {
     /// <summary>
     /// The view of a PresenceGridVM (its DataContext).

@@ -1,5 +1,6 @@
 using Lantavex.Base;
 using Csbehere.Data.Other;
+using Csbehere.Modules.MonthOverview;
 using CSBeHereEFModel;
 using MilaLio;
 using MilaLio.Data;
@@ -10,7 +11,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 
-namespace Csbehere.Modules.MonthOverview
+namespace Csbehere.SpecificControls
 {
     /// <summary>
     /// One row per day, one column per person: the month's presence of the given people.
@@ -67,18 +68,5 @@ namespace Csbehere.Modules.MonthOverview
             RaisePropertyChanged(nameof(Rows));
             RaisePropertyChanged(nameof(Columns));
         }
-    }
-
-    public sealed class GridDayRowVM
-    {
-        public GridDayRowVM(DateTime day, IDictionary<int, PersonDayVM> dayPresences)
-        {
-            Day = day;
-            this.dayPresences = dayPresences;
-        }
-
-        public DateTime Day { get; }
-
-        public IDictionary<int, PersonDayVM> dayPresences { get; }
     }
 }
