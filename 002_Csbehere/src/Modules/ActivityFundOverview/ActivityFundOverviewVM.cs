@@ -20,7 +20,7 @@ namespace Csbehere.Modules.ActivityFundOverview
     /// Per duty of the checked people, its funded activities' time taken before the reference day,
     /// time planned after it, the fund left on it and the fund left after the planned time.
     /// </summary>
-    class ActivityFundOverviewVM : VMBase, IHasContextButtons
+    public class ActivityFundOverviewVM : VMBase, IHasContextButtons
     {
         public DateTime From { get; set; } = DateTime.Today.FirstDayOfYear();
         public DateTime To { get; set; } = DateTime.Today.LastDayOfYear();
