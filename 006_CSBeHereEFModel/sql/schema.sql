@@ -1363,7 +1363,7 @@ FROM (
 ) v
 GROUP BY v.masterpersonid, v.relatedpersonid;
 
--- The product's one row of globals, with the default category of imported chips.
+-- The product's one row of globals at the version the updater requires (VersionConstants.REQUIRED_VERSION), with the default category of imported chips.
 INSERT INTO dbo.personkeycats (name) VALUES ('Čip');
 INSERT INTO dbo.csbehereglobals (dbversion, defaultpersonkeycatid, successsignal, failuresignal, corruptedsignal, unknownsignal)
-SELECT 1, personkeycatid, 0, 0, 0, 0 FROM dbo.personkeycats;
+SELECT 154, personkeycatid, 0, 0, 0, 0 FROM dbo.personkeycats;

@@ -34,14 +34,7 @@ namespace csbehereupd
                     }
                 }
                 object version = Scalar(connection, "select dbversion from dbo.csbehereglobals");
-                if (version == null)
-                {
-                    log?.WriteLine("recording version " + VersionConstants.REQUIRED_VERSION);
-                    Execute(connection, "insert into dbo.personkeycats (name) values (@p0)", "Čip");
-                    Execute(connection, "insert into dbo.csbehereglobals (dbversion, defaultpersonkeycatid, successsignal, failuresignal, corruptedsignal, unknownsignal) " +
-                        "select @p0, max(personkeycatid), 0, 0, 0, 0 from dbo.personkeycats", VersionConstants.REQUIRED_VERSION);
-                }
-                else if (Convert.ToInt32(version) != VersionConstants.REQUIRED_VERSION)
+                if (Convert.ToInt32(version) != VersionConstants.REQUIRED_VERSION)
                 {
                     throw new InvalidOperationException($"Database version {version} can't be updated to {VersionConstants.REQUIRED_VERSION}");
                 }
