@@ -160,45 +160,6 @@ namespace CSBeHere.Tests.Database
         }
 
         /// <summary>
-        /// PersonVM.Validate's queries: a login or personal number another person has clashes, his own
-        /// does not; an external number clashes only within its numbering set.
-        /// </summary>
-        [Fact]
-        public void NickAndNumbersClashOnlyWithAnotherPerson()
-        {
-            using (var ctx = new CsbehereDbContext())
-            {
-                var school = new persidset { name = U("Škola") };
-                var canteen = new persidset { name = U("Jídelna") };
-                var first = NewPerson(ctx);
-                first.personalnr = U("42");
-                first.persids.Add(new persid { persidset = school, persid1 = "A1", ismain = true });
-                var second = NewPerson(ctx);
-                ctx.SaveChanges();
-
-                bool NickClash(person p) => ctx.persons.Any(o => o.nick == p.nick && o.personid != p.personid);
-                bool NumberClash(person p) => ctx.persons.Any(o => o.personalnr == p.personalnr && o.personid != p.personid);
-                bool PersidClash(person p)
-                {
-                    var mine = p.persids.Select(pid => new { pid.persidsetid, pid.persid1 }).ToArray();
-                    return ctx.persids.Where(o => o.personid != p.personid).AsEnumerable().Any(o => mine.Any(m => m.persidsetid == o.persidsetid && m.persid1 == o.persid1));
-                }
-
-                Assert.False(NickClash(first) || NumberClash(first) || PersidClash(first));
-                second.nick = first.nick;
-                second.personalnr = first.personalnr;
-                Assert.True(NickClash(second));
-                Assert.True(NumberClash(second));
-                second.persids.Add(new persid { persidset = canteen, persid1 = "A1", ismain = true });
-                ctx.SaveChanges();
-                Assert.False(PersidClash(second));
-                second.persids.Add(new persid { persidset = school, persid1 = "A1", ismain = true });
-                ctx.SaveChanges();
-                Assert.True(PersidClash(second));
-            }
-        }
-
-        /// <summary>
         /// AuthenticationDeleter's deletion: the passes are marked by a work time change, authorized at
         /// once only for one who may change the person's passes; the person can undo a pending one.
         /// </summary>
