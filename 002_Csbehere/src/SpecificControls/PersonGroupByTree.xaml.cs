@@ -82,7 +82,8 @@ namespace Csbehere.SpecificControls
 		{
 			var c = (PersonGroupByTree)d;
 			var vm = (PersonGroupByTreeVM)e.NewValue;
-			c.FillSelectablePersons(vm.SelectablePeopleFilter);
+			c.ShowCheckBoxes = vm.IsCheckable;
+			c.FillSelectablePersons(vm);
 			vm.PeopleListCreated(c.SelectablePersons);
 			c.SetBinding(GroupingIndexProperty, new Binding
 			{
@@ -164,9 +165,11 @@ namespace Csbehere.SpecificControls
 		/// Null until a ViewModel is assigned. CreateTree relies on it being filled first.
 		/// </summary>
 		List<person> SelectablePersons;
-		private void FillSelectablePersons(Expression<Func<person, bool>> PeopleFilter)
+		private void FillSelectablePersons(PersonGroupByTreeVM vm)
 		{
-			SelectablePersons = PersonGroupByTreeBase.GetSelectablePersons(App.LoggedPersonId, PeopleFilter);
+			SelectablePersons = PersonGroupByTreeBase.GetSelectablePersons(App.LoggedPersonId, vm.SelectablePeopleFilter)
+				.Where(p => (vm.FilterLabelGroup == null || vm.FilterLabelGroup(p.persongroup)) && (vm.FilterOrgStruct == null || vm.FilterOrgStruct(p.team)))
+				.ToList();
 		}
 		protected override void CreateTree()
 		{
@@ -174,11 +177,12 @@ namespace Csbehere.SpecificControls
 			// GroupingIndex must be a valid index into whichever array is used. Before a ViewModel
 			// is set, only the two default groupings are available.
 			var selectiondef = (ViewModel?.GroupingDefs ?? PersonGroupByTreeVM.DefaultGroupingDefs)[GroupingIndex];
+			bool amalgamate = ViewModel?.AmalgamatePersGroups == true;
 			var groups = filteredpersons
-				.GroupBy(p => selectiondef.GroupingFunc(p),
+				.GroupBy(p => amalgamate ? default : selectiondef.GroupingFunc(p),
 				p => new PersonNode { data = p, tree = this }).OrderBy(g => g.Key.Item2).ToList();
 			var personnodes = groups.SelectMany(grp => grp).ToList();
-			var rootnodes = groups
+			var rootnodes = amalgamate ? personnodes.ToList<TreeNodeAnc>() : groups
 				.ConvertAll(g => (TreeNodeAnc)new StructureNode
 				{
 					name = g.Key.Item2,
@@ -192,7 +196,7 @@ namespace Csbehere.SpecificControls
 				rootnodes.Add(nullperson);
 				personnodes.Add(nullperson);
 			}
-			Init(new[]{ new StructureNode
+			Init(ViewModel?.DividedTree == true ? rootnodes : new[]{ new StructureNode
 				{
 					name = Properties.Labels.Vsichni,
 					children = rootnodes,
@@ -201,7 +205,7 @@ namespace Csbehere.SpecificControls
 			// Removes checked entries that no longer match a leaf after filtering or regrouping. A
 			// null entry stays only while a null leaf exists; other entries match by key, not by
 			// reference.
-			if(CheckedItems != null)
+			if(CheckedItems != null && ViewModel?.UnCheckItemsAfterDrop != false)
 				CheckedItems.Remove(ci => !leaves.Any(l => ci == null ? l.data == null : (l.data != null && ci.KeyEquals(l.data))));
 		}
 	}
@@ -247,6 +251,13 @@ namespace Csbehere.SpecificControls
 		public int GroupingIndex { get; set; }
 		public Expression<Func<person, bool>> SelectablePeopleFilter { get; set; }
 		public SuppressableObservableCollection<person> CheckedPeople { get; }
+		public bool IsCheckable { get; }
+		public bool UnCheckItemsAfterDrop { get; }
+		public bool DividedTree { get; }
+		public bool AmalgamatePersGroups { get; }
+		public bool ShowFilter { get; }
+		public Func<persongroup, bool> FilterLabelGroup { get; }
+		public Func<team, bool> FilterOrgStruct { get; }
 		public System.Windows.Input.ICommand SaveCheckboxesCommand { get; }
 
 		public PersonGroupByTreeVM(
@@ -258,13 +269,29 @@ namespace Csbehere.SpecificControls
 			bool acheckwithdutyonlyifnotsaved = true,
 			bool acheckpresentonlyifnotsaved = false,
 			bool acheckallitemsifnotloaded = true,
-			IEnumerable<GroupingDef> additionalgroupings = null)
+			IEnumerable<GroupingDef> additionalgroupings = null,
+			bool isCheckable = true,
+			bool unCheckItemsAfterDrop = true,
+			bool dividedTree = false,
+			bool amalgamatePersGroups = false,
+			bool showFilter = true,
+			CsbehereDbContext ctx = null,
+			Func<persongroup, bool> filterLabelGroup = null,
+			Func<team, bool> filterOrgStruct = null,
+			Expression<Func<person, bool>> filterPerson = null)
 		{
 			withdutyonlysavename = awithdutyonlysavename;
 			presentonlysavename = apresentonlysavename;
 			groupingindexsavename = agroupingindexsavename;
 			peoplelistsavename = apeoplelistsavename;
-			SelectablePeopleFilter = aSelectablePeopleFilter;
+			SelectablePeopleFilter = aSelectablePeopleFilter ?? filterPerson;
+			IsCheckable = isCheckable;
+			UnCheckItemsAfterDrop = unCheckItemsAfterDrop;
+			DividedTree = dividedTree;
+			AmalgamatePersGroups = amalgamatePersGroups;
+			ShowFilter = showFilter;
+			FilterLabelGroup = filterLabelGroup;
+			FilterOrgStruct = filterOrgStruct;
 			// Extra groupings are appended after the defaults, so saved indexes 0 and 1 always
 			// keep their meaning.
 			GroupingDefs = DefaultGroupingDefs.Concat(additionalgroupings ?? Enumerable.Empty<GroupingDef>()).ToArray();
@@ -293,8 +320,9 @@ namespace Csbehere.SpecificControls
 					ctx.SaveChanges();
 				}
 			}, () => App.LoggedPersonId != null);
-			using(CsbehereDbContext ctx = new CsbehereDbContext())
+			using(CsbehereDbContext ownctx = ctx == null ? new CsbehereDbContext() : null)
 			{
+				ctx ??= ownctx;
 				// Futures batch these reads, so the first Value() call fetches everything prepared
 				// before it in one round trip.
 				var futures = CSBeHereFutures.PreparePersonCheckboxes(ctx, App.LoggedPersonId, new[] { withdutyonlysavename, presentonlysavename }.WhereNotNull().ToArray());

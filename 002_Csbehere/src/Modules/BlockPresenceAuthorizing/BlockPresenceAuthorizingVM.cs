@@ -68,7 +68,8 @@ namespace Csbehere.Modules.BlockPresenceAuthorizing
             // Columns are built before Compute because they depend only on the dates, not on the
             // rows.
             CreateDayColumns();
-            PersonTree = new PersonGroupByTreeVM(null, null, null, null, CSBeHereEFModel.person.VacationCanBeSeenBy_Expression(App.LoggedPersonId));
+            PersonTree = new PersonGroupByTreeVM(null, null, null, null, CSBeHereEFModel.person.VacationCanBeSeenBy_Expression(App.LoggedPersonId),
+                    isCheckable:true,unCheckItemsAfterDrop:false,dividedTree:true);
             // Checking or unchecking people only refilters the existing rows; nothing is reloaded
             // from the database.
             PersonTree.CheckedPeople.CollectionChanged += CheckedPeopleChanged;

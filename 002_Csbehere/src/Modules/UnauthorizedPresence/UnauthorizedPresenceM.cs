@@ -107,7 +107,13 @@ namespace Csbehere.Modules.UnauthorizedPresence
             // may be null and then only vacation owners count, while Vacations is assumed
             // non-null.
             var treepersonids = (people ?? (WorkTimeChanges?.Select(wtc => wtc.personid.NotNullFK()) ?? Enumerable.Empty<int>()).Union(Vacations.Select(v => v.personduty.personid.NotNullFK()))).ToList();
-                PersonTree = new PersonGroupByTreeVM(aSelectablePeopleFilter: p => treepersonids.Contains(p.personid));
+                PersonTree = new PersonGroupByTreeVM(
+                amalgamatePersGroups: true, ctx: null,
+                filterLabelGroup: null, 
+                filterOrgStruct: null,
+                filterPerson: p => treepersonids.Contains(p.personid),
+                showFilter: true
+                );
             PersonTree.CheckedPeople.CollectionChanged += checkedPeople_CollectionChanged;
         }
 
