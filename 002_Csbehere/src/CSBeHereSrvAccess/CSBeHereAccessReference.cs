@@ -36,14 +36,6 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
 
     public class CSBeHereAccessClient : ClientBase<ICSBeHereAccess>, ICSBeHereAccess
     {
-        public CSBeHereAccessClient()
-        {
-        }
-
-        public CSBeHereAccessClient(string endpointConfigurationName) : base(endpointConfigurationName)
-        {
-        }
-
         public bool TryPassSWDevice(int authentdeviceid, AuthType authtype) => Channel.TryPassSWDevice(authentdeviceid, authtype);
 
         public ushort OpenLantavexDoor(byte[] controllerbytes, ushort timeout) => Channel.OpenLantavexDoor(controllerbytes, timeout);

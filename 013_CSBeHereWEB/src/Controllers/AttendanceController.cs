@@ -504,7 +504,7 @@ namespace CSBeHereWEB.Controllers
                     else if (Session.HaveSchedule())
                     {
                         vm = new EditVacationDialogModel(dbc, loggedPersonId, person,
-                            vtype.GetValueOrDefault(VacationType.Holiday), dateFrom.GetValueOrDefault(DateTime.Now));
+                            vtype.GetValueOrDefault(VacationType.FullDay), dateFrom.GetValueOrDefault(DateTime.Now));
                         if (!vm.ShowAddDialog(out _))
                             return OnError(vm.ErrorMessage);
                     }

@@ -48,7 +48,7 @@ namespace CSBeHere.Tests.Web
             }
         }
 
-        static WebFixture.Browser LoggedIn(person person, string url = WebFixture.Url)
+        internal static WebFixture.Browser LoggedIn(person person, string url = WebFixture.Url)
         {
             var browser = new WebFixture.Browser(url);
             var home = browser.GetAsync("Login/Index?logintoken=" + Uri.EscapeDataString(person.logintoken)).Result;
@@ -57,7 +57,7 @@ namespace CSBeHere.Tests.Web
         }
 
         [Fact]
-        public void W1_PasswordLoginIsRefusedForTheLicence_AWrongTokenIsInvalid()
+        public void W1_PasswordLoginIsRefusedForTheLicenceOrAWrongPassword_AWrongTokenIsInvalid()
         {
             var person = NewPerson();
             var browser = new WebFixture.Browser();
@@ -65,6 +65,7 @@ namespace CSBeHere.Tests.Web
             var answer = WebFixture.PostForm(browser, "Login/Index", "Login/Authorise", ("nick", person.nick), ("Password", "heslo"));
             Assert.Contains("Licence není aktivována.", WebFixture.Text(answer));
             Assert.Equal("/Login/Index", browser.GetAsync("UserHome/UserHome").Result.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("Neplatné uživatelské jméno nebo heslo.", WebFixture.Text(WebFixture.PostForm(browser, "Login/Index", "Login/Authorise", ("nick", person.nick), ("Password", "jiné"))));
 
             Assert.Equal("/Login/TokenInvalid", browser.GetAsync("Login/Index?logintoken=neplatny").Result.RequestMessage.RequestUri.AbsolutePath);
         }

@@ -106,7 +106,7 @@ namespace CSBeHereWEB.Models.Attendance
 
         public string Length => $"{Presence.Interval.Length:d\\.hh\\:mm\\:ss} ({Presence.RoundedInterval.Length:d\\.hh\\:mm\\:ss})";
 
-        public bool IsAuthorizable => Presence.IsPassPresenceAuthorizable() || (Presence.Vacation != null && Presence.AuthorizationState == AuthState.Ready);
+        public bool IsAuthorizable => Presence.IsPassPresenceAuthorizable() || (Presence.Vacation != null && Presence.AuthorizationState == AuthState.NotAuthorized);
 
         public bool CanEditOrDeletePresence { get; }
 
@@ -127,7 +127,7 @@ namespace CSBeHereWEB.Models.Attendance
             // An open presence has no end yet, so a placeholder is shown instead of a time.
             To = presence.IsOpen ? "---" : $"{presence.Interval.To:dd. MMMM HH:mm} ({presence.RoundedInterval.To:HH:mm})";
 
-            if (presence.Type == PresenceType.Vacation)
+            if (presence.Type == PresenceType.Block)
             {
                 if (presence.Vacation != null)
                 {

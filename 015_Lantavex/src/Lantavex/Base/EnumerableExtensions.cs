@@ -39,6 +39,15 @@ namespace Lantavex.Base
             return source.Aggregate(TimeSpan.Zero, (sum, s) => sum + selector(s));
         }
 
+        /// <summary>
+        /// The first element of each key, in the source's order.
+        /// </summary>
+        public static IEnumerable<T> DistinctBy<T, K>(this IEnumerable<T> source, Func<T, K> keySelector)
+        {
+            var seen = new HashSet<K>();
+            return source.Where(s => seen.Add(keySelector(s)));
+        }
+
         public static bool NotNullDefault(this bool? value)
         {
             return value ?? false;
