@@ -236,6 +236,10 @@ namespace CSBeHere.Tests.Web
             var pdf = d.Browser.GetAsync(url).Result;
             Assert.Equal("application/pdf", pdf.Content.Headers.ContentType.MediaType);
             Assert.Contains("| 8:00 | 12:00 |", Encoding.ASCII.GetString(pdf.Content.ReadAsByteArrayAsync().Result));
+
+            var printed = d.Browser.GetAsync($"MonthEnd/PrintWorkReport?date=2024-03-01&pd={d.DutyId}&pd={d.DutyId}").Result;
+            Assert.Equal("application/pdf", printed.Content.Headers.ContentType.MediaType);
+            Assert.Equal(2, Regex.Matches(Encoding.ASCII.GetString(printed.Content.ReadAsByteArrayAsync().Result), @"/Type\s*/Page\b").Count);
         }
 
         [Fact]
