@@ -219,7 +219,7 @@ namespace CSBeHere.Tests.Web
         public void W17_W19_WorkReportListsTheUnauthorizedUntilTheyAreAuthorizedThenGivesThePdf()
         {
             var d = NewManager();
-            Post(d.Browser, "MonthEnd/UserSelectBarChange", ("month", "2024-03-01"), ("group", "0"), ("team", d.Team.teamid.ToString()), ("person", d.Worker.personid.ToString()), ("personduty", d.DutyId.ToString()));
+            Post(d.Browser, "MonthEnd/UserSelectBarChange", ("month", "2024-03"), ("group", "0"), ("team", d.Team.teamid.ToString()), ("person", d.Worker.personid.ToString()), ("personduty", d.DutyId.ToString()));
 
             var frame = Get(d.Browser, "MonthEnd/WorkReportFrame");
             Assert.Contains("<li>6.3.</li>", frame);
