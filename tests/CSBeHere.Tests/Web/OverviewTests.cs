@@ -156,6 +156,7 @@ namespace CSBeHere.Tests.Web
             Assert.Equal("\"authorized\"", Post(d.Browser, "MonthEnd/AuthorizeAllVacations"));
             Assert.True(Authorized(d.VacationId));
             Assert.DoesNotContain(d.Worker.lastname, Get(d.Browser, "MonthEnd/BlockAuthorizationPresence"));
+            Assert.Contains("value=\"04.03.2024 - 10.03.2024\"", Get(d.Browser, "MonthEnd/BlockAuthorization"));
         }
     
         static (string, string)[] Month(Data d) => new[] { ("selectDate", "2024-03"), ("treeVariant", "0"), ("persons", d.Worker.personid.ToString()) };
@@ -177,6 +178,8 @@ namespace CSBeHere.Tests.Web
             Assert.Contains($"<td>{d.Worker.lastname} Jan</td>", table);
             Assert.Contains($"<th>{d.Holiday.name}</th>", table);
             Assert.DoesNotContain(d.Absent.lastname, table);
+            foreach (var page in new[] { "MonthOverview", "MonthTable" })
+                Assert.Contains("name=\"selectDate\" value=\"2024-03\"", Get(d.Browser, "MonthEnd/" + page));
         }
 
         [Fact]
@@ -197,6 +200,7 @@ namespace CSBeHere.Tests.Web
             using (var ctx = new CsbehereDbContext())
                 Assert.Equal((true, "uzaverka"), ctx.persondutymonthworksums.Where(s => s.persondutyid == d.DutyId && s.month == march).ToList().Select(s => (s.monthendminutes.HasValue, s.note)).Single());
             Assert.Contains("name=\"note[0]\" value=\"uzaverka\"", Post(d.Browser, "MonthEnd/MonthSaldosTable", Month(d)));
+            Assert.Contains("/Sessionless/MonthSaldosFilterRerender", Get(d.Browser, "MonthEnd/MonthSaldos"));
 
             Assert.Contains("id=\"forceUnsaveSaldos\"", Post(d.Browser, "MonthEnd/TryUnsaveMonthSums"));
             Assert.Equal("\"ok\"", Post(d.Browser, "MonthEnd/TryUnsaveMonthSums", ("force", "true")));
@@ -221,11 +225,13 @@ namespace CSBeHere.Tests.Web
             var d = NewManager();
             Post(d.Browser, "MonthEnd/UserSelectBarChange", ("month", "2024-03"), ("group", "0"), ("team", d.Team.teamid.ToString()), ("person", d.Worker.personid.ToString()), ("personduty", d.DutyId.ToString()));
 
+            Assert.Matches($"<option selected=\"selected\" value=\"{d.Worker.personid}\">", Get(d.Browser, "MonthEnd/WorkReports"));
             var frame = Get(d.Browser, "MonthEnd/WorkReportFrame");
             Assert.Contains("<li>6.3.</li>", frame);
             Assert.DoesNotContain("<iframe", frame);
 
             var unauthorized = $"MonthEnd/UnauthorizedPresenceTable?date=2024-03-01&pid={d.Worker.personid}";
+            Assert.Contains("href=\"/MonthEnd/WorkReports\"", Get(d.Browser, $"MonthEnd/UnauthorizedPresence?date=2024-03-01&back=WorkReports&pid={d.Worker.personid}"));
             Assert.Contains($"name=\"vacations\" value=\"{d.VacationId}\"", Get(d.Browser, unauthorized));
             Assert.Contains("id=\"authorize\"", Post(d.Browser, "MonthEnd/UnauthorizedPresenceTryAuthorize", ("vacations", d.VacationId.ToString())));
             Assert.DoesNotContain($"value=\"{d.VacationId}\"", Post(d.Browser, unauthorized, ("vacations", d.VacationId.ToString())));
@@ -247,6 +253,7 @@ namespace CSBeHere.Tests.Web
         {
             var d = NewManager();
 
+            Assert.Contains("/Sessionless/ReportForWagesFilterRerender", Get(d.Browser, "MonthEnd/ReportForWages"));
             var frame = Post(d.Browser, "MonthEnd/ReportForWagesFrame", Month(d));
             Assert.Contains($"/MonthEnd/UnauthorizedPresence?date=2024-03&pid={d.Worker.personid}&back=ReportForWages", frame);
             Assert.Contains(d.Worker.firstnamelastname, frame);
