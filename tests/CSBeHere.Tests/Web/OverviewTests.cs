@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -259,6 +260,9 @@ namespace CSBeHere.Tests.Web
             Assert.Contains(d.Worker.firstnamelastname, frame);
             var url = Regex.Match(frame, "<iframe class=\"report\" src=\"/([^\"]+)\"").Groups[1].Value;
             Assert.StartsWith("MonthEnd/ReportForWagesDoc?key=", url);
+            var pdf = d.Browser.GetAsync(WebUtility.HtmlDecode(url)).Result;
+            Assert.Equal("application/pdf", pdf.Content.Headers.ContentType.MediaType);
+            Assert.Contains(d.Worker.lastname, Encoding.UTF8.GetString(pdf.Content.ReadAsByteArrayAsync().Result));
         }
     }
 }
