@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using CSBeHereEFModel;
 using Npgsql;
+using OutsideHosts;
 using Xunit;
 
 namespace CSBeHere.Tests.Database
@@ -47,6 +50,25 @@ namespace CSBeHere.Tests.Database
                 using (var cmd = new NpgsqlCommand(sql, conn))
                     cmd.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// The SMTP stand-in started on a free port, with the database's smtp setting pointing at it.
+        /// </summary>
+        internal static SmtpStandIn StartSmtp()
+        {
+            var smtp = new SmtpStandIn();
+            int port;
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            smtp.Start(port);
+            using (var ctx = new CsbehereDbContext())
+            {
+                var smtpsetting = ctx.smtpsettings.SingleOrDefault() ?? ctx.smtpsettings.Add(new smtpsetting { fromaddress = "csbehere@example.cz", fromname = "CSBeHere" });
+                (smtpsetting.host, smtpsetting.port, smtpsetting.enablessl, smtpsetting.username) = ("127.0.0.1", port, false, null);
+                ctx.SaveChanges();
+            }
+            return smtp;
         }
 
         public void Dispose()

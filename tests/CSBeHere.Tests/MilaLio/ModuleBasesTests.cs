@@ -3,17 +3,15 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
+using CSBeHere.Tests.Database;
 using CSBeHereEFModel;
 using CSBeHereEFPlus;
 using Csbehere.Utils;
-using System.Net;
-using System.Net.Sockets;
 using Microsoft.Reporting.WinForms;
 using MilaLio.CommonControls;
 using MilaLio.Const;
 using MilaLio.Modules;
 using MilaLio.SpecificControls;
-using OutsideHosts;
 using Xunit;
 
 namespace CSBeHere.Tests.MilaLio
@@ -299,18 +297,11 @@ namespace CSBeHere.Tests.MilaLio
             Assert.Equal(new[] { ("8:00", "12:00", "4:00:00"), ("0:00", "8:00", "8:00:00") }, rows.Select(r => (r.from, r.to, r.hours)));
             Assert.Contains("| 8:00 | 12:00 |", Encoding.ASCII.GetString(local.Render("PDF", null)));
 
-            var smtp = new SmtpStandIn();
-            int port;
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            smtp.Start(port);
+            var smtp = DatabaseFixture.StartSmtp();
             try
             {
                 using (var ctx = new CsbehereDbContext())
                 {
-                    var smtpsetting = ctx.smtpsettings.SingleOrDefault() ?? ctx.smtpsettings.Add(new smtpsetting { fromaddress = "csbehere@example.cz", fromname = "CSBeHere" });
-                    (smtpsetting.host, smtpsetting.port, smtpsetting.enablessl, smtpsetting.username) = ("127.0.0.1", port, false, null);
-                    ctx.SaveChanges();
                     report.SendMassEmail(ctx, ctx.personduties.Where(pd => pd.personid == p.personid).ToList());
                 }
                 var sent = smtp.Messages.Single();

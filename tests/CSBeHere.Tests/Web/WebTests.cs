@@ -2,11 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using CSBeHere.Tests.Database;
 using CSBeHereEFModel;
-using OutsideHosts;
 using Xunit;
 
 namespace CSBeHere.Tests.Web
@@ -115,19 +114,9 @@ namespace CSBeHere.Tests.Web
         {
             var person = NewPerson();
             var mail = person.personmails.Single().mail;
-            var smtp = new SmtpStandIn();
-            int port;
-            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                port = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-            smtp.Start(port);
+            var smtp = DatabaseFixture.StartSmtp();
             try
             {
-                using (var ctx = new CsbehereDbContext())
-                {
-                    var smtpsetting = ctx.smtpsettings.SingleOrDefault() ?? ctx.smtpsettings.Add(new smtpsetting { fromaddress = "csbehere@example.cz", fromname = "CSBeHere" });
-                    (smtpsetting.host, smtpsetting.port, smtpsetting.enablessl, smtpsetting.username) = ("127.0.0.1", port, false, null);
-                    ctx.SaveChanges();
-                }
                 var browser = new WebFixture.Browser();
 
                 WebFixture.PostForm(browser, "Login/Recovery", "Login/Recovery", ("Email", mail));
