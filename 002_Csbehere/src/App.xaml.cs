@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
@@ -10,14 +9,15 @@ using Csbehere.Dialogs.Login;
 using Csbehere.Main;
 using CSBeHereEFModel;
 using CSBeHereSrvAccess;
+using CSBeHereSrvAccess.CSBeHereAccessReference;
 using Lantavex.UI.Desktop;
 
 namespace Csbehere
 {
     /// <summary>
     /// The desktop program: one instance per user session (a second start shows the first one's window), the database
-    /// from the config's connection string, the program's modules in the registry, then the login; a person who signs in
-    /// connects to the server, loads the add-ins his licence lists and gets the main window. Logout goes back to the login.
+    /// from the server, which hands it out only under a valid licence, the program's modules in the registry, then the
+    /// login; a person who signs in connects to the server, loads the add-ins his licence lists and gets the main window. Logout goes back to the login.
     /// </summary>
     public partial class App : Application
     {
@@ -37,7 +37,24 @@ namespace Csbehere
                 Shutdown();
                 return;
             }
-            CsbehereDbContext.GlobalConnectionString = ConfigurationManager.ConnectionStrings["CsbehereDbContext"].ConnectionString;
+            string connectionString = null;
+            try
+            {
+                var answer = ServerAccess.InvokeNoThrow(cbha => cbha.GetSqlConnectionString());
+                connectionString = answer.result;
+                if (!answer.isavailable)
+                    MessageBox.Show("Server není dostupný.", "CSBeHere");
+            }
+            catch (FaultException<CsBeHereLicensingFault> fault)
+            {
+                MessageBox.Show(fault.Detail.Message, "CSBeHere");
+            }
+            if (connectionString == null)
+            {
+                Shutdown();
+                return;
+            }
+            CsbehereDbContext.SqlConnectionString = connectionString;
             foreach (var module in ModuleInfoAttribute.GetModulesInAssembly(Assembly.GetExecutingAssembly()))
                 Modules.Modules.AddModule(module, module.GetCustomAttribute<ModuleInfoAttribute>());
             new LoginDialog().Show();

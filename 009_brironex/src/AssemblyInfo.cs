@@ -2,3 +2,4 @@ using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("CSBeHere.Tests")]
 [assembly: InternalsVisibleTo("Installer")]
+[assembly: InternalsVisibleTo("LicensingServer")]

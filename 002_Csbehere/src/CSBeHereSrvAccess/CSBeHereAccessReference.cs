@@ -1,6 +1,7 @@
 using CSBeHereEFModel;
 using System;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 
 namespace CSBeHereSrvAccess.CSBeHereAccessReference
 {
@@ -12,6 +13,10 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
     [ServiceContract(ConfigurationName = "CSBeHereAccessReference.ICSBeHereAccess")]
     public interface ICSBeHereAccess
     {
+        [OperationContract]
+        [FaultContract(typeof(CsBeHereLicensingFault))]
+        string GetSqlConnectionString();
+
         [OperationContract(Action = "http://tempuri.org/ICSBeHereBaseAccess/TryPassSWDevice", ReplyAction = "http://tempuri.org/ICSBeHereBaseAccess/TryPassSWDeviceResponse")]
         bool TryPassSWDevice(int authentdeviceid, AuthType authtype);
 
@@ -44,6 +49,31 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
     }
 
     /// <summary>
+    /// ICSBeHereAccess on the server's endpoint for callers without credentials (terminals), which the desktop asks
+    /// for its database before anyone signs in. A configuration name of its own gives it an endpoint of its own.
+    /// </summary>
+    [ServiceContract(ConfigurationName = "CSBeHereAccessReference.ICSBeHereTerminalAccess")]
+    public interface ICSBeHereTerminalAccess : ICSBeHereAccess
+    {
+    }
+
+    /// <summary>
+    /// The server's licensing fault.
+    /// </summary>
+    [System.Runtime.Serialization.DataContract(Namespace = "http://schemas.datacontract.org/2004/07/brironex")]
+    public class CsBeHereLicensingFault
+    {
+        [System.Runtime.Serialization.DataMember]
+        public string Message { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public int? CustomerID { get; set; }
+
+        [System.Runtime.Serialization.DataMember]
+        public int? LicenceID { get; set; }
+    }
+
+    /// <summary>
     /// One backup of the database as the server lists it.
     /// </summary>
     [System.Runtime.Serialization.DataContract(Namespace = "http://schemas.datacontract.org/2004/07/brironex")]
@@ -67,6 +97,16 @@ namespace CSBeHereSrvAccess.CSBeHereAccessReference
 
     public class CSBeHereAccessClient : ClientBase<ICSBeHereAccess>, ICSBeHereAccess
     {
+        public CSBeHereAccessClient()
+        {
+        }
+
+        public CSBeHereAccessClient(Binding binding, EndpointAddress remoteAddress) : base(binding, remoteAddress)
+        {
+        }
+
+        public string GetSqlConnectionString() => Channel.GetSqlConnectionString();
+
         public bool TryPassSWDevice(int authentdeviceid, AuthType authtype) => Channel.TryPassSWDevice(authentdeviceid, authtype);
 
         public ushort OpenLantavexDoor(byte[] controllerbytes, ushort timeout) => Channel.OpenLantavexDoor(controllerbytes, timeout);

@@ -52,8 +52,16 @@ namespace CSBeHereSrvAccess
             }
         }
 
+        /// <summary>
+        /// Before anyone signs in, a client without credentials on the terminals' endpoint.
+        /// </summary>
         internal CSBeHereAccessClient CreateClient()
         {
+            if (username == null)
+            {
+                var terminal = new ChannelFactory<ICSBeHereTerminalAccess>("*").Endpoint;
+                return new CSBeHereAccessClient(terminal.Binding, terminal.Address);
+            }
             var client = new CSBeHereAccessClient();
             client.ClientCredentials.UserName.UserName = username;
             client.ClientCredentials.UserName.Password = password;

@@ -8,6 +8,7 @@ using brironex.Scheduling;
 using CSBeHereEFModel;
 using CSBeHereSrvAccess.CSBeHereAccessReference;
 using Xunit;
+using CsBeHereLicensingFault = brironex.CsBeHereLicensingFault;
 using ICSBeHereAccess = brironex.ICSBeHereAccess;
 using ICSBeHereNotificationCallback = brironex.ICSBeHereNotificationCallback;
 using ICSBeHereNotificationService = brironex.ICSBeHereNotificationService;
@@ -274,6 +275,16 @@ namespace CSBeHere.Tests.Server
                 cbha.RefreshLicence();
                 return cbha.GetSqlConnectionString();
             }));
+            Assert.Equal("Licence není aktivována.", fault.Detail.Message);
+        }
+
+        /// <summary>
+        /// The desktop's start asks for its database as App.OnStartup does, before anyone signs in.
+        /// </summary>
+        [Fact]
+        public void C1_WithoutLicenceTheDesktopGetsNoDatabase()
+        {
+            var fault = Assert.Throws<FaultException<CSBeHereSrvAccess.CSBeHereAccessReference.CsBeHereLicensingFault>>(() => Csbehere.ServerAccess.InvokeNoThrow(cbha => cbha.GetSqlConnectionString()));
             Assert.Equal("Licence není aktivována.", fault.Detail.Message);
         }
 
