@@ -54,6 +54,7 @@ namespace Csbehere.Modules.Authentications
 			}
 		}
 		public ObservableCollection<authentdeviceorterminal> SelectedDevices { get; }
+		public ItemsAndChecked<authentdeviceorterminal> Devices { get; }
 
 		/// <summary>
 		/// Obecná funkce pro aktivaci CollectionViewSource <see cref="Items"/>a spuštení <see cref="CollectionView.Refresh"/>
@@ -162,6 +163,10 @@ namespace Csbehere.Modules.Authentications
 					SelectedDevices.Add(new authentdeviceorterminal(sd));
 				foreach (var t in terminals.Value())
 					SelectedDevices.Add(new authentdeviceorterminal(t));
+
+				Devices = new ItemsAndChecked<authentdeviceorterminal>(new[] { authentdeviceorterminal.NoDevice }
+					.Concat(DBX.authentdevices.OrderBy(d => d.name).ToList().Select(d => new authentdeviceorterminal(d)))
+					.Concat(DBX.terminals.OrderBy(t => t.name).ToList().Select(t => new authentdeviceorterminal(t))), SelectedDevices);
 			}
 
 			// The device list only affects the filter while OnlySelectedDevices is on, so edits

@@ -561,6 +561,7 @@ namespace Csbehere.Modules.Persons
 			/// id.
 			/// </summary>
 			public activity activity {get{return person.stdactivities[category.actcatid];} set {person.stdactivities[category.actcatid]=value;}}
+			public IEnumerable<activity> activities { get; set; }
 		}
 		public IEnumerable<stdactivityhelper> ActivityCategories
 		{
@@ -569,7 +570,8 @@ namespace Csbehere.Modules.Persons
 				return dbctx.activitycategories.Local.OrderBy(ac=>ac.name).AsEnumerable().Select(ac=>new stdactivityhelper
 				{
 					category=ac,
-					person=CurrentItem
+					person=CurrentItem,
+					activities=dbctx.activities.Local.Where(a => a.actcatid==ac.actcatid).OrderBy(a => a.name).ToList()
 				}).ToList();
 			}
 		}

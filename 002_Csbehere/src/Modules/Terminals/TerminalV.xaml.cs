@@ -6,6 +6,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Drawing.Printing;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using System;
 using System.Drawing;
@@ -34,6 +35,17 @@ namespace Csbehere.Modules.Terminals
         }
         public List<CSBeHereEFModel.area> AllAreas { get; }
         public List<CSBeHereEFModel.activity> AllActivities { get; }
+
+        public RelayCommand AddButton => new RelayCommand(() =>
+        {
+            CurrentItem.terminal_buttons.Add(new terminal_buttons { caption = "", ordernr = (short)(CurrentItem.terminal_buttons.Select(tb => (int)tb.ordernr).DefaultIfEmpty().Max() + 1) });
+            CollectionViewSource.GetDefaultView(CurrentItem.terminal_buttons).Refresh();
+        });
+        public RelayCommand<terminal_buttons> RemoveButton => new RelayCommand<terminal_buttons>(tb =>
+        {
+            CurrentItem.terminal_buttons.Remove(tb);
+            CollectionViewSource.GetDefaultView(CurrentItem.terminal_buttons).Refresh();
+        }, tb => tb != null);
 
         protected override terminal CreateNewItem()
         {
