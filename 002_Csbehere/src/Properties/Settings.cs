@@ -27,5 +27,16 @@ namespace Csbehere.Properties
             get => (Utils.DesktopUtils.KeyBinaryDisplayType)this[nameof(KeybinaryDisplayMode)];
             set => this[nameof(KeybinaryDisplayMode)] = value;
         }
+
+        /// <summary>
+        /// Milliseconds between the steps of a held ▲/▼ button of the shift editor.
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("50")]
+        public int ShiftChangeSpeedInterval
+        {
+            get => (int)this[nameof(ShiftChangeSpeedInterval)];
+            set => this[nameof(ShiftChangeSpeedInterval)] = value;
+        }
     }
 }

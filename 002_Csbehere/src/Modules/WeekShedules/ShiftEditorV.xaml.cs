@@ -1,9 +1,14 @@
 using CSBeHereEFModel;
 using Lantavex.UI.Desktop;
 using Lantavex.Base;
+using Lantavex.UI.Generic;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace Csbehere.Modules.WeekShedules
 {
@@ -85,8 +90,32 @@ namespace Csbehere.Modules.WeekShedules
     internal abstract class ShiftEditorVMAnc : VMBase
     {
         public EnumDay day { get; set; }
-        public decimal hours { get; set; }
+        private decimal _hours;
+        public decimal hours
+        {
+            get { return this._hours; }
+            set { this.SetProperty(ref this._hours, value, nameof(hours)); }
+        }
         public Visibility hoursvisible { get; }
+        /// <summary>
+        /// The ▲/▼ buttons repeat every cfg.shiftchangespeedInterval.Value milliseconds, the user's setting ShiftChangeSpeedInterval.
+        /// </summary>
+        public object cfg { get; } = new { shiftchangespeedInterval = new { Value = Properties.Settings.Default.ShiftChangeSpeedInterval } };
+        /// <summary>
+        /// The ▲/▼ buttons' commands, one per time; each moves its time by the step its button passes, "00:01" or
+        /// "0-00:01" (0 - 00:01), and stays within the day.
+        /// </summary>
+        public Dictionary<string, ICommand> commands { get; } = new Dictionary<string, ICommand>();
+        protected void AddStepCommand(string key, string property)
+        {
+            PropertyInfo time = this.GetType().GetProperty(property);
+            this.commands[key] = new RelayCommand<string>(step =>
+            {
+                TimeSpan moved = (TimeSpan)time.GetValue(this) + step.Split('-').Select(TimeSpan.Parse).Aggregate((a, b) => a - b);
+                time.SetValue(this, TimeSpan.FromTicks((moved.Ticks + TimeSpan.TicksPerDay) % TimeSpan.TicksPerDay));
+                this.RaisePropertyChanged(property);
+            });
+        }
         public ShiftEditorVMAnc(EnumDay day, decimal hours)
         {
             this.hoursvisible = Visibility.Visible;
@@ -116,11 +145,15 @@ namespace Csbehere.Modules.WeekShedules
         {
             this.datetimefrom = datetimefrom;
             this.datetimeto = datetimeto;
+            this.AddStepCommand("SetDatetimeFrom", nameof(datetimefrom));
+            this.AddStepCommand("SetDatetimeTo", nameof(datetimeto));
         }
         public ShiftEditorVMSimple(EnumDay day, TimeSpan datetimefrom, TimeSpan datetimeto) : base(day)
         {
             this.datetimefrom = datetimefrom;
             this.datetimeto = datetimeto;
+            this.AddStepCommand("SetDatetimeFrom", nameof(datetimefrom));
+            this.AddStepCommand("SetDatetimeTo", nameof(datetimeto));
         }
     }
     internal class ShiftEditorVMFloating : ShiftEditorVMAnc
@@ -172,6 +205,11 @@ namespace Csbehere.Modules.WeekShedules
             this.mindatetimeto = mindatetimeto;
             this.maxdatetimeto = maxdatetimeto;
             this.standarddatetimefrom = standarddatetimefrom;
+            this.AddStepCommand("SetMindatetimefrom", nameof(mindatetimefrom));
+            this.AddStepCommand("SetMaxdatetimefrom", nameof(maxdatetimefrom));
+            this.AddStepCommand("SetMindatetimeto", nameof(mindatetimeto));
+            this.AddStepCommand("SetMaxdatetimeto", nameof(maxdatetimeto));
+            this.AddStepCommand("SetStandarddatetimefrom", nameof(standarddatetimefrom));
         }
     }
 }
