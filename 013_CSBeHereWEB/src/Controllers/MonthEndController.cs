@@ -128,8 +128,8 @@ namespace CSBeHereWEB.Controllers
         }
 
         [CsAuthorize("MonthSaldos")]
-        public ActionResult TrySaveMonthSums(string[] saldocorrection_minutes, string[] endminutes, string[] note, int?[][] correctionValue,  int?[][] startValueValue,
-            string[][] activityid,  int?[][] finalValueValue, int[] personid, bool forceSave = false)
+        public ActionResult TrySaveMonthSums(string[] saldocorrection_minutes, string[] endminutes, string[] note, decimal?[][] correctionValue,  decimal?[][] startValueValue,
+            string[][] activityid,  decimal?[][] finalValueValue, int[] personid, bool forceSave = false)
         {
             MonthSaldosTableModel model = new MonthSaldosTableModel(Session, true);
             model.Generate();

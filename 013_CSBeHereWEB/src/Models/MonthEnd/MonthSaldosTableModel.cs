@@ -65,7 +65,7 @@ namespace CSBeHereWEB.Models.MonthEnd {
         /// The arrays are parallel by posted row: index i of every outer array belongs to
         /// personid[i], and index j of activityid[i] matches j of the three value arrays.
         /// </summary>
-        public object TrySaveMonthSums(string[] saldocorrection_minutes, string[] endminutes, string[] note, int?[][] correctionValue, int?[][] startValueValue, string[][] activityid, int?[][] finalValueValue, int[] personid,bool forceSave) {
+        public object TrySaveMonthSums(string[] saldocorrection_minutes, string[] endminutes, string[] note, decimal?[][] correctionValue, decimal?[][] startValueValue, string[][] activityid, decimal?[][] finalValueValue, int[] personid,bool forceSave) {
             for(int i = 0; i < personid.Length; i++) {
                 var pid = personid[i];
                 var ps = Persons.FirstOrDefault(x => x.person.personid == pid);
