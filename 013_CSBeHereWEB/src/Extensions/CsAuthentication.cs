@@ -20,7 +20,8 @@ namespace CSBeHereWEB.Extensions.CsAuthentication
 
     /// <summary>
     /// Lets in a signed-in person who may use the web (a role with swaccess_www) and, unless
-    /// constructed with false, has a role with access to the module.
+    /// constructed with false, has a role with access to the module. One who may not use the web
+    /// is signed out.
     /// </summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = true)]
     public class CsAuthorizeAttribute : AuthorizeAttribute
@@ -48,8 +49,12 @@ namespace CSBeHereWEB.Extensions.CsAuthentication
             using (var ctx = new CsbehereDbContext())
             {
                 var roles = ctx.person_allroles.Where(par => par.personid == userId);
-                return roles.Any(par => par.swaccess_www)
-                    && (_module == null || ctx.rolemoduleaccesses.Where(rma => rma.modulename == _module).Join(roles, rma => rma.roleid, par => par.roleid, (rma, par) => rma).Any());
+                if (!roles.Any(par => par.swaccess_www))
+                {
+                    AuthenticationUtils.Logout(httpContext.Response, httpContext.Session);
+                    return false;
+                }
+                return _module == null || ctx.rolemoduleaccesses.Where(rma => rma.modulename == _module).Join(roles, rma => rma.roleid, par => par.roleid, (rma, par) => rma).Any();
             }
         }
 
