@@ -91,7 +91,7 @@ namespace CSBeHere.Tests.Web
             var w = NewPerson();
             var browser = WebTests.LoggedIn(w.person);
             Assert.Contains("data-url=\"/Attendance/UserDevices\"", WebFixture.Text(browser.GetAsync("Attendance/Attendance").Result));
-            Assert.Contains(w.door.name, WebFixture.Text(browser.GetAsync("Attendance/UserDevices").Result));
+            Assert.Contains($"{w.door.name} ({w.area.name})", WebFixture.Text(browser.GetAsync("Attendance/UserDevices").Result));
 
             Assert.Contains("Akce proběhla", Post(browser, "Attendance/OpenSWEntry?entryId=" + w.door.authentdeviceid));
             using (var ctx = new CsbehereDbContext())

@@ -31,7 +31,8 @@ namespace CSBeHere.Tests.Web
             public weekschedule Schedule;
             public controller Door;
             public int VacationId;
-            public activity Holiday;
+            public activity Holiday, Work;
+            public area Area;
             public WebFixture.Browser Browser;
             public int DutyId => Worker.personduties.Single().persondutyid;
         }
@@ -73,8 +74,8 @@ namespace CSBeHere.Tests.Web
                 d.Manager.GenerateLoginToken();
                 d.Worker = NewPerson(ctx, d.Team, staff, U("Novak"));
                 d.Absent = NewPerson(ctx, d.Team, staff, U("Svoboda"));
-                var area = ctx.areas.Add(new area { name = U("Budova") });
-                var work = ctx.activities.Add(new activity { name = U("Prace"), activitycategory = new activitycategory { name = U("Test") }, presencemode = PresenceMode.Normal, passpresence = true });
+                var area = d.Area = ctx.areas.Add(new area { name = U("Budova") });
+                var work = d.Work = ctx.activities.Add(new activity { name = U("Prace"), activitycategory = new activitycategory { name = U("Test") }, presencemode = PresenceMode.Normal, passpresence = true });
                 var holiday = d.Holiday = ctx.activities.Add(new activity { name = U("Dovolena"), activitycategory = new activitycategory { name = U("Test") }, presencemode = PresenceMode.Vacation, blockpresence = true });
                 ctx.SaveChanges();
                 ctx.authentications.Add(new authentication { person = d.Worker, requesttime = Monday.AddHours(8), toareaid = area.areaid, activityid = work.activityid, authtype = AuthType.Chip, dbwritetime = Monday });
@@ -162,10 +163,21 @@ namespace CSBeHere.Tests.Web
     
         static (string, string)[] Month(Data d) => new[] { ("selectDate", "2024-03"), ("treeVariant", "0"), ("persons", d.Worker.personid.ToString()) };
 
+        /// <summary>
+        /// The colleague, who may not change passes, enters the worker's presence on Tuesday 13-14,
+        /// unauthorized.
+        /// </summary>
+        static void EditedPresence(Data d)
+        {
+            using (var ctx = new CsbehereDbContext())
+                ctx.setpresence(d.Absent.personid, d.Worker.personid, d.DutyId, d.Area.areaid, d.Work.activityid, Monday.AddHours(37), Monday.AddHours(38), (short)WorkTimeChangeType.NormalEdit, null);
+        }
+
         [Fact]
         public void W13_W14_MonthOverviewAndTableShowThePersonsMonth()
         {
             var d = NewManager();
+            EditedPresence(d);
 
             var chart = Post(d.Browser, "MonthEnd/MonthOverviewChart", Month(d));
             Assert.Contains(d.Worker.lastname, chart);
@@ -174,6 +186,8 @@ namespace CSBeHere.Tests.Web
             var detail = Post(d.Browser, "MonthEnd/MonthOverviewDetail", ("personid", d.Worker.personid.ToString()));
             Assert.Contains("08:00", detail);
             Assert.Contains("name=\"vacations\" value=\"" + d.VacationId, detail);
+            Assert.Contains("13:00", detail);
+            Assert.DoesNotContain("name=\"base64\" />", detail);
 
             var table = Post(d.Browser, "MonthEnd/MonthTableTable", Month(d));
             Assert.Contains($"<td>{d.Worker.lastname} Jan</td>", table);
@@ -207,6 +221,29 @@ namespace CSBeHere.Tests.Web
             Assert.Equal("\"ok\"", Post(d.Browser, "MonthEnd/TryUnsaveMonthSums", ("force", "true")));
             using (var ctx = new CsbehereDbContext())
                 Assert.False(ctx.persondutymonthworksums.Any(s => s.persondutyid == d.DutyId && s.month == march));
+        }
+
+        [Fact]
+        public void W15_ASaveKeepsTheFundValues()
+        {
+            var d = NewManager();
+            var march = new DateTime(2024, 3, 1);
+            var fund = new activity { name = U("Fond"), activitycategory = new activitycategory { name = U("Test") }, presencemode = PresenceMode.Vacation, blockpresence = true, fundmanagement = true };
+            using (var ctx = new CsbehereDbContext())
+            {
+                ctx.persondutyactivities.Add(new persondutyactivity { persondutyid = d.DutyId, activity = fund });
+                ctx.persondutymonthworksums.Add(new persondutymonthworksum { persondutyid = d.DutyId, month = march.AddMonths(-1), monthstartminutes = 0, monthendminutes = 60 });
+                ctx.persondutymonthactivitysums.Add(new persondutymonthactivitysum { persondutyid = d.DutyId, activity = fund, month = march.AddMonths(-1), monthstarthours = 40, monthendhours = 37.5m });
+                ctx.SaveChanges();
+            }
+
+            var fields = Regex.Matches(Post(d.Browser, "MonthEnd/MonthSaldosTable", Month(d)), "<input type=\"\\w+\" name=\"([^\"]+)\"( value=\"([^\"]*)\")?").Cast<Match>()
+                .ToDictionary(m => m.Groups[1].Value, m => m.Groups[3].Value);
+            var j = fields.Single(f => f.Key.StartsWith("activityid[0]") && f.Value == fund.activityid.ToString()).Key.Substring(13);
+            fields["correctionValue[0]" + j] = "2";
+            Assert.Equal("\"ok\"", Post(d.Browser, "MonthEnd/TrySaveMonthSums", fields.Select(f => (f.Key, f.Value)).ToArray()));
+            using (var ctx = new CsbehereDbContext())
+                Assert.Equal((37.5m, (decimal?)39.5m), ctx.persondutymonthactivitysums.Where(s => s.persondutyid == d.DutyId && s.month == march).ToList().Select(s => (s.monthstarthours, s.monthendhours)).Single());
         }
 
         [Fact]
@@ -247,6 +284,17 @@ namespace CSBeHere.Tests.Web
             var printed = d.Browser.GetAsync($"MonthEnd/PrintWorkReport?date=2024-03-01&pd={d.DutyId}&pd={d.DutyId}").Result;
             Assert.Equal("application/pdf", printed.Content.Headers.ContentType.MediaType);
             Assert.Equal(2, Regex.Matches(Encoding.ASCII.GetString(printed.Content.ReadAsByteArrayAsync().Result), @"/Type\s*/Page\b").Count);
+        }
+
+        [Fact]
+        public void W19_UnauthorizedPresenceTableNamesThePersonAreaActivityAndAuthor()
+        {
+            var d = NewManager();
+            EditedPresence(d);
+
+            var table = Get(d.Browser, $"MonthEnd/UnauthorizedPresenceTable?date=2024-03-01&pid={d.Worker.personid}");
+            Assert.Matches($"<td>{d.Worker.firstnamelastname}</td>(\\s*<td>[^<]*</td>){{2}}\\s*<td>{d.Area.name}</td>\\s*<td>{d.Work.name}</td>\\s*<td>{d.Absent.firstnamelastname}</td>", table);
+            Assert.Contains($"<td>{d.Holiday.name}</td>", table);
         }
 
         [Fact]

@@ -84,6 +84,23 @@ namespace CSBeHere.Tests.Web
         }
 
         [Fact]
+        public void W1_TheTokenOfAPersonWithoutWebAccessEndsSignedOutOnTheLoginPage()
+        {
+            var person = NewPerson();
+            using (var ctx = new CsbehereDbContext())
+            {
+                ctx.persons.Find(person.personid).roles.Single().swaccess_www = false;
+                ctx.SaveChanges();
+            }
+            var browser = new WebFixture.Browser();
+
+            var answer = browser.GetAsync("Login/Index?logintoken=" + Uri.EscapeDataString(person.logintoken)).Result;
+            Assert.Equal((HttpStatusCode.OK, "/Login/Index"), (answer.StatusCode, answer.RequestMessage.RequestUri.AbsolutePath));
+            Assert.Contains("Přihlaste se prosím znovu.", WebFixture.Text(answer));
+            Assert.Contains("/Login/Authorise", WebFixture.Text(browser.GetAsync("Login/Index").Result));
+        }
+
+        [Fact]
         public void W2_TheLanguageIsOneOfCsEnSk()
         {
             var browser = LoggedIn(NewPerson());
