@@ -17,7 +17,8 @@ namespace Csbehere
     /// <summary>
     /// The desktop program: one instance per user session (a second start shows the first one's window), the database
     /// from the server, which hands it out only under a valid licence, the program's modules in the registry, then the
-    /// login; a person who signs in connects to the server, loads the add-ins his licence lists and gets the main window. Logout goes back to the login.
+    /// login; a person who signs in connects to the server, loads the add-ins his licence lists and gets the main window.
+    /// Logout goes back to the login.
     /// </summary>
     public partial class App : Application
     {
