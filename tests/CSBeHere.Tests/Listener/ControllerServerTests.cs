@@ -195,6 +195,9 @@ namespace CSBeHere.Tests.Listener
                 Thread.Sleep(100);
             Assert.True(sim.ReadOffline(1, UCFUN.CHIPONVIS, viscode, noon));
             Call(Terminal, cbha => { cbha.DownloadAuthLogsFromDevice(controllerid); return 0; });
+            // the server's RETCODE that clears the log reaches the controller after the call returns
+            for (int i = 0; i < 50 && sim.OfflineLog.Count > 0; i++)
+                Thread.Sleep(100);
 
             Assert.Empty(sim.OfflineLog);
             using (var ctx = new CsbehereDbContext())
