@@ -174,7 +174,8 @@ namespace CSBeHere.Tests.Listener
             sim.Heartbeat(LantavexListener.HBTYPE_SDFAILED);
             Assert.NotNull(sim.WaitFor(USFUN.TIMESYNC));
             Assert.NotNull(sim.WaitFor(USFUN.TIMESYNC));
-            Thread.Sleep(500);
+            for (int i = 0; i < 100 && !server.Smtp.Messages.ToArray().Any(m => m.To.Contains(admin)); i++)
+                Thread.Sleep(100);
             var mail = Assert.Single(server.Smtp.Messages.ToArray(), m => m.To.Contains(admin));
             Assert.Contains(BitConverter.ToString(door.Serial), mail.Data);
         }
