@@ -61,6 +61,13 @@ namespace Csbehere.SpecificControls
 		public PersonGroupByTree()
 		{
 			InitializeComponent();
+			// A tree bound without a ViewModel is built when first shown, with its bound grouping
+			// and filters, unless a change callback has built it already.
+			Loaded += (s, e) =>
+			{
+				if(ViewModel == null && tree.ItemsSource == null)
+					CreateTree();
+			};
 		}
 
 		public PersonGroupByTreeVM ViewModel
@@ -162,7 +169,7 @@ namespace Csbehere.SpecificControls
 				typeof(bool), typeof(PersonGroupByTree), new PropertyMetadata(true));
 
 		/// <summary>
-		/// Null until a ViewModel is assigned. CreateTree relies on it being filled first.
+		/// Null until a ViewModel is assigned; while null, CreateTree offers everyone the logged person sees.
 		/// </summary>
 		List<person> SelectablePersons;
 		private void FillSelectablePersons(PersonGroupByTreeVM vm)
