@@ -169,7 +169,8 @@ namespace Csbehere.SpecificControls
 				typeof(bool), typeof(PersonGroupByTree), new PropertyMetadata(true));
 
 		/// <summary>
-		/// Null until a ViewModel is assigned; while null, CreateTree offers everyone the logged person sees.
+		/// Null until a ViewModel is assigned; while null, CreateTree offers everyone the logged
+		/// person sees.
 		/// </summary>
 		List<person> SelectablePersons;
 		private void FillSelectablePersons(PersonGroupByTreeVM vm)
