@@ -44,10 +44,12 @@ namespace Csbehere.AttachedProperties
 				// appears is also moved off.
 				if ((bool)e.NewValue) {
 					item.IsVisibleChanged += TabContentHider_IsVisibleChanged;
+					item.IsEnabledChanged += TabContentHider_IsVisibleChanged;
 					item.Loaded += TabContentHider_IsVisibleChanged2;
 				}
 				else {
 					item.IsVisibleChanged -= TabContentHider_IsVisibleChanged;
+					item.IsEnabledChanged -= TabContentHider_IsVisibleChanged;
 					item.Loaded -= TabContentHider_IsVisibleChanged2;
 				}
 			}
