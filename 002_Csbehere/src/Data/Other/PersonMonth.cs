@@ -113,6 +113,7 @@ namespace Csbehere.Data.Other
             // the one that starts before the end of the month.
             while (!(currentdaydt.From >= this.Month.To))
             {
+                var day = currentdaydt;
                 // A presence is placed in every day it intersects, so one that crosses midnight
                 // appears in both rows.
                 yield return new PersonDayVM(
@@ -125,7 +126,7 @@ namespace Csbehere.Data.Other
                 {
                     PresenceAddedCallback = this.PresenceAddedCallback,
                     VacationAddedCallback = this.VacationAddedCallback,
-                    Shifts = _shifts.Where(sh => currentdaydt.IsIntersecting(sh.mindatetimefrom.Value, sh.maxdatetimeto.Value))
+                    Shifts = _shifts.Where(sh => day.IsIntersecting(sh.mindatetimefrom.Value, sh.maxdatetimeto.Value))
                 };
                 currentdaydt = currentdaydt.AddDays(1);
             }
