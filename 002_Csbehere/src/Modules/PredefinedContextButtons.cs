@@ -70,8 +70,10 @@ namespace Csbehere.Modules {
 						// with it, to match what the grid shows.
 						if (cols[i].binding?.StringFormat==null)
 							csvWriter.WriteField(line.Items[i]);
-						else
-							csvWriter.WriteField(string.Format(cols[i].binding.StringFormat,line.Items[i]));
+						else {
+							var fmt = cols[i].binding.StringFormat;
+							csvWriter.WriteField(string.Format(fmt.Contains("{") ? fmt : "{0:" + fmt + "}",line.Items[i]));
+						}
 					}
 					csvWriter.NextRecord();
 				}
