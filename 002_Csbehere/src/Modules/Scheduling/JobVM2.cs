@@ -430,6 +430,7 @@ namespace Csbehere.Modules.Scheduling {
                     .StoreDurably(true)
                     .SetJobData(dataMap)
                     .Build();
+                QuartzScheduler.Current.AddJob(qjob, true).Wait();
                 var tasks = new List<Task>();
                 int i = 0;
                 foreach(var t in this.Triggers) {
@@ -439,9 +440,10 @@ namespace Csbehere.Modules.Scheduling {
                             string.Format("{0}", i++),
                             qjob.Key.Name
                         )
+                        .ForJob(qjob)
                         .Build();
                     tasks.Add(
-                        QuartzScheduler.Current.ScheduleJob(qjob, qtrigger)
+                        QuartzScheduler.Current.ScheduleJob(qtrigger)
                     );
                 }
                 // Every trigger registration must finish before the commit. A failed one throws
@@ -528,10 +530,11 @@ namespace Csbehere.Modules.Scheduling {
                     if(this.Action == null) {
                         //nepodařilo se nalézt implementaci plánované akce
                         this.State = JobState.LoadingFailed;
-                    } else if(Triggers.Count == 0) { // nemá aktivační událost
+                    } else if(!this.job.Triggers.Any()) { // nemá aktivační událost
                         this.State = JobState.Expired; // + nový
                         // The job has no triggers here, so a one-off interval trigger dated
-                        // yesterday is added for editing.
+                        // yesterday replaces the blank one for editing.
+                        Triggers.Clear();
                         Triggers.Add(new TriggerVM {
                             IsRepeated = false,
                             ScheduleType = ScheduleType.Interval,
