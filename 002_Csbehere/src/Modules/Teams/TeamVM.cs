@@ -117,7 +117,7 @@ namespace Csbehere.Modules.Teams
 		{
 			if (!base.Validate()) return false;
 
-			if (CurrentItem.name == "")
+			if (String.IsNullOrWhiteSpace(CurrentItem.name))
 			{
 				MessageBox.Show($"Pole Název je povinné.");
 				return false;
