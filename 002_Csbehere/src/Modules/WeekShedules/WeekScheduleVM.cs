@@ -34,8 +34,7 @@ namespace Csbehere.Modules.WeekShedules
         private bool? _isFloating = null;
         public bool IsFloating
         {
-            // Cached after the first read. A later CurrentItem is not re-read here, so the cached
-            // value carries over to the next item.
+            // Cached after the first read. The cache is cleared when CurrentItem changes.
             get { return _isFloating ?? (_isFloating = CurrentItem.IsFloating).Value; }
             set
             {
@@ -186,6 +185,10 @@ namespace Csbehere.Modules.WeekShedules
                     item.PropertyChanged -= item_PropertyChanged;
                 }
             base.DoSetCurrentItem(value);
+            _isFloating = null;
+            _scheduleFreeBlockCats = null;
+            RaisePropertyChanged(nameof(IsFloating));
+            RaisePropertyChanged(nameof(ScheduleFreeBlockCats));
             foreach (var item in CurrentItem.shifts)
             {
                 item.PropertyChanged += item_PropertyChanged;
@@ -275,7 +278,7 @@ namespace Csbehere.Modules.WeekShedules
 
         private ItemsAndChecked<freeblockcat> _scheduleFreeBlockCats;
         /// <summary>
-        /// Built once from all freeblockcats, linked to the current item's selection. It is not
+        /// Built once from all freeblockcats, linked to the current item's selection. It is
         /// rebuilt when CurrentItem changes.
         /// </summary>
         public ItemsAndChecked<freeblockcat> ScheduleFreeBlockCats => _scheduleFreeBlockCats ?? (_scheduleFreeBlockCats
