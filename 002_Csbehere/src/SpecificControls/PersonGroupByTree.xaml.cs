@@ -356,7 +356,7 @@ namespace Csbehere.SpecificControls
 				}
 			}
 		}
-		private bool CheckAllSelectables { get; }
+		private bool CheckAllSelectables { get; set; }
 		internal void PeopleListCreated(IEnumerable<person> peoplelist)
 		{
 			if(CheckAllSelectables)
@@ -369,6 +369,7 @@ namespace Csbehere.SpecificControls
 				foreach(var p in peoplelist)
 					CheckedPeople.Add(p);
 				CheckedPeople.FireChangedEvents();
+				CheckAllSelectables = false;
 			}
 		}
 	}
