@@ -139,8 +139,11 @@ namespace Csbehere.Utils
             var bytes = new byte[Marshal.SizeOf<T>()];
 
             // A single Read can return fewer bytes than were asked for even when the stream is
-            // healthy, and any short read throws below; 0 means the peer has closed.
-            int buflength = stream.Read(bytes, 0, bytes.Length);
+            // healthy, so reads repeat until the struct is complete; 0 means the peer has closed.
+            int buflength = 0;
+            int n;
+            while (buflength < bytes.Length && (n = stream.Read(bytes, buflength, bytes.Length - buflength)) > 0)
+                buflength += n;
 
             if (buflength != bytes.Length)
             {
