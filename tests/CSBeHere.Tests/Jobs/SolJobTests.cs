@@ -36,6 +36,10 @@ namespace CSBeHere.Tests.Jobs
             sol.People.Add(new SolStandIn.Osoba { OsobaId = "S1", Jmeno = "Adam", Prijmeni = "Rychlý", Trida = course, Karta = "1234567", OsobaTyp = "S" });
             sol.People.Add(new SolStandIn.Osoba { OsobaId = "U1", Jmeno = "Věra", Prijmeni = "Pomalá", OsobaTyp = "U" });
             sol.People.Add(new SolStandIn.Osoba { OsobaId = "S2", Jmeno = "Jan", Prijmeni = "Blokovaný", OsobaTyp = "S", Blokace = "A" });
+            // skipped, and so not saved: a new ID with two differing records, a pupil without the class his team requires
+            sol.People.Add(new SolStandIn.Osoba { OsobaId = "S4", Jmeno = "Eva", Prijmeni = "Dvojitá", Trida = course, OsobaTyp = "S" });
+            sol.People.Add(new SolStandIn.Osoba { OsobaId = "S4", Jmeno = "Iva", Prijmeni = "Dvojitá", Trida = course, OsobaTyp = "S" });
+            sol.People.Add(new SolStandIn.Osoba { OsobaId = "S5", Jmeno = "Ota", Prijmeni = "Bez třídy", OsobaTyp = "S" });
             try
             {
                 SOLSetting setting;
@@ -43,6 +47,7 @@ namespace CSBeHere.Tests.Jobs
                 {
                     EnsureGlobals(ctx);
                     setting = NewSolSetting(ctx, port);
+                    setting.PupilsTeam.requiresgroup = true;
                     ctx.SaveChanges();
                 }
 

@@ -223,6 +223,7 @@ namespace ImportExportLib.Sol
 				}
 
 				person currentPerson = null;
+				person newPerson = null;
 				try
 				{
 					currentPeopleByExternalId.TryGetValue(importedPerson.OSOBA_ID, out currentPerson);
@@ -232,6 +233,7 @@ namespace ImportExportLib.Sol
 					if (person == null)
 					{
 						person = ctx.persons.Add(new person { nick = "", passwordsalt = "", passwordhash = new byte[0] });
+						newPerson = person;
 						person.persids.Add(new persid { ismain = true, persidsetid = persidset.persidsetid, persid1 = importedPerson.OSOBA_ID });
 					}
 
@@ -248,8 +250,12 @@ namespace ImportExportLib.Sol
 							report.AddMessage($"Přeskočeno ({personsWithSameID.Count()}) chybných záznamů s ID {importedPerson.OSOBA_ID} (různé záznamy se stejným ID)", null);
 							ictrSkipped += personsWithSameID.Count();
 							// A newly created person has already been added to the context at this
-							// point. It stays pending and is saved by SaveChanges even though its
-							// record is reported as skipped.
+							// point. It is removed again so that SaveChanges does not store it.
+							if (newPerson != null)
+							{
+								ctx.persids.RemoveRange(newPerson.persids.ToList());
+								ctx.persons.Remove(newPerson);
+							}
 							continue;
 						}
 						if (person.team == null)
@@ -325,10 +331,15 @@ namespace ImportExportLib.Sol
 								{
 									// The team assigned above is put back before the record is
 									// skipped. Changes already made by ImportNameProc remain
-									// tracked and are saved.
+									// tracked and are saved; a new person is removed again.
 									person.team = prevTeam;
 									report.AddMessage($"Přeskočen záznam {person.firstnamelastname} ({person.persids.SingleOrDefault(pid => pid.persidsetid == persidset.persidsetid && pid.ismain)?.persid1 ?? "bez externího čísla"}) - chybí pole třída", null);
 									++ictrSkipped;
+									if (newPerson != null)
+									{
+										ctx.persids.RemoveRange(newPerson.persids.ToList());
+										ctx.persons.Remove(newPerson);
+									}
 									continue;
 								}
 							}
@@ -339,6 +350,10 @@ namespace ImportExportLib.Sol
 					if (soldbctx.ImportChip)
 					{
 						ImportChipProc(out iChips, ctx, person, importedPerson, soldbctx.ChipImportFormat);
+						if (iChips.Result == ImportResult.ResultType.Error)
+						{
+							throw new InvalidOperationException($"Kartu {importedPerson.KARTA} se nepodařilo importovat");
+						}
 					}
 
 					var recordMsg = new StringBuilder();
@@ -403,6 +418,11 @@ namespace ImportExportLib.Sol
 						// Only the tracked state of the person entity is reset. Related entities
 						// that were added or moved, such as cards and persids, keep their state.
 						ctx.Entry(currentPerson).State = EntityState.Unchanged;
+					}
+					else if (newPerson != null)
+					{
+						ctx.persids.RemoveRange(newPerson.persids.ToList());
+						ctx.persons.Remove(newPerson);
 					}
 					++ctrErr;
 					report.AddMessage($"Chybný záznam {importedPerson.JMENO} {importedPerson.PRIJMENI} ({importedPerson.OSOBA_ID}) - neočekávaná výjimka: {ex.Message}", null);
