@@ -781,7 +781,7 @@ namespace brironex
                 }
                 return res.Where(a => a.passpresence)
                         .OrderBy(a => a.name)
-                        .Select(a => new ActivityInfo { activityid = a.activityid, caption = a.name, svgicon = Convert.ToBase64String(a.svgimage) })
+                        .Select(a => new ActivityInfo { activityid = a.activityid, caption = a.name, svgicon = a.svgimage == null ? null : Convert.ToBase64String(a.svgimage) })
                         .ToArray();
             }
         }
@@ -931,6 +931,8 @@ namespace brironex
             using (CsbehereDbContext dbctx = new CsbehereDbContext())
             {
                 var vac = dbctx.vacations.Single(v => v.vacationid == vacationid);
+                if (GetLoggedInUserInfo() is NormalUser && !TryGetMyVacation(dbctx, vacationid, out vac))
+                    throw new ArgumentException($"Vacation {vacationid} is not your vacation!");
                 return new VacationInfo
                 {
                     datefrom = vac.datefrom,

@@ -109,6 +109,11 @@ namespace CSBeHere.Tests.Server
         public void S12_PersonSignsInAndGetsAnswersFromHisData()
         {
             var w = NewPerson("tajné heslo");
+            using (var ctx = new CsbehereDbContext())
+            {
+                ctx.teams.Find(w.person.teamid).activities.Add(new activity { name = U("Pochůzka"), actcatid = w.work.actcatid, presencemode = PresenceMode.Level1active, passpresence = true });
+                ctx.SaveChanges();
+            }
             var since = DateTime.Today.AddSeconds((int)(DateTime.Now - DateTime.Today).TotalSeconds / 2);
             Pass(w, since);
             var yesterday = DateTime.Today.AddDays(-1);
@@ -119,7 +124,7 @@ namespace CSBeHere.Tests.Server
                 cbha.GetLastOperation(out var time, out var area, out var activity, out var svgicon);
                 cbha.GetBilance(out var previousdays, out var today);
                 cbha.NewPassPresence(w.work.activityid, yesterday.AddHours(10), yesterday.AddHours(12), "Porada", w.area.areaid);
-                return (area, activity, svgicon, today, activities: cbha.MobileAppActivities(), yesterday: cbha.MyActivities(yesterday, yesterday));
+                return (area, activity, svgicon, today, activities: cbha.MobileAppActivities(), yesterday: cbha.MyActivities(yesterday, yesterday), passes: cbha.PassAppActivities());
             }, w.person.nick, "tajné heslo");
             var after = DateTime.Now;
 
@@ -128,6 +133,7 @@ namespace CSBeHere.Tests.Server
             Assert.Equal((w.area.name, w.work.name, Convert.ToBase64String(w.work.svgimage)), (answers.area, answers.activity, answers.svgicon));
             Assert.InRange(answers.today, before - since - TimeSpan.FromSeconds(1), after - since + TimeSpan.FromSeconds(1));
             Assert.Equal(new[] { w.work.name }, answers.activities.Select(a => a.caption));
+            Assert.Equal(2, answers.passes.Length);
             var presence = answers.yesterday.Presence.Single();
             Assert.Equal((w.work.activityid, yesterday.AddHours(10), yesterday.AddHours(12), "Porada", w.area.areaid), (presence.activityid, presence.processedfrom, presence.processedto, presence.note, presence.areaid));
         }
