@@ -106,7 +106,16 @@ namespace CSBeHereWEB.Controllers
                 var raw = Encoding.Unicode.GetBytes(person.logintoken);
                 service.ClientCredentials.UserName.Password = Convert.ToBase64String(raw);
 
-                service.TryPassSWDevice(entryId, AuthType.GuiButtons);
+                try
+                {
+                    service.TryPassSWDevice(entryId, AuthType.GuiButtons);
+                    service.Close();
+                }
+                catch
+                {
+                    service.Abort();
+                    throw;
+                }
 
                 return JsonResponse.Response("Akce proběhla", HttpStatusCode.OK);
             }
