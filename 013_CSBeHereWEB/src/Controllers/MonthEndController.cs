@@ -374,6 +374,10 @@ namespace CSBeHereWEB.Controllers
 
             VykazPraceModel model = new VykazPraceModel(userId, SettingsSingleton.Instance.LabelTeam);
             var bytes = model.ZobrazReport(date, persondutyid, true).Item1;
+            if (bytes == null)
+            {
+                return Content("");
+            }
 
             var content = new ContentDisposition()
             {
