@@ -17,12 +17,15 @@ namespace CSBeHereWEB.Extensions
 
         public void AddLog(string log)
         {
-            loggers.Add(log);
-            // Once the log passes 2100 entries it is cut back to the newest 1900, so trimming runs
-            // only every 200 or so additions.
-            if (loggers.Count > 2100)
+            lock (_lock)
             {
-                loggers = new SynchronizedCollection<string>(loggers.Skip(Math.Max(0, loggers.Count() - 1900)));
+                loggers.Add(log);
+                // Once the log passes 2100 entries it is cut back to the newest 1900, so trimming runs
+                // only every 200 or so additions.
+                if (loggers.Count > 2100)
+                {
+                    loggers = new SynchronizedCollection<string>(loggers.Skip(Math.Max(0, loggers.Count() - 1900)));
+                }
             }
         }
 
