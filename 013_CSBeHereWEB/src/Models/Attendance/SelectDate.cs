@@ -10,7 +10,7 @@ namespace CSBeHereWEB.Models.Attendance
         /// Month picker value; only month and year are shown.
         /// </summary>
         [DataType(DataType.Date)]
-        [DisplayFormat(DataFormatString ="{MM-yyyy}")]
+        [DisplayFormat(DataFormatString ="{0:MM-yyyy}")]
         public DateTime month { get; set; }
 
     }
