@@ -20,8 +20,8 @@ namespace Lantavex.UI.Desktop
             System.Windows.Controls.DatePicker datePicker = new System.Windows.Controls.DatePicker();
             datePicker.PreviewKeyDown += Control_PreviewKeyDown;
             datePicker.SetBinding(System.Windows.Controls.DatePicker.SelectedDateProperty, Binding);
-            // DisplayDate is bound as well, so the calendar opens on the bound date's month.
-            datePicker.SetBinding(System.Windows.Controls.DatePicker.DisplayDateProperty, Binding);
+            // DisplayDate follows the selected date one way, so the calendar opens on the bound date's month.
+            datePicker.SetBinding(System.Windows.Controls.DatePicker.DisplayDateProperty, new System.Windows.Data.Binding("SelectedDate") { Source = datePicker, Mode = System.Windows.Data.BindingMode.OneWay, TargetNullValue = System.DateTime.Today });
             return datePicker;
         }
 
