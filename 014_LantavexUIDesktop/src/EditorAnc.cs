@@ -247,8 +247,7 @@ namespace Lantavex.UI.Desktop
 				switch (result)
 				{
 					case MessageBoxResult.Yes:
-						SaveChanges();
-						return true;
+						return editor.PrepareUIAndSaveChanges();
 					case MessageBoxResult.No:
 						return true;
 					case MessageBoxResult.Cancel:
