@@ -166,7 +166,10 @@ namespace Lantavex.UI.Desktop.MainWindow
 
 		public void CloseAllDocuments()
 		{
-			Documents.Clear();
+			foreach (var d in Documents.ToList())
+			{
+				Documents.Remove(d);
+			}
 		}
 
 		public T TrySelectDocument<T>(Func<T, bool> f, Action<T> doBeforeGoTo) where T : FrameworkElement
