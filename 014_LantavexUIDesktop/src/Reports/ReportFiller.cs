@@ -27,6 +27,18 @@ namespace Lantavex.UI.Desktop.Reports
 			return r.Remove(a, c + end.Length - a).Insert(a, newstr);
 		}
 
+		private static string FormatSpecifier(string f)
+		{
+			if (f == null) return null;
+			if (f.StartsWith("{}")) f = f.Substring(2);
+			if (f.StartsWith("{0") && f.EndsWith("}"))
+			{
+				string inner = f.Substring(2, f.Length - 3);
+				return inner.StartsWith(":") ? inner.Substring(1) : inner;
+			}
+			return f;
+		}
+
 		public ReportFiller(string xml, IEnumerable<ColumnInfo> cols)
 		{
 			r = xml;
@@ -91,7 +103,7 @@ namespace Lantavex.UI.Desktop.Reports
 
 					string style = c.Checkboxes
 						? "<FontFamily>Segoe UI Symbol</FontFamily>"
-						: "<Format>" + c.binding?.StringFormat?.Trim('{', '}', '0', ':') + "</Format>";
+						: "<Format>" + FormatSpecifier(c.binding?.StringFormat) + "</Format>";
 
 					colcounter++;
 
