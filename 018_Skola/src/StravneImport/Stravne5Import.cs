@@ -172,10 +172,14 @@ namespace Skola.StravneImport
                     // start in a missing folder.
                     if (this.stravnectx.DBFFile != null)
                     {
+                        try
+                        {
                                                 // sanitize throug FullPath, expand "." "..", because GetDirectoryName did return a real directory, whereas the BrowseForFolderDialog does not accept "drive:\path\..\something".
-                        var fulldir = Path.GetFullPath(Path.GetDirectoryName(this.stravnectx.DBFFile));
-                        if(System.IO.Directory.Exists(fulldir))
-                            dlg.InitialDirectory = fulldir;
+                            var fulldir = Path.GetFullPath(Path.GetDirectoryName(this.stravnectx.DBFFile));
+                            if(System.IO.Directory.Exists(fulldir))
+                                dlg.InitialDirectory = fulldir;
+                        }
+                        catch { }
                     }
                     // GetFileName throws on a path with invalid characters; then the dialog opens
                     // without a preset name.
