@@ -16,11 +16,11 @@ namespace Csbehere.AttachedProperties
 			typeof(TabContentHider),
 			new PropertyMetadata(TabHidingChanged));
 
-		private static void TabContentHider_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+		private static void TabItem_VisibleOrEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			UpdateSelection(sender);
 		}
-		private static void TabContentHider_IsVisibleChanged2(object sender, RoutedEventArgs e)
+		private static void TabItem_Loaded(object sender, RoutedEventArgs e)
 		{
 			UpdateSelection(sender);
 		}
@@ -43,14 +43,14 @@ namespace Csbehere.AttachedProperties
 				// Loaded is handled too, so a tab that is already hidden or disabled when it
 				// appears is also moved off.
 				if ((bool)e.NewValue) {
-					item.IsVisibleChanged += TabContentHider_IsVisibleChanged;
-					item.IsEnabledChanged += TabContentHider_IsVisibleChanged;
-					item.Loaded += TabContentHider_IsVisibleChanged2;
+					item.IsVisibleChanged += TabItem_VisibleOrEnabledChanged;
+					item.IsEnabledChanged += TabItem_VisibleOrEnabledChanged;
+					item.Loaded += TabItem_Loaded;
 				}
 				else {
-					item.IsVisibleChanged -= TabContentHider_IsVisibleChanged;
-					item.IsEnabledChanged -= TabContentHider_IsVisibleChanged;
-					item.Loaded -= TabContentHider_IsVisibleChanged2;
+					item.IsVisibleChanged -= TabItem_VisibleOrEnabledChanged;
+					item.IsEnabledChanged -= TabItem_VisibleOrEnabledChanged;
+					item.Loaded -= TabItem_Loaded;
 				}
 			}
 		}
