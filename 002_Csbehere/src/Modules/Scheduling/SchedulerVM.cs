@@ -21,7 +21,7 @@ namespace Csbehere.Modules.Scheduling
     /// View model for the scheduling grid; each row wraps a saved scheduledjob and deletion removes
     /// the row from both the database and the running scheduler.
     /// </summary>
-    public class SchedulerVM : TableVMBase<JobVM, JobV, JobVM2>
+    public class SchedulerVM : TableVMBase<JobVM, JobV, JobEditorVM>
     {
 
         public SchedulerVM(DataGrid maingrid) : base(maingrid) { }

@@ -30,7 +30,7 @@ namespace Csbehere.Modules.Scheduling {
     using global::Quartz.Impl.Matchers;
 
 
-    public class JobVM2 : EditorAnc, IItemVM<JobVM>, INotifyContextSaved {
+    public class JobEditorVM : EditorAnc, IItemVM<JobVM>, INotifyContextSaved {
         public JobVM CurrentItem { get; set; }
 
         public override string TabTitle => CurrentItem.TabTitle;
