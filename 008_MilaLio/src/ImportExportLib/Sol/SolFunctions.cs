@@ -147,6 +147,19 @@ namespace ImportExportLib.Sol
 			}
 		}
 
+		/// <summary>
+		/// A person added for a record that is then skipped or fails is taken out of the context
+		/// again, with its external ids, so that SaveChanges does not store it.
+		/// </summary>
+		private static void RemoveNewPerson(CsbehereDbContext ctx, person newPerson)
+		{
+			if (newPerson != null)
+			{
+				ctx.persids.RemoveRange(newPerson.persids.ToList());
+				ctx.persons.Remove(newPerson);
+			}
+		}
+
 		private static bool ImportedPeopleEquals(SOLPersonDTO p1, SOLPersonDTO p2)
 		{
 			if (p1.JMENO != p2.JMENO)
@@ -250,12 +263,8 @@ namespace ImportExportLib.Sol
 							report.AddMessage($"Přeskočeno ({personsWithSameID.Count()}) chybných záznamů s ID {importedPerson.OSOBA_ID} (různé záznamy se stejným ID)", null);
 							ictrSkipped += personsWithSameID.Count();
 							// A newly created person has already been added to the context at this
-							// point. It is removed again so that SaveChanges does not store it.
-							if (newPerson != null)
-							{
-								ctx.persids.RemoveRange(newPerson.persids.ToList());
-								ctx.persons.Remove(newPerson);
-							}
+							// point.
+							RemoveNewPerson(ctx, newPerson);
 							continue;
 						}
 						if (person.team == null)
@@ -335,11 +344,7 @@ namespace ImportExportLib.Sol
 									person.team = prevTeam;
 									report.AddMessage($"Přeskočen záznam {person.firstnamelastname} ({person.persids.SingleOrDefault(pid => pid.persidsetid == persidset.persidsetid && pid.ismain)?.persid1 ?? "bez externího čísla"}) - chybí pole třída", null);
 									++ictrSkipped;
-									if (newPerson != null)
-									{
-										ctx.persids.RemoveRange(newPerson.persids.ToList());
-										ctx.persons.Remove(newPerson);
-									}
+									RemoveNewPerson(ctx, newPerson);
 									continue;
 								}
 							}
@@ -419,10 +424,9 @@ namespace ImportExportLib.Sol
 						// that were added or moved, such as cards and persids, keep their state.
 						ctx.Entry(currentPerson).State = EntityState.Unchanged;
 					}
-					else if (newPerson != null)
+					else
 					{
-						ctx.persids.RemoveRange(newPerson.persids.ToList());
-						ctx.persons.Remove(newPerson);
+						RemoveNewPerson(ctx, newPerson);
 					}
 					++ctrErr;
 					report.AddMessage($"Chybný záznam {importedPerson.JMENO} {importedPerson.PRIJMENI} ({importedPerson.OSOBA_ID}) - neočekávaná výjimka: {ex.Message}", null);
