@@ -1,5 +1,6 @@
 using CSBeHereWEB.Extensions.CsAuthentication;
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -159,11 +160,10 @@ namespace CSBeHereWEB.Controllers
                 return RedirectToAction(WebConst.Login.Index, WebConst.Login.This, new { reload = true });
             }
 
-            // The reset link is absolute: scheme, host and port are taken from the current request
-            // URL by stripping its path and query, then the action path with the token is
-            // appended.
+            // The reset link is absolute: scheme, host and port are the site's address from the
+            // WebUrl setting, not from the request, then the action path with the token is appended.
             model.SendEmail(ModelState.IsValid,
-                token => Request.Url.OriginalString.Replace(Request.Url.PathAndQuery, "") + Url.Action(WebConst.Login.RecoveryPassword, WebConst.Login.This, new { token = token }));
+                token => ConfigurationManager.AppSettings["WebUrl"] + Url.Action(WebConst.Login.RecoveryPassword, WebConst.Login.This, new { token = token }));
             return View(WebConst.Login.Recovery, model);
         }
 
